@@ -1,0 +1,21 @@
+namespace Privora.IO.Contract.GMLRoad
+{
+    /// <summary>
+    /// Implicit zero-based values; NoEntry is the default, and inserting members shifts later
+    /// values.
+    /// </summary>
+    public enum Instruction
+    {
+        NoEntry,
+        OneWay,
+        AccessProhibitedTo,
+        MandatoryTurn,
+        NoTurn,
+        ComplexNoTurn,
+        ComplexMandatoryTurn,
+        AccessLimitedTo,
+        NoPedestrians,
+        LeftTurn,
+        RightTurn
+    }
+}

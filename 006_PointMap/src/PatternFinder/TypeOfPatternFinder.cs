@@ -1,0 +1,13 @@
+namespace PointMap.PatternFinder
+{
+	/// <summary>
+	/// Implicit values 0, 1 and 2 follow declaration order; inserting a member renumbers later
+	/// ones.
+	/// </summary>
+	public enum TypeOfPatternFinder
+	{
+		Exact,
+		CreatePattern,
+		UseMembersAsPattern
+	}
+}
