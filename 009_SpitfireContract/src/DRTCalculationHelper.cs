@@ -9,7 +9,6 @@ using Privora.IO.Contract.MIDAS;
 using Privora.IO.Core.Extensions;
 using NetMQ;
 using PointMap.Geometry;
-using PointMap.TrafficModel.Map;
 using Spitfire.Contract.Infrastructure;
 using DbGeometry = System.Data.Entity.Spatial.DbGeometry;
 

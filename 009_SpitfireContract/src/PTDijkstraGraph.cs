@@ -1,5 +1,4 @@
 using Spitfire.Contract;
-using PointMap.Extra.Clusters;
 using PointMap.Geometry;
 using System;
 using System.Collections.Generic;
@@ -8,7 +7,6 @@ using static PointMap.Extra.Static.ObjectMethods;
 using System.Data.SqlTypes;
 using static PointMap.Extra.Static.GeometryExtension;
 using PointMap.Interfaces;
-using PointMap.Algorithms.Graph;
 
 namespace Spitfire.Contract
 {

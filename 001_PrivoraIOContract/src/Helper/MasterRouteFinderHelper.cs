@@ -45,7 +45,7 @@ namespace Privora.IO.Contract.Helper
                 var jli = perList.JList.ToDictionary(j => j.Id,
                          j => j.Stops.Select(s => s.Location).ToList());
 
-                PatternFinderResult patternFinderResult = listPatternFinder.Find(jli, TypeOfPatternFinder.LongestMasterWithPart);
+                PatternFinderResult patternFinderResult = listPatternFinder.Find(jli, TypeOfPatternFinder.UseMembersAsPattern);
 
                 foreach (var patt in patternFinderResult.Patterns)
                 {

@@ -607,7 +607,7 @@ namespace Privora.IO.Core.Importers
                 {
                     // Trip rows are grouped into route patterns, either by exact stop list or by
                     // subset, depending on _exactRouteMatching.
-                    var result = patternFinder.Find(p.Value, _exactRouteMatching ? TypeOfPatternFinder.FullMatching : TypeOfPatternFinder.SubsetMatching);
+                    var result = patternFinder.Find(p.Value, _exactRouteMatching ? TypeOfPatternFinder.Exact : TypeOfPatternFinder.UseMembersAsPattern);
                     foreach (var pattern in result.Patterns)
                     {
                         // The route header is built from the first QS row mapped to this pattern.

@@ -10,7 +10,7 @@ namespace PointMap.Service.PatternFinder
     /// </summary>
     public class ListPatternFinder
     {
-        public PatternFinderResult Find(Dictionary<int, List<string>> lists, TypeOfPatternFinder type = TypeOfPatternFinder.Create)
+        public PatternFinderResult Find(Dictionary<int, List<string>> lists, TypeOfPatternFinder type = TypeOfPatternFinder.CreatePattern)
         {
             var results = new PatternFinderResult();
             // Lists with the same joined text collapse to one group named by the smallest id;
@@ -26,7 +26,7 @@ namespace PointMap.Service.PatternFinder
             var tempPatterns = groups.ToDictionary(g => g.Id, g => g.List.Value);
             switch (type)
             {
-                case TypeOfPatternFinder.UseExist:
+                case TypeOfPatternFinder.Exact:
                     results.Patterns = groups.ToDictionary(g => g.Id, g => g.List.Value);
                     foreach (var pattern in results.Patterns)
                     {
@@ -41,20 +41,17 @@ namespace PointMap.Service.PatternFinder
                         }
                     }
                     break;
-                case TypeOfPatternFinder.Create:
-                    results = CreatePattern(tempPatterns);
+                case TypeOfPatternFinder.CreatePattern:
+                case TypeOfPatternFinder.UseMembersAsPattern:
+                    results = type == TypeOfPatternFinder.CreatePattern ? CreatePattern(tempPatterns) : UseMembersAsPattern(tempPatterns);
 
-                    // CreatePattern only saw one representative per group, so the other ids of
+                    // Both helpers only saw one representative per group, so the other ids of
                     // each group are mapped to its pattern here.
                     foreach (var group in groups.Where(g => g.MappedIds.Count() > 1))
                     {
                         var patterId = results.ListToPatternMapper[group.Id];
                         group.MappedIds.Where(id => id != group.Id).ToList().ForEach(id => results.ListToPatternMapper.Add(id, patterId));
                     }
-
-                    break;
-                case TypeOfPatternFinder.UseMembers:
-                    results = UseMembersAsPattern(tempPatterns);
 
                     break;
             }

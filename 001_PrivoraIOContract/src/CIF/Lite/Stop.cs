@@ -1,7 +1,6 @@
 using PointMap;
 using PointMap.Geometry;
 using PointMap.Interfaces;
-using PointMap.Tools;
 using System;
 
 namespace Privora.IO.Contract.CIF.Lite

@@ -47,7 +47,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                 tripHeader => tripHeader.TripTimes.Select(t => t.StopId.ToString()).ToList());
             var listTripHeaderDictionary = tripHeaders.ToDictionary(tripHeader => tripHeader.TripHeaderId);
 
-            var patterResult = _patterFinder.Find(patternFinderList, TypeOfPatternFinder.CenterOfMassFinder);
+            var patterResult = _patterFinder.Find(patternFinderList, TypeOfPatternFinder.CreatePattern);
             // Empty patterns are dropped so that they produce no header.
             var patterns = patterResult.Patterns.Where(p => p.Value.Count > 0).ToArray();
 

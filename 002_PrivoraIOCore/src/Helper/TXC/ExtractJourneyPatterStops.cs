@@ -49,7 +49,7 @@ namespace Privora.IO.Core.Helper.TXC
                     var keyValues = result.ToDictionary(e => index++, e => jp.Value);
                     keyValues.Add(index++, jp.Value);
                     var patterns = patternFinder.Find(
-                        keyValues: keyValues, type: TypeOfPatternFinder.SubPatternLevel);
+                        lists: keyValues, type: TypeOfPatternFinder.UseMembersAsPattern);
                     // A result of more than one pattern is taken to mean the candidate differs
                     // from what is kept, so it is added.
                     if (patterns.Patterns.Count > 1)

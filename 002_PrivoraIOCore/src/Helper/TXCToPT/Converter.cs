@@ -680,9 +680,9 @@ namespace Privora.IO.Core.Helper.TXCToPT
                 foreach (var innerServiceJourney in serviceJourney.Value)
                 {
                     // Groups the stop lists of one direction into patterns. Exact requires
-                    // identical stop sequences, while Order groups lists by stop order under the
+                    // identical stop sequences, while CreatePattern merges lists by stop order under the
                     // pattern finder's own rules. Each pattern becomes one route header.
-                    PatternFinderResult patternFinderResult = matcher.Find(innerServiceJourney.Value, _exactRouteMatching ? TypeOfPatternFinder.Exact : TypeOfPatternFinder.Order);
+                    PatternFinderResult patternFinderResult = matcher.Find(innerServiceJourney.Value, _exactRouteMatching ? TypeOfPatternFinder.Exact : TypeOfPatternFinder.CreatePattern);
                     foreach (KeyValuePair<int, List<string>> pattern in patternFinderResult.Patterns)
                     {
                         // ListToPatternMapper keys are journey indexes from

@@ -1,0 +1,47 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace GARLELIO
+{
+    /// <summary>
+    /// The program's commands, one per job; Program and the tests call Run with the same
+    /// arguments.
+    /// </summary>
+    public class Commands
+    {
+        private readonly TextWriter _out;
+        private readonly Dictionary<string, (string Usage, Func<string[], int> Run)> _commands;
+
+        public Commands(TextWriter output)
+        {
+            _out = output;
+            _commands = new Dictionary<string, (string, Func<string[], int>)>(StringComparer.OrdinalIgnoreCase)
+            {
+            };
+        }
+
+        public int Run(string[] args)
+        {
+            if (args.Length == 0 || args[0] == "--help" || args[0] == "-h")
+                return Help();
+            if (!_commands.TryGetValue(args[0], out var command))
+            {
+                _out.WriteLine($"Unknown command '{args[0]}'.");
+                Help();
+                return 2;
+            }
+            return command.Run(args.Skip(1).ToArray());
+        }
+
+        private int Help()
+        {
+            _out.WriteLine("GARLELIO: public-transport and road data. Usage: GARLELIO <command> [arguments]");
+            _out.WriteLine("Commands:");
+            foreach (var command in _commands.OrderBy(c => c.Key))
+                _out.WriteLine($"  {command.Key} {command.Value.Usage}");
+            return 0;
+        }
+    }
+}
