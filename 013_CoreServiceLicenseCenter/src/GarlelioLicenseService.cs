@@ -32,7 +32,7 @@ namespace Core.Service.LicenseCenter
 
         public LicenseStatusEnum LicenseStatus { get; set; }
 
-        public int RemainDays => (DateTime.Now - ExpirationDate).Days + 1;
+        public int RemainDays => (ExpirationDate - DateTime.Now).Days + 1;
 
         private async Task LoadConcurrentLicense()
         {

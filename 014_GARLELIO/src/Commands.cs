@@ -22,9 +22,11 @@ namespace GARLELIO
             };
         }
 
+        public static bool IsHelp(string[] args) => args.Length == 0 || args[0] == "--help" || args[0] == "-h";
+
         public int Run(string[] args)
         {
-            if (args.Length == 0 || args[0] == "--help" || args[0] == "-h")
+            if (IsHelp(args))
                 return Help();
             if (!_commands.TryGetValue(args[0], out var command))
             {

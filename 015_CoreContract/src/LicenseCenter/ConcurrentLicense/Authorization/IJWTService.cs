@@ -1,0 +1,9 @@
+using System;
+
+namespace Core.Contract.LicenseCenter.ConcurrentLicense.Authorization
+{
+    public interface IJWTService
+    {
+        DateTime GetExpireDateTime(string accessToken);
+    }
+}

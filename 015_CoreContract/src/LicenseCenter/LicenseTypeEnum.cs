@@ -1,0 +1,10 @@
+namespace Core.Contract.LicenseCenter
+{
+    public enum LicenseTypeEnum
+    {
+        Unknown,
+        Normal,
+        Standalone,
+        Concurrent
+    }
+}
