@@ -28,9 +28,9 @@ namespace Privora.IO.Contract {
             {
                 var pair = e.Split(' ');
                 var dateRange = new DateRange(pair[0].ToDateTime(), pair[1].ToDateTime(), null, null);
-                // A flag of "0" maps to FalseExceptionCode, and any other value maps to
-                // TrueExceptionCode. An entry with fewer than three space-separated parts throws.
-                Exceptions.Add(new KeyValuePair<DateRange, CIFQEOperationCode>(dateRange, pair[2]=="0"? CIFQEOperationCode.FalseExceptionCode: CIFQEOperationCode.TrueExceptionCode));
+                // A flag of "0" maps to NotOperate, and any other value maps to
+                // Operate. An entry with fewer than three space-separated parts throws.
+                Exceptions.Add(new KeyValuePair<DateRange, CIFQEOperationCode>(dateRange, pair[2]=="0"? CIFQEOperationCode.NotOperate: CIFQEOperationCode.Operate));
             }
         }
     }

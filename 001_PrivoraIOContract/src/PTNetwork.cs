@@ -793,12 +793,12 @@ namespace Privora.IO.Contract
 					
 					// A negative run time is always reported. Otherwise only a QI stop is
 					// reported, when its arrival is later than its departure by less than 12
-					// hours. Pass-through stops (_) always qualify. P stops qualify only if the
+					// hours. Pass-through stops (N) always qualify. P stops qualify only if the
 					// arrival hour and minute are both non-zero, and S stops only if the departure
 					// hour and minute are both non-zero.
 					if (toStop.RunTime < 0)
 					{}
-					else if (stop != null && (stop.PublishedArrivalTime > stop.PublishedDepartureTime && Math.Abs((stop.PublishedDepartureTime - stop.PublishedArrivalTime).TotalMinutes) < 12 * 60 && stop.ActivityFlag == CIFActivity._)
+					else if (stop != null && (stop.PublishedArrivalTime > stop.PublishedDepartureTime && Math.Abs((stop.PublishedDepartureTime - stop.PublishedArrivalTime).TotalMinutes) < 12 * 60 && stop.ActivityFlag == CIFActivity.N)
 					   || (stop != null && (stop.PublishedArrivalTime > stop.PublishedDepartureTime && Math.Abs((stop.PublishedDepartureTime - stop.PublishedArrivalTime).TotalMinutes) < 12 * 60 && stop.ActivityFlag == CIFActivity.P && stop.PublishedArrivalTime.Hour != 0 && stop.PublishedArrivalTime.Minute != 0))
 					   || (stop != null && (stop.PublishedArrivalTime > stop.PublishedDepartureTime && Math.Abs((stop.PublishedDepartureTime - stop.PublishedArrivalTime).TotalMinutes) < 12 * 60 && stop.ActivityFlag == CIFActivity.S && stop.PublishedDepartureTime.Hour != 0 && stop.PublishedDepartureTime.Minute != 0)))
 					{ }

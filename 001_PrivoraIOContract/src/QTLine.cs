@@ -10,7 +10,7 @@ namespace Privora.IO.Contract
         /// Four characters from index 14 hold a time of day, read and written through the base time
         /// conversion.
         /// </summary>
-        public DateTime PublishedArrivalTime { get { return StringToDateTime(Line.Substring(14, 4)); } set { ChangeLineByIndex(14, DateTimeToString(value, true), 4); } }
+        public DateTime PublishedArrivalTime { get { return CIFLine.StringToDateTime(Line.Substring(14, 4)); } set { ChangeLineByIndex(14, CIFLine.DateTimeToString(value, true), 4); } }
         public override DateTime TimeForTimeRunningBackward { get { return PublishedArrivalTime; } }
 
         public QTLine() : base() { }

@@ -13,8 +13,8 @@ namespace Privora.IO.Contract
         /// <summary>
         /// Both dates must parse; there is no blank fallback as in QSLine.
         /// </summary>
-        public DateTime StartDate { get { return StringToDateTime(Line.Substring(8, 8)); } set { ChangeLineByIndex(8, DateTimeToString(value, false), 8); } }
-        public DateTime EndDate { get { return StringToDateTime(Line.Substring(16, 8)); } set { ChangeLineByIndex(16, DateTimeToString(value, false), 8); } }
+        public DateTime StartDate { get { return CIFLine.StringToDateTime(Line.Substring(8, 8)); } set { ChangeLineByIndex(8, CIFLine.DateTimeToString(value, false), 8); } }
+        public DateTime EndDate { get { return CIFLine.StringToDateTime(Line.Substring(16, 8)); } set { ChangeLineByIndex(16, CIFLine.DateTimeToString(value, false), 8); } }
         /// <summary>
         /// Capped to what the line holds, so a line cut short of 75 characters still reads.
         /// </summary>

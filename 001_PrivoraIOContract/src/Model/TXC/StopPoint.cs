@@ -77,9 +77,9 @@ namespace Privora.IO.Contract
     [XmlType(AnonymousType = true, Namespace = "http://www.transxchange.org.uk/")]
     public class StopPointsStopPointPlaceLocation
     {
-        public decimal Easting { get; set; }
+        public double Easting { get; set; }
 
-        public decimal Northing { get; set; }
+        public double Northing { get; set; }
     }
 
     /// <summary>The stop classification parts whose content the code does not read.</summary>

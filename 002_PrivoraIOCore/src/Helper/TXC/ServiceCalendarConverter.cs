@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Privora.IO.Contract;
 using Privora.IO.Core.Extensions;
+using Privora.IO.Core.Helper.TXCToCIF;
 
 namespace Privora.IO.Core.Helper.TXC
 {

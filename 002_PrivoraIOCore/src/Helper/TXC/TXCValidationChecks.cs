@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System;
 using System.Linq;
 using PointMap;
+using PTNetwork = Privora.IO.Contract.CIF.Lite.PTNetwork;
 
 namespace Privora.IO.Core.Helper.TXC
 {
