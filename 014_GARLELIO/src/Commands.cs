@@ -9,7 +9,7 @@ namespace GARLELIO
     /// The program's commands, one per job; Program and the tests call Run with the same
     /// arguments.
     /// </summary>
-    public class Commands
+    public partial class Commands
     {
         private readonly TextWriter _out;
         private readonly Dictionary<string, (string Usage, Func<string[], int> Run)> _commands;
@@ -19,6 +19,8 @@ namespace GARLELIO
             _out = output;
             _commands = new Dictionary<string, (string, Func<string[], int>)>(StringComparer.OrdinalIgnoreCase)
             {
+                ["txc-check"] = ("<txc.xml>: version, metadata and missed references of a TransXChange file", TxcCheck),
+                ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
             };
         }
 

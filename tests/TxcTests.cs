@@ -1,0 +1,95 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Xml.Serialization;
+using Privora.IO.Contract;
+using Privora.IO.Core.Exporters;
+using Privora.IO.Core.Helper.TXC;
+using Xunit;
+
+namespace GARLELIO.Tests
+{
+    public class TxcTests
+    {
+        private static readonly string Sample = Path.Combine(AppContext.BaseDirectory, "Data", "txc-two-services.xml");
+
+        private static TransXChange Read(string path)
+        {
+            using (var reader = new StreamReader(path))
+                return (TransXChange)new XmlSerializer(typeof(TransXChange)).Deserialize(reader);
+        }
+
+        private static string TempFile() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
+
+        [Fact]
+        public void CheckAndDowngradeCommandsRunOnATxcFile()
+        {
+            var output = new StringWriter();
+            var commands = new Commands(output);
+            Assert.Equal(0, commands.Run(new[] { "txc-check", Sample }));
+            Assert.Contains("Schema version: 2.4", output.ToString());
+            Assert.Contains("Operating period: 2024-01-08 to 2024-06-30", output.ToString());
+            Assert.Contains("Removed: 0 routes, 0 journey patterns, 0 vehicle journeys", output.ToString());
+
+            var target = TempFile();
+            Assert.Equal(0, commands.Run(new[] { "txc-downgrade", Sample, target }));
+            var txc = Read(target);
+            Assert.Equal("2.1", txc.SchemaVersion);
+            Assert.Equal("Brandon Community Buses ", txc.Operators.Operators[0].OperatorShortName);
+            Assert.Null(txc.Services[0].Lines[0].OutboundDescription);
+            Assert.Equal(new[] { "PTP", "OTH", "OTH", "PTP" }, txc.JourneyPatternSections[0].JourneyPatternTimingLinks
+                .SelectMany(l => new[] { l.Froms[0].TimingStatus, l.Tos[0].TimingStatus }));
+            // Scottish holidays 2.1 lacks: St Andrew's Day 2024 is a Saturday, so its holiday
+            // moves to Monday; 1 January 2025 is a Wednesday, so 2 January is dropped.
+            var days = txc.VehicleJourneys[0].OperatingProfiles[0].BankHolidayOperations[0].DaysOfOperations[0];
+            Assert.Null(days.StAndrewsDayHoliday);
+            Assert.Null(days.Jan2ndScotlandHoliday);
+            Assert.Equal("StAndrewsDayHoliday 2024-12-02", string.Join(",", days.OtherPublicHolidays.Select(h => h.Description + " " + h.Date)));
+        }
+
+        [Fact]
+        public void WrittenTxcReadsBackWithTheSameContent()
+        {
+            var first = TempFile();
+            var second = TempFile();
+            var txc = Read(Sample);
+            new TransXChangeExporter().Export(txc, first);
+            var again = Read(first);
+            new TransXChangeExporter().Export(again, second);
+
+            Assert.Equal(File.ReadAllText(first), File.ReadAllText(second));
+            Assert.Equal(new[] { "BRB_1", "BRB_2" }, again.Services.Select(s => s.ServiceCode));
+            Assert.Equal(3, again.StopPoints.AnnotatedStopPointRef.Count);
+            Assert.Equal("JP2", again.Services[1].StandardServices[0].JourneyPatterns[0].Id);
+            Assert.Equal("JPS1", again.Services[1].StandardServices[0].JourneyPatterns[0].JourneyPatternSectionRefs[0].Value);
+            Assert.Equal(new[] { "RS1" }, again.Routes[0].RouteSectionRefs.Select(r => r.Value));
+            var profile = again.VehicleJourneys[0].OperatingProfiles[0];
+            Assert.NotNull(profile.RegularDayTypes[0].DaysOfWeek[0].MondayToFriday);
+            Assert.Null(profile.RegularDayTypes[0].DaysOfWeek[0].Saturday);
+            Assert.NotNull(profile.BankHolidayOperations[0].DaysOfNonOperations[0].ChristmasDay);
+            Assert.Equal("O1", again.Operators.AllOperators["O1"].Id);
+        }
+
+        [Theory]
+        [InlineData("<RouteSectionRef>RS1<", "<RouteSectionRef>RS9<", "route sections RS9", 1, 2, 2)]
+        [InlineData("<LineRef>L2<", "<LineRef>L9<", "lines L9", 0, 0, 1)]
+        [InlineData("<JourneyPatternSectionRefs>JPS1</JourneyPatternSectionRefs></JourneyPattern>\n      </StandardService>\n    </Service>\n  </Services>",
+            "<JourneyPatternSectionRefs>JPS9</JourneyPatternSectionRefs></JourneyPattern>\n      </StandardService>\n    </Service>\n  </Services>", "journey pattern sections JPS9", 0, 1, 1)]
+        public void ReferenceCheckerRemovesWhatDependsOnAMissingReference(string present, string missing, string found, int routes, int patterns, int journeys)
+        {
+            var path = TempFile();
+            var text = File.ReadAllText(Sample).Replace("\r\n", "\n");
+            Assert.Contains(present, text);
+            File.WriteAllText(path, text.Replace(present, missing));
+            var txc = Read(path);
+
+            var missed = new TxcReferencesChecker().CheckAndRemovedMissedReferences(txc);
+
+            var all = new[] { ("lines", missed.Lines), ("journey pattern sections", missed.JourneyPatternSection), ("route sections", missed.RouteSection) }
+                .Where(m => m.Item2.Any()).Select(m => m.Item1 + " " + string.Join(" ", m.Item2));
+            Assert.Equal(found, string.Join("; ", all));
+            Assert.Equal((routes, patterns, journeys), (missed.NumberOfRemovedRoutes, missed.NumberOfRemovedJourneyPatterns, missed.NumberOfRemovedVehicleJourneys));
+            Assert.Equal(2 - journeys, txc.VehicleJourneys.Count);
+        }
+    }
+}
