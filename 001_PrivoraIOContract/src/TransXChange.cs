@@ -1,4 +1,3 @@
-using Privora.IO.Contract.AVL;
 using PointMap;
 using System.Collections.Generic;
 using System.Linq;

@@ -1,4 +1,3 @@
-using Privora.IO.Contract.AVL;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using Privora.IO.Contract.AVL;
 using Privora.IO.Contract.Extensions;
 using System.Runtime.Serialization;
 

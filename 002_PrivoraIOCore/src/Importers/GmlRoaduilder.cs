@@ -4,7 +4,6 @@ using System.IO;
 using System.Threading;
 using PointMap.Delegates;
 using PointMap.Memory;
-using Spitfire.Contract.Cost;
 using Spitfire.Contract.Road;
 
 namespace Privora.IO.Core.Importers

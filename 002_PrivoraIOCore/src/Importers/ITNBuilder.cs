@@ -1,4 +1,3 @@
-using Privora.IO.Core.GmlRoad;
 using Privora.IO.Contract.GMLRoad;
 using Privora.IO.Contract.ITN;
 using Spitfire.Contract.Road;

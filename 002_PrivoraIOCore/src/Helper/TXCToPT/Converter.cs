@@ -1,6 +1,5 @@
 using Privora.IO.Contract;
 using Privora.IO.Contract.CIF.Lite;
-using Privora.IO.Contract.CIF.Lite.Constants;
 using Privora.IO.Contract.Extensions;
 using Privora.IO.Contract.Model.TXC.Args;
 using Privora.IO.Contract.Model.TXC.Interfaces;

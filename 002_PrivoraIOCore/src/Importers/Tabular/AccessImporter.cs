@@ -1,5 +1,4 @@
 using System;
-using Privora.IO.Contract.Model.Elements.Geographic;
 using Privora.IO.Contract;
 
 namespace Privora.IO.Core.Importers.Tabular

@@ -1,6 +1,5 @@
 using System;
 using Privora.IO.Contract.GMLRoad;
-using Privora.IO.Contract.Model.GMLRoad.OSHighways.GML;
 using System.Xml.Serialization;
 
 namespace Privora.IO.Contract.Model.GMLRoad.OSHighways
