@@ -1,10 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Xml.Serialization;
 using Privora.IO.Contract;
 using Privora.IO.Core.Exporters;
 using Privora.IO.Core.Helper.TXC;
+using Privora.IO.Core.Importers;
 using Xunit;
 
 namespace GARLELIO.Tests
@@ -13,11 +13,7 @@ namespace GARLELIO.Tests
     {
         private static readonly string Sample = Path.Combine(AppContext.BaseDirectory, "Data", "txc-two-services.xml");
 
-        private static TransXChange Read(string path)
-        {
-            using (var reader = new StreamReader(path))
-                return (TransXChange)new XmlSerializer(typeof(TransXChange)).Deserialize(reader);
-        }
+        private static TransXChange Read(string path) => new TransXChangeImporter(path).Import();
 
         private static string TempFile() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
 
@@ -68,6 +64,27 @@ namespace GARLELIO.Tests
             Assert.Null(profile.RegularDayTypes[0].DaysOfWeek[0].Saturday);
             Assert.NotNull(profile.BankHolidayOperations[0].DaysOfNonOperations[0].ChristmasDay);
             Assert.Equal("O1", again.Operators.AllOperators["O1"].Id);
+        }
+
+        [Fact]
+        public void ImporterReportsSchemaProblemsAndRefusesOtherFiles()
+        {
+            var schema = Path.Combine(AppContext.BaseDirectory, "Data", "txc-root.xsd");
+            var output = new StringWriter();
+            Assert.Equal(0, new Commands(output).Run(new[] { "txc-check", Sample, schema }));
+            Assert.Contains("Schema problems: 0", output.ToString());
+
+            var bad = TempFile();
+            File.WriteAllText(bad, File.ReadAllText(Sample).Replace("SchemaVersion=\"2.4\"", "SchemaVersion=\"two\""));
+            var importer = new TransXChangeImporter(bad);
+            importer.SchemaChecker(schema);
+            var problem = Assert.Single(importer.Exceptions);
+            Assert.Contains("SchemaVersion", problem.Message);
+            Assert.Contains("(Line 2)", problem.Message);
+
+            var other = TempFile();
+            File.WriteAllText(other, "<NaPTAN xmlns=\"http://www.naptan.org.uk/\"/>");
+            Assert.Equal("File header is not right.", Assert.Throws<Exception>(() => new TransXChangeImporter(other).Import()).Message);
         }
 
         [Theory]

@@ -179,5 +179,10 @@ namespace Privora.IO.Contract
             stringBuilder.Replace(this.Line.Substring(index, count), newStr, index, count);
             this.Line = stringBuilder.ToString();
         }
+
+        /// <summary>
+        /// Replaces as many characters as newStr holds, from index on.
+        /// </summary>
+        public void ChangeLineByIndex(int index, string newStr) => ChangeLineByIndex(index, newStr, newStr.Length);
     }
 }

@@ -8,7 +8,7 @@ namespace Privora.IO.Library
         /// Reads strings like "PT2H30M" by accumulating digits and applying each unit letter;
         /// "PT2H30M" gives 150.
         /// </summary>
-        public static double ToMinutes(string runTime)
+        public static double ToMinutes(this string runTime)
         {
             float dblRuntime = 0;
             int conuter = 0;

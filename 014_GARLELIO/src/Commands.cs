@@ -19,7 +19,7 @@ namespace GARLELIO
             _out = output;
             _commands = new Dictionary<string, (string, Func<string[], int>)>(StringComparer.OrdinalIgnoreCase)
             {
-                ["txc-check"] = ("<txc.xml>: version, metadata and missed references of a TransXChange file", TxcCheck),
+                ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
             };
         }

@@ -98,7 +98,7 @@ namespace Privora.IO.Core.Helper
                 if (deleteBankHolidayOnly)
                 {
                     // When deleteBankHolidayOnly is set, only bank-holiday journeys are kept.
-                    journeys = journeys.Where(j => j.Header.BankHoliday == CIFBankHolidayType.BankHoliday).ToList();
+                    journeys = journeys.Where(j => j.Header.BankHoliday == CIFBankHolidayType.B).ToList();
                 }
 
                 var journeysGroupByVehicleType = journeys.GroupBy(j => j.Header.VehicleType).Select(grp => grp.ToList()).ToList().Where(j => j.Any());
@@ -206,7 +206,7 @@ namespace Privora.IO.Core.Helper
             var file = new StreamWriter(destFile);
             // Only the file header and quoted location records are written, with no journey
             // header, network or SSN records.
-            network.ToStringList(createHeader: false, createFileHeader: true, createMcaNetwork: false, createQuotedLocation: true, createSSN: false).ForEach(file.WriteLine);
+            network.ToStringList(hasATCOLine: true, hasQSs: false, hasQLs: true, hasQYs: false).ForEach(file.WriteLine);
             file.Close();
             return destFile;
         }

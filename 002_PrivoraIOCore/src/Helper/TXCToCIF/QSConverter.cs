@@ -166,7 +166,7 @@ namespace Privora.IO.Core.Helper.TXCToCIF
         {
             var header = new QSLine
             {
-                Type = CIFLineType.Basic,
+                Type = CIFLineType.QS,
                 TransactionType = 'N'
             };
 
@@ -208,7 +208,7 @@ namespace Privora.IO.Core.Helper.TXCToCIF
             // Direction parsing ignores case. An empty direction means not travelling, and a value
             // outside TXCDirection makes Enum.Parse throw.
             header.RouteDirection = string.IsNullOrEmpty(journeyPattern.Direction)
-                ? CIFDirection.NotTravelling
+                ? CIFDirection.U
                 : ((TXCDirection)Enum.Parse(typeof (TXCDirection), journeyPattern.Direction, true)).ToCIFDirection();
             return header;
         }
@@ -277,7 +277,7 @@ namespace Privora.IO.Core.Helper.TXCToCIF
                 // marker on either the service or the journey keeps it set.
                 if (serviceRegularDayType?.HolidaysOnly != null)
                 {
-                    header.BankHoliday = CIFBankHolidayType.OnlyWhenABankHolidayIsInForce;
+                    header.BankHoliday = CIFBankHolidayType.B;
                 }
             }
 
@@ -322,7 +322,7 @@ namespace Privora.IO.Core.Helper.TXCToCIF
 
                 if (journeyRegularDayType?.HolidaysOnly != null)
                 {
-                    header.BankHoliday = CIFBankHolidayType.OnlyWhenABankHolidayIsInForce;
+                    header.BankHoliday = CIFBankHolidayType.B;
                 }
             }
         }
@@ -551,13 +551,13 @@ namespace Privora.IO.Core.Helper.TXCToCIF
                         {
                             result.Add(new QOLine(from.StopPointRef, timeWithTiming, "   ",
                                 TXCtoCIFHelper.TPIConverter(from.TimingStatus),
-                                CIFFareStageIndicator.FareStageStart));
+                                CIFFareStageIndicator.F1));
                         }
                         else
                         {
                             result.Add(new QILine(from.StopPointRef, time, timeWithTiming,
                                 from.Activity.ToCIFActivity(), "   ", TXCtoCIFHelper.TPIConverter(from.TimingStatus),
-                                CIFFareStageIndicator.FareStageStart));
+                                CIFFareStageIndicator.F1));
                         }
                         //Second line is for terminal Stop
                         if (!string.IsNullOrEmpty(to.WaitTime))
@@ -571,20 +571,20 @@ namespace Privora.IO.Core.Helper.TXCToCIF
                         timeWithTiming = startingTime.AddMinutes(minutesBeforeTheStop);
                         result.Add(new QTLine(to.StopPointRef, timeWithTiming, "   ",
                             TXCtoCIFHelper.TPIConverter(to.TimingStatus),
-                            CIFFareStageIndicator.FareStageStart));
+                            CIFFareStageIndicator.F1));
                     }
                     //First line just output a "Origin Stop"
                     else if (line == journeyPatternTimingLink.First() && !result.IsNotNullOrEmpty())
                     {
                         result.Add(new QOLine(from.StopPointRef, timeWithTiming, "   ",
                             TXCtoCIFHelper.TPIConverter(from.TimingStatus),
-                            CIFFareStageIndicator.FareStageStart));
+                            CIFFareStageIndicator.F1));
                     }
                     else
                     {
                         result.Add(new QILine(from.StopPointRef, time, timeWithTiming, from.Activity.ToCIFActivity(),
                             "   ", TXCtoCIFHelper.TPIConverter(from.TimingStatus),
-                            CIFFareStageIndicator.FareStageStart));
+                            CIFFareStageIndicator.F1));
                     }
                 }
             }
@@ -594,7 +594,7 @@ namespace Privora.IO.Core.Helper.TXCToCIF
 
          /// <summary>
          /// Exception lines come from special days first, then bank holidays. Non-operation entries
-         /// use the Add code and operation entries use NoOperation. Null collections count as
+         /// use the NotOperate code and operation entries use Operate. Null collections count as
          /// empty.
          /// </summary>
          private List<QELine> SetQELines(IEnumerable<OperatingProfile> operatingProfiles)
@@ -611,11 +611,11 @@ namespace Privora.IO.Core.Helper.TXCToCIF
                         result.AddRange(
                             specialDayOperations.DaysOfNonOperations.OrEmptyIfNull()
                                 .SelectMany(dnop => dnop.DateRanges.OrEmptyIfNull(),
-                                    (dnop, dr) => new QELine(dr.StartDate, dr.EndDate, CIFQEOperationCode.Add)));
+                                    (dnop, dr) => new QELine(dr.StartDate, dr.EndDate, CIFQEOperationCode.NotOperate)));
                         result.AddRange(
                             specialDayOperations.DaysOfOperations.OrEmptyIfNull()
                                 .SelectMany(dop => dop.DateRanges.OrEmptyIfNull(),
-                                    (dop, dr) => new QELine(dr.StartDate, dr.EndDate, CIFQEOperationCode.NoOperation)));
+                                    (dop, dr) => new QELine(dr.StartDate, dr.EndDate, CIFQEOperationCode.Operate)));
                     }
                     foreach (var bankHolidayOperations in operatingProfile.BankHolidayOperations.OrEmptyIfNull())
                     {
@@ -626,91 +626,91 @@ namespace Privora.IO.Core.Helper.TXCToCIF
                             // the start and the end of the range.
                             if (daysOfNonOperation.BoxingDay != null)
                             {
-                                result.Add(new QELine(_bankHolydays["BoxingDay"], _bankHolydays["BoxingDay"], CIFQEOperationCode.Add));
+                                result.Add(new QELine(_bankHolydays["BoxingDay"], _bankHolydays["BoxingDay"], CIFQEOperationCode.NotOperate));
                             }
                             if (daysOfNonOperation.ChristmasDay != null)
                             {
-                                result.Add(new QELine(_bankHolydays["ChristmasDay"], _bankHolydays["ChristmasDay"], CIFQEOperationCode.Add));
+                                result.Add(new QELine(_bankHolydays["ChristmasDay"], _bankHolydays["ChristmasDay"], CIFQEOperationCode.NotOperate));
                             }
                             if (daysOfNonOperation.EasterMonday != null)
                             {
-                                result.Add(new QELine(_bankHolydays["EasterMonday"], _bankHolydays["EasterMonday"], CIFQEOperationCode.Add));
+                                result.Add(new QELine(_bankHolydays["EasterMonday"], _bankHolydays["EasterMonday"], CIFQEOperationCode.NotOperate));
                             }
                             if (daysOfNonOperation.GoodFriday != null)
                             {
-                                result.Add(new QELine(_bankHolydays["GoodFriday"], _bankHolydays["GoodFriday"], CIFQEOperationCode.Add));
+                                result.Add(new QELine(_bankHolydays["GoodFriday"], _bankHolydays["GoodFriday"], CIFQEOperationCode.NotOperate));
                             }
                             if (daysOfNonOperation.LateSummerHolidayNotScotland != null)
                             {
-                                result.Add(new QELine(_bankHolydays["LateSummerHolidayNotScotland"], _bankHolydays["LateSummerHolidayNotScotland"], CIFQEOperationCode.Add));
+                                result.Add(new QELine(_bankHolydays["LateSummerHolidayNotScotland"], _bankHolydays["LateSummerHolidayNotScotland"], CIFQEOperationCode.NotOperate));
                             }
                             if (daysOfNonOperation.LateSummerBankHolidayNotScotland != null)
                             {
-                                result.Add(new QELine(_bankHolydays["LateSummerBankHolidayNotScotland"], _bankHolydays["LateSummerBankHolidayNotScotland"], CIFQEOperationCode.Add));
+                                result.Add(new QELine(_bankHolydays["LateSummerBankHolidayNotScotland"], _bankHolydays["LateSummerBankHolidayNotScotland"], CIFQEOperationCode.NotOperate));
                             }
                             if (daysOfNonOperation.MayDay != null)
                             {
-                                result.Add(new QELine(_bankHolydays["MayDay"], _bankHolydays["MayDay"], CIFQEOperationCode.Add));
+                                result.Add(new QELine(_bankHolydays["MayDay"], _bankHolydays["MayDay"], CIFQEOperationCode.NotOperate));
                             }
                             if (daysOfNonOperation.NewYearsDayHoliday != null)
                             {
-                                result.Add(new QELine(_bankHolydays["NewYearsDayHoliday"], _bankHolydays["NewYearsDayHoliday"], CIFQEOperationCode.Add));
+                                result.Add(new QELine(_bankHolydays["NewYearsDayHoliday"], _bankHolydays["NewYearsDayHoliday"], CIFQEOperationCode.NotOperate));
                             }
                             if (daysOfNonOperation.NewYearsDay != null)
                             {
-                                result.Add(new QELine(_bankHolydays["NewYearsDay"], _bankHolydays["NewYearsDay"], CIFQEOperationCode.Add));
+                                result.Add(new QELine(_bankHolydays["NewYearsDay"], _bankHolydays["NewYearsDay"], CIFQEOperationCode.NotOperate));
                             }
                             if (daysOfNonOperation.SpringBank != null)
                             {
-                                result.Add(new QELine(_bankHolydays["SpringBank"], _bankHolydays["SpringBank"], CIFQEOperationCode.Add));
+                                result.Add(new QELine(_bankHolydays["SpringBank"], _bankHolydays["SpringBank"], CIFQEOperationCode.NotOperate));
                             }
                             // Explicit date ranges are added after the named holidays of the same
                             // entry.
                             result.AddRange(
                                 daysOfNonOperation.DateRanges.OrEmptyIfNull()
-                                    .Select(dr => new QELine(dr.StartDate, dr.EndDate, CIFQEOperationCode.Add)));
+                                    .Select(dr => new QELine(dr.StartDate, dr.EndDate, CIFQEOperationCode.NotOperate)));
                         }
                         foreach (var daysOfOperation in bankHolidayOperations.DaysOfOperations.OrEmptyIfNull())
                         {
                             if (daysOfOperation.BoxingDay != null)
                             {
-                                result.Add(new QELine(_bankHolydays["BoxingDay"], _bankHolydays["BoxingDay"], CIFQEOperationCode.NoOperation));
+                                result.Add(new QELine(_bankHolydays["BoxingDay"], _bankHolydays["BoxingDay"], CIFQEOperationCode.Operate));
                             }
                             if (daysOfOperation.ChristmasDay != null)
                             {
-                                result.Add(new QELine(_bankHolydays["ChristmasDay"], _bankHolydays["ChristmasDay"], CIFQEOperationCode.NoOperation));
+                                result.Add(new QELine(_bankHolydays["ChristmasDay"], _bankHolydays["ChristmasDay"], CIFQEOperationCode.Operate));
                             }
                             if (daysOfOperation.EasterMonday != null)
                             {
-                                result.Add(new QELine(_bankHolydays["EasterMonday"], _bankHolydays["EasterMonday"], CIFQEOperationCode.NoOperation));
+                                result.Add(new QELine(_bankHolydays["EasterMonday"], _bankHolydays["EasterMonday"], CIFQEOperationCode.Operate));
                             }
                             if (daysOfOperation.GoodFriday != null)
                             {
-                                result.Add(new QELine(_bankHolydays["GoodFriday"], _bankHolydays["GoodFriday"], CIFQEOperationCode.NoOperation));
+                                result.Add(new QELine(_bankHolydays["GoodFriday"], _bankHolydays["GoodFriday"], CIFQEOperationCode.Operate));
                             }
                             if (daysOfOperation.LateSummerHolidayNotScotland != null)
                             {
-                                result.Add(new QELine(_bankHolydays["LateSummerHolidayNotScotland"], _bankHolydays["LateSummerHolidayNotScotland"], CIFQEOperationCode.NoOperation));
+                                result.Add(new QELine(_bankHolydays["LateSummerHolidayNotScotland"], _bankHolydays["LateSummerHolidayNotScotland"], CIFQEOperationCode.Operate));
                             }
                             if (daysOfOperation.MayDay != null)
                             {
-                                result.Add(new QELine(_bankHolydays["MayDay"], _bankHolydays["MayDay"], CIFQEOperationCode.NoOperation));
+                                result.Add(new QELine(_bankHolydays["MayDay"], _bankHolydays["MayDay"], CIFQEOperationCode.Operate));
                             }
                             if (daysOfOperation.NewYearsDayHoliday != null)
                             {
-                                result.Add(new QELine(_bankHolydays["NewYearsDayHoliday"], _bankHolydays["NewYearsDayHoliday"], CIFQEOperationCode.NoOperation));
+                                result.Add(new QELine(_bankHolydays["NewYearsDayHoliday"], _bankHolydays["NewYearsDayHoliday"], CIFQEOperationCode.Operate));
                             }
                             if (daysOfOperation.NewYearsDay != null)
                             {
-                                result.Add(new QELine(_bankHolydays["NewYearsDay"], _bankHolydays["NewYearsDay"], CIFQEOperationCode.NoOperation));
+                                result.Add(new QELine(_bankHolydays["NewYearsDay"], _bankHolydays["NewYearsDay"], CIFQEOperationCode.Operate));
                             }
                             if (daysOfOperation.SpringBank != null)
                             {
-                                result.Add(new QELine(_bankHolydays["SpringBank"], _bankHolydays["SpringBank"], CIFQEOperationCode.NoOperation));
+                                result.Add(new QELine(_bankHolydays["SpringBank"], _bankHolydays["SpringBank"], CIFQEOperationCode.Operate));
                             }
                             result.AddRange(
                                 daysOfOperation.DateRanges.OrEmptyIfNull().Select(
-                                    dr => new QELine(dr.StartDate, dr.EndDate, CIFQEOperationCode.NoOperation)));
+                                    dr => new QELine(dr.StartDate, dr.EndDate, CIFQEOperationCode.Operate)));
                         }
                     }
                 }
