@@ -26,8 +26,8 @@ namespace Privora.IO.Core.Helper.TXC
                     {
                         // The placeholder start date only serves to build the stop list; times are
                         // not used.
-                        var qsStops = QSConverter.SetStops(startDate: new DateTime(1900, 01, 01), journeyPattern: jp, standardService: null, lineId: null,
-                            journeyPatternSections: txc.JourneyPatternSections);
+                        var qsStops = QSConverter.SetStops(startingTime: new DateTime(1900, 01, 01), jp: jp, startDeadRun: null, endDeadRun: null,
+                            jps: txc.JourneyPatternSections);
                         qsStopsByJourneyPattern.Add(new KeyValuePair<string, string>(jp.Id, jp.Direction), qsStops.Select(s => s.Location).Distinct().ToList());
                     }
                 }

@@ -72,7 +72,7 @@ namespace Privora.IO.Core.Helper.TXC
                         if (!toSuspendTripHeaders.Contains(ti.TripHeaderId))
                             toSuspendTripHeaders.Add(ti.TripHeaderId);
 
-                        _network.AddLog(LogType.Assume, $"Leave {stop.Code} at {ti.DepartureTime}, arrive at the same time to {nextStop.Code} and distance is {distance} meter.");
+                        _network.AddLog(LogType.ZeroTimeButLongDistanceException, $"Leave {stop.Code} at {ti.DepartureTime}, arrive at the same time to {nextStop.Code} and distance is {distance} meter.");
                     }
 
                     continue;
@@ -85,7 +85,7 @@ namespace Privora.IO.Core.Helper.TXC
                     if (!toSuspendTripHeaders.Contains(ti.TripHeaderId))
                         toSuspendTripHeaders.Add(ti.TripHeaderId);
 
-                    _network.AddLog(LogType.Suspend, $"Leave {stop.Code} at {ti.DepartureTime}, arrive to {nextStop.Code} at {ti.NextStopArrivalTime} and speed is {speedInKmPerHours} km/h.");
+                    _network.AddLog(LogType.HighSpeedException, $"Leave {stop.Code} at {ti.DepartureTime}, arrive to {nextStop.Code} at {ti.NextStopArrivalTime} and speed is {speedInKmPerHours} km/h.");
                 }
             }
 
