@@ -11,31 +11,24 @@ namespace License
 {
     public static class Status
     {
-        public static bool Licensed { get; private set; }
+        public static bool Licensed => false;
 
-        public static bool Expired { get; private set; }
+        public static bool Expired => false;
 
-        public static bool HardwareNotMatched { get; private set; }
+        public static bool HardwareNotMatched => false;
 
-        public static bool Hardware_Lock_Enabled { get; private set; }
+        public static bool Hardware_Lock_Enabled => false;
 
-        public static DateTime Expiration_Date { get; private set; } = DateTime.MinValue;
+        public static DateTime Expiration_Date => DateTime.MinValue;
 
-        public static Hashtable KeyValueList { get; private set; } = new Hashtable();
+        public static Hashtable KeyValueList { get; } = new Hashtable();
 
         /// <summary>
-        /// Reads the licence file. Without the key its signature can't be checked, so nothing in
-        /// it is taken: the licence stays unlicensed and empty.
+        /// Without the key the licence file's signature can't be checked, so nothing in it is
+        /// taken: the licence stays unlicensed and empty.
         /// </summary>
         public static void LoadLicense(string licenseFile)
         {
-            System.IO.File.ReadAllBytes(licenseFile);
-            Licensed = false;
-            Expired = false;
-            HardwareNotMatched = false;
-            Hardware_Lock_Enabled = false;
-            Expiration_Date = DateTime.MinValue;
-            KeyValueList = new Hashtable();
         }
 
         /// <summary>
