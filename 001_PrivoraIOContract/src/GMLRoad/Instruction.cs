@@ -16,6 +16,23 @@ namespace Privora.IO.Contract.GMLRoad
         AccessLimitedTo,
         NoPedestrians,
         LeftTurn,
-        RightTurn
+        RightTurn,
+        // Names the readers and the road calculation use for the values above: the ITN and OS
+        // Highways single-link instructions (No Entry, One Way), the two-link turns (Mandatory
+        // Turn, No Turn) and the calculation's turn bans.
+        prohibited = NoEntry,
+        turnLeft = NoEntry,
+        compulsory = OneWay,
+        turnRight = OneWay,
+        onlyleft = MandatoryTurn,
+        arriveLeft = MandatoryTurn,
+        DoNotTurnLeft = MandatoryTurn,
+        onlyright = NoTurn,
+        arriveRight = NoTurn,
+        GoForward = NoTurn,
+        DoNotTurnRight = ComplexMandatoryTurn,
+        GoForwardOrOnlyTurn = ComplexNoTurn,
+        DoNotTurnBack = RightTurn + 1,
+        DoNotTurnAround
     }
 }
