@@ -1,0 +1,10 @@
+namespace Core.Contract.Data
+{
+    public enum DatabaseConnectionType
+    {
+        Unknown,
+        SqlLocal,
+        SqlEmbedded,
+        SqlServerDb
+    }
+}

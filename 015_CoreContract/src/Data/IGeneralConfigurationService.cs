@@ -1,0 +1,6 @@
+namespace Core.Contract.Data
+{
+    public interface IGeneralConfigurationService
+    {
+    }
+}
