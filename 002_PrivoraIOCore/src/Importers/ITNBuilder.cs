@@ -22,7 +22,7 @@ namespace Privora.IO.Core.Importers
 
         public ITNBuilder(string itnRoadSourceFolder, string itnPathSourceFolder, IVirtualLinkProvider virtualLinkProvider)
         {
-            TempFolder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),"Spitfire\\ITNImporter");
+            TempFolder = Path.Combine(System.Environment.GetFolderPath(System.Environment.SpecialFolder.ApplicationData),"Spitfire", "ITNImporter");
 
             if (!System.IO.Directory.Exists(TempFolder))
                 System.IO.Directory.CreateDirectory(TempFolder);

@@ -37,7 +37,7 @@ namespace Privora.IO.Core.Importers
             // The default temp folder sits under the user's application data and is created up
             // front; the three-argument constructor replaces it afterwards, and that folder is
             // never created here.
-            _tempFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), @"Spitfire\OSHighwaysImporter");
+            _tempFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Spitfire", "OSHighwaysImporter");
             if (!Directory.Exists(_tempFolder))
             {
                 Directory.CreateDirectory(_tempFolder);

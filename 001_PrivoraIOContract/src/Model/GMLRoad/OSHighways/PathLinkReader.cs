@@ -29,7 +29,7 @@ namespace Privora.IO.Contract.Model.GMLRoad.OSHighways
                 if (!LinkExported.Contains(item.PathLink.id))
                 {
                     LinkExported.Add(item.PathLink.id);
-                    var road = new PathLink
+                    var road = new Privora.IO.Contract.GMLRoad.PathLink
                     {
                         RoadLinkId = item.PathLink.id,
                         DirectedLinks = new List<DirectedLink>()

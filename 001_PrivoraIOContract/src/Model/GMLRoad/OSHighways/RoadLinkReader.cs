@@ -41,7 +41,7 @@ namespace Privora.IO.Contract.Model.GMLRoad.OSHighways
                 if (!LinkExported.Contains(item.RoadLink.id))
                 {
                     LinkExported.Add(item.RoadLink.id);
-                    var road = new RoadLink
+                    var road = new Privora.IO.Contract.GMLRoad.RoadLink
                     {
                         RoadLinkId = item.RoadLink.id,
                         DirectedLinks = new List<DirectedLink>(),
