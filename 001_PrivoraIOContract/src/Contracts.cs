@@ -103,7 +103,8 @@ namespace Privora.IO.Contract
         JourneyPatterns,
         JourneyPatternTimingLinks,
         Services,
-        VehicleJourneys
+        VehicleJourneys,
+        ServicedOrganisations
     }
 
 

@@ -36,6 +36,23 @@ namespace Privora.IO.Contract
         ReplaceJourneyEndDateByOperator,
         ReplaceJourneyEndDateByOperatorAndServiceId,
         ReplaceVehicleTypeByRouteNumber,
+        CreationTime,
+        LastModification,
+        AdminArea,
+        DropJourney,
+        DropByAgency,
+        DropByJourneyLength,
+        DropByServiceIdAndOperator,
+        DropLocationChanges,
+        RemoveAllBeforeFirstDepStop,
+        ReplaceAdminAreaByOperator,
+        ReplaceByCCMemberByServiceId,
+        ReplaceIsPopularByServiceId,
+        ReplaceJourneyEndDateByOperatorAndServiceIdWithinPeriod,
+        ReplaceJourneyEndDateByServiceId,
+        ReplaceJourneyIdByServiceId,
+        ReplaceSchemaRevisionDate,
+        ReplaceSchemeCodeByServiceIdAndOperator,
         Unknown
     }
 }

@@ -112,14 +112,14 @@ namespace Privora.IO.Contract
         /// <summary>
         /// custom construct for passing in DateTime objects
         /// </summary>
-        public DateRange(DateTime start, DateTime end, string note, string description)
+        public DateRange(DateTime start, DateTime end, string note = null, string description = null)
         {
             StartDate = start == DateTime.MaxValue ? "2099-12-31" : start.ToString("yyyy-MM-dd");
             EndDate = end == DateTime.MaxValue ? "2099-12-31" : end.ToString("yyyy-MM-dd");
             Note = note;
             Description = description;
         }
-        public DateRange(string start, string end, string note, string description)
+        public DateRange(string start, string end, string note = null, string description = null)
         {
             StartDate = start;
             EndDate = end;

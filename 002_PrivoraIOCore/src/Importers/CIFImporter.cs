@@ -79,7 +79,7 @@ namespace Privora.IO.Core.Importers
                             {
                                 var stop = network.CreateLine(line);
 
-                                if (stop.TypeFamily == CIFLineTypeFamily.QSStop)
+                                if (stop.TypeFamily == CIFLineTypeFamily.QS)
                                 {
                                     // A new QS before a QT is reported and replaces the unfinished
                                     // journey, which is then lost, and the next line is read as
@@ -178,7 +178,7 @@ namespace Privora.IO.Core.Importers
                             network.QVLines.Add(network.CreateLine(line) as QVLine);
                             break;
 
-                        case CIFLineType.QZ:
+                        case CIFLineType.AT:
                             network.ATCOLine = new ATCOLine(line);
                             break;
 
@@ -272,7 +272,7 @@ namespace Privora.IO.Core.Importers
             currStop.PrivStopLocation = privStop.Location;
             // A QO origin counts as set-down and any other non-QI stop as pick-up; a QI stop keeps
             // its own flag.
-            currStop.PrivStopActivityFlag = privStop is QILine ? (privStop as QILine).ActivityFlag : privStop is QOLine ? CIFActivity.SetDown : CIFActivity.PickUp;
+            currStop.PrivStopActivityFlag = privStop is QILine ? (privStop as QILine).ActivityFlag : privStop is QOLine ? CIFActivity.S : CIFActivity.P;
             currStop.PrivStopTimingPointIndicator = privStop.TimingPointIndicator;
             switch (privStop.Type)
             {
@@ -288,7 +288,7 @@ namespace Privora.IO.Core.Importers
 
                             // A set-down stop published with an arrival of 00:00 uses its
                             // departure time instead.
-                            if (qi.ActivityFlag == CIFActivity.SetDown)
+                            if (qi.ActivityFlag == CIFActivity.S)
                             {
                                 if (qi.PublishedArrivalTime.Hour == 0 && qi.PublishedArrivalTime.Minute == 0)
                                 {
@@ -315,7 +315,7 @@ namespace Privora.IO.Core.Importers
                     var priActiveTime = priQi.PublishedDepartureTime;
                     // A pick-up stop published with a departure of 00:00 uses its arrival time
                     // instead.
-                    if (priQi.ActivityFlag == CIFActivity.PickUp)
+                    if (priQi.ActivityFlag == CIFActivity.P)
                     {
                         if (priQi.PublishedDepartureTime.Hour == 0 && priQi.PublishedDepartureTime.Minute == 0)
                         {
@@ -331,7 +331,7 @@ namespace Privora.IO.Core.Importers
                             var qi = (QILine)currStop;
                             var activeTime = qi.PublishedArrivalTime;
 
-                            if (qi.ActivityFlag == CIFActivity.SetDown)
+                            if (qi.ActivityFlag == CIFActivity.S)
                             {
                                 if (qi.PublishedArrivalTime.Hour == 0 && qi.PublishedArrivalTime.Minute == 0)
                                 {

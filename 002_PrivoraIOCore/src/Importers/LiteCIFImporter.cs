@@ -8,6 +8,8 @@ using System.Threading;
 using Privora.IO.Contract.CIF.Lite;
 using PointMap;
 using Privora.IO.Contract;
+using PTNetwork = Privora.IO.Contract.CIF.Lite.PTNetwork;
+using Log = Privora.IO.Contract.CIF.Lite.Log;
 using PointMap.Geometry;
 using PointMap.PatternFinder;
 using PointMap.Service;
@@ -202,19 +204,19 @@ namespace Privora.IO.Core.Importers
                 {
                     case RecordIdentifier.QS:
                         var structureResult = _linesQs[i].Check();
-                        if (structureResult == CIFProblem.LengthIsNotRight)
+                        if (structureResult == CIFProblem.Length)
                         {
                             ignoreRest = true;
                             // A QS with the wrong length is dropped on its own. The log quotes the
                             // previous block's header, because qSStartRow has not moved yet.
-                            _network.AddLog(LogType.Fatal, $"QS Length is not 65, QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}");
+                            _network.AddLog(LogType.QSGroupStructureException, $"QS Length is not 65, QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}");
                             _linesQs[i] = "Ignore";
                             continue;
                         }
-                        if (structureResult == CIFProblem.PeriodOfWorkingIsNotRight)
+                        if (structureResult == CIFProblem.QSWorkingPeriodProblem)
                         {
                             // A wrong period of working is only logged. The block is still kept.
-                            _network.AddLog(LogType.Fatal, $"QS period of working is not right, QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}");
+                            _network.AddLog(LogType.QSGroupStructureException, $"QS period of working is not right, QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}");
                         }
                         switch (previousRecordIdentifier)
                         {
@@ -225,7 +227,7 @@ namespace Privora.IO.Core.Importers
                                 // A new QS that arrives before the previous block reached a QT
                                 // means the previous block was never closed. All of its rows are
                                 // dropped.
-                                _network.AddLog(LogType.Fatal, $"Unclosed QS Group, QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}");
+                                _network.AddLog(LogType.QSGroupStructureException, $"Unclosed QS Group, QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}");
                                 for (int j = qSStartRow; j < i; j++)
                                 {
                                     _linesQs[j] = "Ignore";
@@ -237,10 +239,10 @@ namespace Privora.IO.Core.Importers
                         break;
 
                     case RecordIdentifier.QO:
-                        if (_linesQs[i].Check() != CIFProblem.None || previousRecordIdentifier != RecordIdentifier.QS)
+                        if (_linesQs[i].Check() != CIFProblem.NoProblem || previousRecordIdentifier != RecordIdentifier.QS)
                         {
                             ignoreRest = true;
-                            _network.AddLog(LogType.Fatal,
+                            _network.AddLog(LogType.QSGroupStructureException,
                                 previousRecordIdentifier != RecordIdentifier.QS
                                     ? $"QO Line without QS header. QO Line: {_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}"
                                     : $"QO Length is not right. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QO line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
@@ -255,7 +257,7 @@ namespace Privora.IO.Core.Importers
 
                     case RecordIdentifier.QI:
                         var qiResult = _linesQs[i].Check();
-                        if (qiResult == CIFProblem.None && (previousRecordIdentifier == RecordIdentifier.QO || previousRecordIdentifier == RecordIdentifier.QI))
+                        if (qiResult == CIFProblem.NoProblem && (previousRecordIdentifier == RecordIdentifier.QO || previousRecordIdentifier == RecordIdentifier.QI))
                         {
                             // The previous arrival point is the prior QI's departure time, or the
                             // QO's time when this is the first intermediate stop.
@@ -268,7 +270,7 @@ namespace Privora.IO.Core.Importers
                             if (departureArrivalDiff < 0 && Math.Abs(departureArrivalDiff) < 720)
                             {
                                 ignoreRest = true;
-                                _network.AddLog(LogType.Fatal,
+                                _network.AddLog(LogType.QSGroupStructureException,
                                     $"Arrival time is less than Departure time of previous row. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QI line: {_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}, Previous Line: {_linesQs[i - 1].Substring(0, Math.Min(65, _linesQs[i - 1].Length))}:");
                                 for (int j = qSStartRow; j <= i; j++)
                                 {
@@ -282,14 +284,14 @@ namespace Privora.IO.Core.Importers
                             ignoreRest = true;
                             switch (qiResult)
                             {
-                                case CIFProblem.LengthIsNotRight:
-                                    _network.AddLog(LogType.Fatal, $"QI Length is not right. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QI line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
+                                case CIFProblem.Length:
+                                    _network.AddLog(LogType.QSGroupStructureException, $"QI Length is not right. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QI line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
                                     break;
-                                case CIFProblem.InvalidTimeSequences:
-                                    _network.AddLog(LogType.Fatal, $"Departure time is less than Arrival time. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QI line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
+                                case CIFProblem.TimeBackward:
+                                    _network.AddLog(LogType.QSGroupStructureException, $"Departure time is less than Arrival time. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QI line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
                                     break;
-                                case CIFProblem.InvalidTimeSequence:
-                                    _network.AddLog(LogType.Fatal, $"QI times aren't not right. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QI line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
+                                case CIFProblem.WrongNumber:
+                                    _network.AddLog(LogType.QSGroupStructureException, $"QI times aren't not right. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QI line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
                                     break;
                             }
                             for (int j = qSStartRow; j <= i; j++)
@@ -301,10 +303,10 @@ namespace Privora.IO.Core.Importers
                         continue;
                     case RecordIdentifier.QT:
                         var qtResult = _linesQs[i].Check();
-                        if (qtResult != CIFProblem.None || (previousRecordIdentifier != RecordIdentifier.QI && previousRecordIdentifier != RecordIdentifier.QO))
+                        if (qtResult != CIFProblem.NoProblem || (previousRecordIdentifier != RecordIdentifier.QI && previousRecordIdentifier != RecordIdentifier.QO))
                         {
                             ignoreRest = true;
-                            _network.AddLog(LogType.Fatal, previousRecordIdentifier != RecordIdentifier.QI && previousRecordIdentifier != RecordIdentifier.QO
+                            _network.AddLog(LogType.QSGroupStructureException, previousRecordIdentifier != RecordIdentifier.QI && previousRecordIdentifier != RecordIdentifier.QO
                                  ? $"QT Line should come after QO/QI Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QT line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}"
                                  : $"QT Length is not right. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QT line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
                             for (int j = qSStartRow; j <= i; j++)
@@ -322,7 +324,7 @@ namespace Privora.IO.Core.Importers
                             if (departureArrivalDiff < 0 && Math.Abs(departureArrivalDiff) < 720)
                             {
                                 ignoreRest = true;
-                                _network.AddLog(LogType.Fatal, $@"Arrival time is less than Departure time of previous row. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QT line: {_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}, Previous Line: {_linesQs[i - 1].Substring(0, Math.Min(65, _linesQs[i - 1].Length))}");
+                                _network.AddLog(LogType.QSGroupStructureException, $@"Arrival time is less than Departure time of previous row. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QT line: {_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}, Previous Line: {_linesQs[i - 1].Substring(0, Math.Min(65, _linesQs[i - 1].Length))}");
                                 for (int j = qSStartRow; j <= i; j++)
                                 {
                                     _linesQs[j] = "Ignore";
@@ -479,7 +481,7 @@ namespace Privora.IO.Core.Importers
                 }
 
                 _linesQs[i] = _linesQs[i].ReplaceAtChars(64, Enum.GetName(typeof(Direction), Direction.Unknown)[0]);
-                _network.AddLog(LogType.Error, "Could not find direction name:" + direction + " ,we map it to unknown direction.");
+                _network.AddLog(LogType.RouteDirectionException, "Could not find direction name:" + direction + " ,we map it to unknown direction.");
             }
         }
 
@@ -497,9 +499,9 @@ namespace Privora.IO.Core.Importers
         {
             for (int i = 0; i < _linesQL_QB.Count; i++)
             {
-                if (_linesQL_QB[i].Check() != CIFProblem.None)
+                if (_linesQL_QB[i].Check() != CIFProblem.NoProblem)
                 {
-                    _network.AddLog(LogType.InvalidStructure, "The structure of line is not right. Line: " + _linesQL_QB[i]);
+                    _network.AddLog(LogType.QLGroupStructureException, "The structure of line is not right. Line: " + _linesQL_QB[i]);
                     _linesQL_QB[i] = "Ignore";
                 }
             }
@@ -580,7 +582,7 @@ namespace Privora.IO.Core.Importers
                         }
                         catch (System.Collections.Generic.KeyNotFoundException ex)
                         {
-                            _network.AddLog(LogType.Warning, "Found QO Stop without QS key (Original Exception " + ex.Message + "). Line: " + _linesQs[i]);
+                            _network.AddLog(LogType.QSGroupStructureException, "Found QO Stop without QS key (Original Exception " + ex.Message + "). Line: " + _linesQs[i]);
                         }
                         break;
                     case RecordIdentifier.QI:
@@ -591,7 +593,7 @@ namespace Privora.IO.Core.Importers
                         }
                         catch (System.Collections.Generic.KeyNotFoundException ex)
                         {
-                            _network.AddLog(LogType.Warning, "Found QT Stop without QS key (Original Exception " + ex.Message + "). Line: " + _linesQs[i]);
+                            _network.AddLog(LogType.QSGroupStructureException, "Found QT Stop without QS key (Original Exception " + ex.Message + "). Line: " + _linesQs[i]);
                         }
                         break;
                 }
@@ -702,7 +704,7 @@ namespace Privora.IO.Core.Importers
                     {
                         toSuspendTripHeaders.Add(tT.TripHeaderId);
                     }
-                    _network.AddLog(LogType.ImpossibleStationDuration, string.Format("Leave {0} at {1}, arrive at the same time to {2} and distance is {3} meter.", ds.Code, tT.DepartureTime, de.Code, distance));
+                    _network.AddLog(LogType.ZeroTimeButLongDistanceException, string.Format("Leave {0} at {1}, arrive at the same time to {2} and distance is {3} meter.", ds.Code, tT.DepartureTime, de.Code, distance));
                 }
                 else
                 {
@@ -717,7 +719,7 @@ namespace Privora.IO.Core.Importers
                     {
                         toSuspendTripHeaders.Add(tT.TripHeaderId);
                     }
-                    _network.AddLog(LogType.ImpossibleSpeed, string.Format("Leave {0} at {1}, arrive to {2} at {3} and speed is {4} km/h.", ds.Code, tT.DepartureTime, de.Code, tT.NextStopArrivalTime, speed));
+                    _network.AddLog(LogType.HighSpeedException, string.Format("Leave {0} at {1}, arrive to {2} at {3} and speed is {4} km/h.", ds.Code, tT.DepartureTime, de.Code, tT.NextStopArrivalTime, speed));
                 }
             }
 
@@ -749,7 +751,7 @@ namespace Privora.IO.Core.Importers
                 {
                     ex = ex.InnerException;
                 }
-                _network.Logs.Add(new Log(LogType.ExceptionMessage, ex.Message));
+                _network.Logs.Add(new Log(LogType.Default, ex.Message));
             }
             Completed?.Invoke(this, new CIFImporterCompletedArgs(_network, _filePath));
         }

@@ -51,10 +51,10 @@ namespace Privora.IO.Core.Importers
                         command = AddNotes(step.Value);
                         break;
 
-                    case PreProcessCommadType.AddException:
+                    case PreProcessCommadType.AddExceptions:
                         command = new AddExceptionsCommand(step.Value);
                         break;
-                    case PreProcessCommadType.AddExceptionFromService:
+                    case PreProcessCommadType.AddExceptionsToSpecifiedServices:
                         command = new AddExceptionsToSpecifiedServices(step.Value);
                         break;
 
@@ -64,9 +64,9 @@ namespace Privora.IO.Core.Importers
                         command = new Command();
                         break;
 
-                    case PreProcessCommadType.DropByServiceId:
+                    case PreProcessCommadType.DropRoutes:
                     case PreProcessCommadType.DropByAgency:
-                    case PreProcessCommadType.DropByOperator:
+                    case PreProcessCommadType.DropOperator:
                     case PreProcessCommadType.DropByJourneyLength:
                         command = DropByIds(step.Value);
                         break;
@@ -85,7 +85,7 @@ namespace Privora.IO.Core.Importers
 
                     case PreProcessCommadType.ReplaceJourneyEndDateByOperatorAndServiceId:
                     case PreProcessCommadType.ReplaceJourneyEndDateByServiceId:
-                    case PreProcessCommadType.ReplaceVehicleTypeByServiceId:
+                    case PreProcessCommadType.ReplaceVehicleTypeByRouteNumber:
                     case PreProcessCommadType.ReplaceIsPopularByServiceId:
                     case PreProcessCommadType.ReplaceByCCMemberByServiceId:
                     case PreProcessCommadType.ReplaceAdminAreaByOperator:

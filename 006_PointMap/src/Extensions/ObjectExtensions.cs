@@ -15,6 +15,7 @@ namespace PointMap
 	public static class ObjectExtensions
 	{
 		public static bool IsApproximatelyEquals(this double a, double b, double epsilon = 1e-9) => Math.Abs(a - b) <= epsilon;
+		public static bool IsApproximatelyEquals(this int a, double b, double epsilon = 1e-9) => Math.Abs(a - b) <= epsilon;
 
 		/// <summary>
 		/// Cuts both coordinates to 1/factor (two decimals by default), so that nearly equal

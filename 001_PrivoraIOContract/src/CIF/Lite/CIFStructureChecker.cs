@@ -7,7 +7,7 @@ namespace Privora.IO.Contract.CIF.Lite
     /// </summary>
     public static class CIFStructureChecker
     {
-        public static CIFProblem Check(string line)
+        public static CIFProblem Check(this string line)
         {
             // Identity matching ignores case. A line shorter than 2 characters, or an identity not
             // in RecordIdentifier, throws instead of returning a problem.

@@ -11,6 +11,7 @@ namespace Privora.IO.Contract.CIF.Lite
         QT,
         QB,
         QL,
+        QP,
         Default
     }
 

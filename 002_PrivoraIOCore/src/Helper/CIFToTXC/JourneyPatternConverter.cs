@@ -56,8 +56,8 @@ namespace Privora.IO.Core.Helper.CIFToTXC
                         TimingStatus = stop.TimingPointIndicator.ToTXCTimingPointIndicator().ToString(),
                         Activity = (stop as QILine)?.ActivityFlag.ToTXCActivity().ToString() ??
                                    (stop as QOLine is not null
-                                       ? CIFActivity.setDown.ToTXCActivity().ToString()
-                                       : CIFActivity.pickUp.ToTXCActivity().ToString()),
+                                       ? CIFActivity.S.ToTXCActivity().ToString()
+                                       : CIFActivity.P.ToTXCActivity().ToString()),
                         WaitTime = stop.WaitTime == 0 ? null : $"PT{stop.WaitTime}M"
                     }
                 },
@@ -81,7 +81,7 @@ namespace Privora.IO.Core.Helper.CIFToTXC
         private void FindJourneyPatternTimingLinks(CiftoTXCConvertProgress progress)
         {
             var index = 0;
-            progress.Stage = CiftoTXCConvertStage.Pattern;
+            progress.Stage = CiftoTXCConvertStage.JourneyPatternTimingLinks;
             foreach (var masterJourney in _masterJourneys)
             {
                 // Incremented before use, so the index is one-based and Skip(index) below starts

@@ -72,7 +72,7 @@ namespace Privora.IO.Core.Helper.CIFToTXC
 
         private void FillRepeatedPatterns(CiftoTXCConvertProgress progress)
         {
-            progress.Stage = CiftoTXCConvertStage.RepeatedPattern;
+            progress.Stage = CiftoTXCConvertStage.JourneyPatterns;
 
             // Longest lengths first so a long shared run is claimed before its shorter sub-runs;
             // for example a run of 5 shared stops becomes one section, not five.

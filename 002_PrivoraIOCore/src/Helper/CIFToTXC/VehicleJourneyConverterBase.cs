@@ -105,25 +105,25 @@ namespace Privora.IO.Core.Helper.CIFToTXC
                 ServicedOrganisationDayType = journey.ZjLine != null && _tXCVehicleJourneyOptions.SoCodes.Contains(journey.ZjLine.TermCode)
                                   ? SetServicedOrganisationDayType(journey.ZjLine.TermCode)
                                   : null,
-                DaysOfWeek = journey.Header.BankHoliday == CIFBankHolidayType.Christmas ? null : new List<WeekDays>() { SetRegularDayType(journey) },
+                DaysOfWeek = journey.Header.BankHoliday == CIFBankHolidayType.B ? null : new List<WeekDays>() { SetRegularDayType(journey) },
                 DaysOfOperations = string.IsNullOrEmpty(journey.Header.SchoolTermTime) || !(journey.Header.SchoolTermTime != " ") ? null : new List<OperatingDays>() { null },
                 SpecialDaysOperations = !journey.ExceptionLines.Any() && !dateDifferentWithService ? null : new List<SpecialDayOperation>() { SetSpecialDaysOperations(journey, serviceStartDate, serviceEndDate, dateDifferentWithService) },
-                RegularDayTypes = journey.Header.BankHoliday == CIFBankHolidayType.Christmas ? new List<RegularDayType>() { new RegularDayType() { HolidaysOnly = string.Empty, DaysOfWeek = null } } : null,
-                BankHolidayOperations = journey.Header.BankHoliday != CIFBankHolidayType.None ?
+                RegularDayTypes = journey.Header.BankHoliday == CIFBankHolidayType.B ? new List<RegularDayType>() { new RegularDayType() { HolidaysOnly = string.Empty, DaysOfWeek = null } } : null,
+                BankHolidayOperations = journey.Header.BankHoliday != CIFBankHolidayType.Blank ?
                 new List<SpecialDayOperation>()
                 {
                     new SpecialDayOperation()
                     {
-                        // Christmas drops the weekly pattern for HolidaysOnly and, like
-                        // Additional, runs on all bank holidays. New_Year instead stops on all
-                        // bank holidays. None adds no bank holiday element.
-                        DaysOfOperations = (journey.Header.BankHoliday == CIFBankHolidayType.Additional || journey.Header.BankHoliday == CIFBankHolidayType.Christmas) ? new List<OperatingDays>() {
+                        // B (bank holidays only) drops the weekly pattern for HolidaysOnly and,
+                        // like A (also on bank holidays), runs on all bank holidays. X instead
+                        // stops on all bank holidays. Blank adds no bank holiday element.
+                        DaysOfOperations = (journey.Header.BankHoliday == CIFBankHolidayType.A || journey.Header.BankHoliday == CIFBankHolidayType.B) ? new List<OperatingDays>() {
                             new OperatingDays()
                             {
                                 AllBankHolidays = string.Empty
                             }
                         } : null,
-                        DaysOfNonOperations = (journey.Header.BankHoliday == CIFBankHolidayType.New_Year) ?
+                        DaysOfNonOperations = (journey.Header.BankHoliday == CIFBankHolidayType.X) ?
                         new List<OperatingDays>() { new OperatingDays { AllBankHolidays = string.Empty } } :
                         null
                     }
@@ -204,14 +204,14 @@ namespace Privora.IO.Core.Helper.CIFToTXC
             {
                 switch (exception.OperationCode)
                 {
-                    case CIFQEOperationCode.Include:
+                    case CIFQEOperationCode.Operate:
                         if (result.DaysOfOperations == null || result.DaysOfOperations.Count == 0)
                         {
                             result.DaysOfOperations = new List<OperatingDays>() { new OperatingDays() { DateRanges = new List<DateRange>() } };
                         }
                         result.DaysOfOperations.FirstOrDefault()?.DateRanges.Add(new DateRange(exception.StartOfExceptionalPeriod.ToString("yyyy-MM-dd"), exception.EndOfExceptionalPeriod.ToString("yyyy-MM-dd"), "QE Line"));
                         break;
-                    case CIFQEOperationCode.Exclude:
+                    case CIFQEOperationCode.NotOperate:
                         if (result.DaysOfNonOperations == null || result.DaysOfNonOperations.Count == 0)
                         {
                             result.DaysOfNonOperations = new List<OperatingDays>() { new OperatingDays() { DateRanges = new List<DateRange>() } };

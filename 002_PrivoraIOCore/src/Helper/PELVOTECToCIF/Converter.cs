@@ -44,7 +44,7 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
                     var obj = new BaseLine(line);
                     switch (obj.PELVOTECType)
                     {
-                        case ATOCCIFLineType.PelvotecBx:
+                        case ATOCCIFLineType.BX:
                             var bxoperator = ParseBxOperator(line);
                             // A BS that was rejected leaves qsd null, so ignore becomes true and
                             // the LO, LI and LT lines of that schedule are dropped.
@@ -60,19 +60,19 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
                                 ignore = true;
                             }
                             break;
-                        case ATOCCIFLineType.PelvotecBs:
+                        case ATOCCIFLineType.BS:
                             // qsd is replaced even by a null BS, so a cancelled or unwanted
                             // schedule resets the state.
                             qsd = ParseInitialiseFixBs(line);
                             break;
-                        case ATOCCIFLineType.PelvotecLo:
+                        case ATOCCIFLineType.LO:
                             if (!ignore)
                             {
                                 var qol = ParseInitialiseFixLo(line);
                                 writer.WriteLine(qol.Line);
                             }
                             break;
-                        case ATOCCIFLineType.PelvotecLi:
+                        case ATOCCIFLineType.LI:
                             if (!ignore)
                             {
                                 var qil = ParseInitialiseFixLi(line);
@@ -82,7 +82,7 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
                                 }
                             }
                             break;
-                        case ATOCCIFLineType.PelvotecLt:
+                        case ATOCCIFLineType.LT:
                             if (!ignore)
                             {
                                 QTLine qtl = ParseInitialiseFixLt(line);
@@ -101,7 +101,7 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
             var stanox = "9100" + line.Substring(2, 7);
             var arrTime = CIFLine.StringToDateTime(line.Substring(15, 4));
             var pt = line.Substring(19, 3);
-            var qtd = new QTLine(stanox, arrTime, pt, CIFTimingPointIndicator.Blank, CIFFareStageIndicator.Blank);
+            var qtd = new QTLine(stanox, arrTime, pt, CIFTimingPointIndicator.T0, CIFFareStageIndicator.F0);
             return qtd;
         }
 
@@ -128,7 +128,7 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
                 }
 
                 var pt = line.Substring(33, 3);
-                var qld = new QILine(stanox, arrTime, depTime, str == "d" ? CIFActivity.TrainSetsDown : (str == "u" ? CIFActivity.TrainSetsUp : CIFActivity.Blank), pt, CIFTimingPointIndicator.Blank, CIFFareStageIndicator.Blank);
+                var qld = new QILine(stanox, arrTime, depTime, str == "d" ? CIFActivity.S : (str == "u" ? CIFActivity.P : CIFActivity.B), pt, CIFTimingPointIndicator.T0, CIFFareStageIndicator.F0);
 
                 return qld;
             }
@@ -140,7 +140,7 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
             var stanox = "9100" + line.Substring(2, 7);
             var depTime = CIFLine.StringToDateTime(line.Substring(15, 4));
             var pt = line.Substring(19, 3);
-            var qod = new QOLine(stanox, depTime, pt, CIFTimingPointIndicator.Blank, CIFFareStageIndicator.Blank);
+            var qod = new QOLine(stanox, depTime, pt, CIFTimingPointIndicator.T0, CIFFareStageIndicator.F0);
 
             return qod;
         }
@@ -194,7 +194,7 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
                 trainOperator = "UNKN";
             }
 
-            return new QSLine(transactionType, "", trainUID, startDate, endDate, mondays, tuesdays, wednesdays, thursdays, fridays, saturdays, sundays, " ", Helper.ConvertBankHolidayType(bankholidays), trainOperator, powerType, "TRAIN  ", "        ", CIFDirection.Null);
+            return new QSLine(transactionType, "", trainUID, startDate, endDate, mondays, tuesdays, wednesdays, thursdays, fridays, saturdays, sundays, " ", Helper.ConvertBankHolidayType(bankholidays), trainOperator, powerType, "TRAIN  ", "        ", CIFDirection.U);
         }
     }
 
@@ -202,15 +202,15 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
     {
         /// <summary>
         /// Only "X" means the service does not run on bank holidays; any other value maps to
-        /// Standard.
+        /// Blank (normal running).
         /// </summary>
         public static CIFBankHolidayType ConvertBankHolidayType(string type)
         {
             if (type.Equals("X"))
             {
-                return CIFBankHolidayType.None;
+                return CIFBankHolidayType.X;
             }
-            return CIFBankHolidayType.Standard;
+            return CIFBankHolidayType.Blank;
         }
 
         public static bool LiIsValid(string type)
