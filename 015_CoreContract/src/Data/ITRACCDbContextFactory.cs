@@ -1,0 +1,7 @@
+namespace Core.Contract.Data
+{
+    public interface ITRACCDbContextFactory
+    {
+        ITRACCDbContext CreateContextBasedonActiveProject();
+    }
+}
