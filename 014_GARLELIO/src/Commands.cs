@@ -21,6 +21,11 @@ namespace GARLELIO
             {
                 ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
+                ["os-highways"] = ("<folder> <roads.tsv> [temp-folder]: read OS Highways GML (.gml/.gz) road, path and connecting links, turn restrictions and connecting nodes into a road-network file", OsHighways),
+                ["itn"] = ("<road-folder> <roads.tsv> [path-folder]: read ITN road links (and urban paths, joined to the roads by virtual links) into a road-network file", Itn),
+                ["zip"] = ("<out.zip> <file>...: compress files into a zip", Zip),
+                ["zip-list"] = ("<in.zip>: list the entries of a zip", ZipList),
+                ["zip-extract"] = ("<in.zip> <folder> [name]...: extract a zip, or only the entries ending with the names given", ZipExtract),
             };
         }
 

@@ -202,7 +202,16 @@ namespace Privora.IO.Contract.Model.GMLRoad.OSHighways
                         else
                         {
                             _queuePostProcessing.TryDequeue(out var queueItem);
-                            PostProcessing(queueItem.FeatureCollection, queueItem.FileName, cancellationToken);
+                            // A file that fails here (a broken geometry, an unknown code) is
+                            // recorded like a file that fails to read, and the next one follows.
+                            try
+                            {
+                                PostProcessing(queueItem.FeatureCollection, queueItem.FileName, cancellationToken);
+                            }
+                            catch (Exception exception) when (!(exception is OperationCanceledException))
+                            {
+                                Exceptions.Add(new RoadImporterException(string.Empty, Path.GetFileName(queueItem.FileName), exception.Message));
+                            }
                             Setting.Notifier("Post Processing", 1);
                         }
                     }

@@ -56,8 +56,8 @@ namespace Privora.IO.Contract.Model.GMLRoad.OSHighways
                     if (item.RoadLink.directionality != null &&
                         item.RoadLink.directionality.Any())
                     {
-                        // Enum.Parse throws on an unknown title. That exception is caught per file
-                        // in Process and stops the rest of that file's links from being written.
+                        // Enum.Parse throws on an unknown title. That exception is recorded per file
+                        // by the post-processing loop and stops the rest of that file's links from being written.
                         switch ((Direction) Enum.Parse(typeof(Direction),
                             ITNHelper.RemoveSpaceAndExtraCharacters(item.RoadLink.directionality[0].title)))
                         {
@@ -83,9 +83,9 @@ namespace Privora.IO.Contract.Model.GMLRoad.OSHighways
 
                     // A formOfWay value that is not in RoadNature leaves LinkDescription at its
                     // default.
-                    if (Enum.IsDefined(typeof(RoadNature), item.RoadLink.formOfWay))
-                        road.LinkDescription =
-                            (RoadNature) Enum.Parse(typeof(RoadNature), item.RoadLink.formOfWay);
+                    var formOfWay = ITNHelper.RemoveSpaceAndExtraCharacters(item.RoadLink.formOfWay);
+                    if (Enum.IsDefined(typeof(RoadNature), formOfWay))
+                        road.LinkDescription = (RoadNature) Enum.Parse(typeof(RoadNature), formOfWay);
 
                     road.Type = CastRouteHierarchyOrRoadClassification(item.RoadLink.routeHierarchy,
                         item.RoadLink.roadClassification);
