@@ -77,7 +77,7 @@ namespace GARLELIO.RequirementsInstaller
                 return;
             }
 
-            var resultFilePath = $"{LogZipFilePath.Substring(0, LogZipFilePath.LastIndexOf(@"\"))}\\MailFile.eml";
+            var resultFilePath = System.IO.Path.Combine(System.IO.Path.GetDirectoryName(LogZipFilePath), "MailFile.eml");
 
             FileService.Delete(resultFilePath);
 

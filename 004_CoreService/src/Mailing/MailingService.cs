@@ -5,15 +5,14 @@ using System.Net.Mail;
 using System.Text;
 using Core.Contract.Mailing;
 using Core.Contract.RequirementsChecker;
-using System.Reflection;
 
 namespace Core.Service.Mailing
 {
     public class MailingService : IMailingService
     {
         /// <summary>
-        /// Writes the message as a .eml file through the framework's internal MailWriter, since
-        /// System.Net.Mail has no public way to save a message.
+        /// Writes the message as a .eml file through the framework's pickup-directory delivery, since
+        /// System.Net.Mail has no public way to save a message to a given file.
         /// </summary>
         private void Save(MailMessage message, string filename, bool addUnsentHeader = true)
         {
@@ -29,39 +28,25 @@ namespace Core.Service.Mailing
                     binaryWriter.Write(Encoding.UTF8.GetBytes("X-Unsent: 1" + Environment.NewLine));
                 }
 
-                var assembly = typeof(SmtpClient).Assembly;
-                var mailWriterType = assembly.GetType("System.Net.Mail.MailWriter");
+                // The framework's pickup-directory delivery writes the message, with its envelope
+                // headers, as an .eml file into a folder of its own; that file follows the header.
+                var pickupDirectory = Directory.CreateTempSubdirectory("mail").FullName;
+                try
+                {
+                    using (var client = new SmtpClient { DeliveryMethod = SmtpDeliveryMethod.SpecifiedPickupDirectory, PickupDirectoryLocation = pickupDirectory })
+                    {
+                        client.Send(message);
+                    }
 
-                // Get reflection info for MailWriter contructor
-                var mailWriterContructor =
-                    mailWriterType.
-                        GetConstructor(
-                            BindingFlags.Instance | BindingFlags.NonPublic, null,
-                            new[] { typeof(Stream) }, null);
-
-                // Construct MailWriter object with our FileStream
-                var mailWriter =
-                    mailWriterContructor.Invoke(new object[] { filestream });
-
-                // Get reflection info for Send() method on MailMessage
-                var sendMethod =
-                    typeof(MailMessage).GetMethod("Send",
-                        BindingFlags.Instance | BindingFlags.NonPublic);
-
-                // Call method passing in MailWriter
-                sendMethod.Invoke(message,
-                    BindingFlags.Instance | BindingFlags.NonPublic,
-                    null, new[] { mailWriter, true, true }, null);
-
-                // Finally get reflection info for Close() method on our MailWriter
-                var closeMethod =
-                    mailWriter.GetType().GetMethod("Close",
-                        BindingFlags.Instance | BindingFlags.NonPublic);
-
-                // Call close method
-                closeMethod.Invoke(mailWriter,
-                    BindingFlags.Instance | BindingFlags.NonPublic,
-                    null, new object[] { }, null);
+                    using (var written = File.OpenRead(Directory.GetFiles(pickupDirectory).Single()))
+                    {
+                        written.CopyTo(filestream);
+                    }
+                }
+                finally
+                {
+                    Directory.Delete(pickupDirectory, true);
+                }
             }
         }
 
@@ -102,7 +87,7 @@ namespace Core.Service.Mailing
 
             Save(mailMessage, filePath);
             // The file must be fully written and closed by Save before it is opened.
-            System.Diagnostics.Process.Start(filePath);
+            System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(filePath) { UseShellExecute = true });
         }
 
         #endregion  

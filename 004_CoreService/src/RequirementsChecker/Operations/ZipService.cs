@@ -187,9 +187,9 @@ namespace Core.Service.RequirementsChecker.Operations
                         }
 
                         // The entry name keeps the source folder's own name as its first part,
-                        // from its last backslash on; for "C:\data\run" and "C:\data\run\a.txt"
-                        // the name is "\run\a.txt".
-                        var shortName = file.Substring(file.IndexOf(input.SourceDirectory.Substring(input.SourceDirectory.LastIndexOf('\\')), StringComparison.Ordinal));
+                        // from its last directory separator on; for "C:\data\run" and
+                        // "C:\data\run\a.txt" the name is "\run\a.txt".
+                        var shortName = file.Substring(file.IndexOf(input.SourceDirectory.Substring(input.SourceDirectory.LastIndexOf(Path.DirectorySeparatorChar)), StringComparison.Ordinal));
                         var ze = new ZipEntry(shortName) { DateTime = DateTime.Now };
                         output.PutNextEntry(ze);
                         result.Progress = ReportProgress("Zipping \'" + shortName + "\'");
