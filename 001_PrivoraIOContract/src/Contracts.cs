@@ -246,7 +246,11 @@ namespace Privora.IO.Contract
         None,
         Minimum,
         Maximum,
-        Average
+        Average,
+        Disabled = None,
+        BestDropOffTime = Minimum,
+        HighestDropOffTime = Maximum,
+        AverageDropOffTime = Average
     }
 
     /// <summary>

@@ -12,20 +12,28 @@ namespace Spitfire.Contract
         RoadOnly,
         WalkOnly,
         CycleOnly,
-        CrowFly
-    }
-
-    public enum CalculationDirection
-    {
-        Inbound,
-        Outbound,
-        Return
+        CrowFly,
+        Walk = WalkOnly,
+        Cycle = CycleOnly,
+        Car = RoadOnly,
+        PublicTransport = PTOnly,
+        PublicTransportV2 = PTRoad,
+        AccessibilityMOT = PTRoad,
+        Flexible = PTRoad,
+        Walking = WalkOnly,
+        DrivingWalking = WalkOnly,
+        BusStop = WalkOnly
     }
 
     public enum CalculationType
     {
         ShortestPath,
-        FastestPath
+        FastestPath,
+        TimeBase = FastestPath,
+        NetworkTime = FastestPath,
+        Walk = FastestPath,
+        Range = ShortestPath,
+        EarliestArrivalTime = ShortestPath
     }
 
     public enum CsvResultFormat
@@ -64,7 +72,13 @@ namespace Spitfire.Contract
         WalkTravel,
         NotAccessible,
         SamePoint,
-        WalkDirectlyFromOriginToDestination
+        WalkDirectlyFromOriginToDestination,
+        CrowFly,
+        Full = None,
+        Journey = None,
+        NoJourney = NotAccessible,
+        WalkOnly = WalkDirectlyFromOriginToDestination,
+        WalkWithoutWaiting = WalkDirectlyFromOriginToDestination
     }
 
     /// <summary>

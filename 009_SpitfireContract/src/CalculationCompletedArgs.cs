@@ -3,13 +3,9 @@ using System.Collections.Generic;
 using System.Threading;
 using Privora.IO.Contract;
 using Privora.IO.Contract.CIF.Lite;
-using Privora.IO.Contract.Con;
-using Privora.IO.Contract.Common;
-using Privora.IO.Contract.Con.RoadInformation;
 using Spitfire.Contract;
 using PointMap.Geometry;
 using Spitfire.Contract.Model.Raptor;
-using Spitfire.Contract.Utility;
 using PointMap;
 
 namespace Spitfire.Contract

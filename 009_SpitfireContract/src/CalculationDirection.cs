@@ -7,6 +7,7 @@ namespace Spitfire.Contract
     {
         Inbound,
         Outbound,
-        BoothSides
+        BoothSides,
+        Arvdep
     }
 }

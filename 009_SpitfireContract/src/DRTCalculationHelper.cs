@@ -5,11 +5,8 @@ using System.Linq.Expressions;
 using System.Threading;
 using Privora.IO.Contract;
 using Privora.IO.Contract.CIF.Lite;
-using Privora.IO.Contract.MIDAS;
 using Privora.IO.Core.Extensions;
-using NetMQ;
 using PointMap.Geometry;
-using Spitfire.Contract.Infrastructure;
 using DbGeometry = System.Data.Entity.Spatial.DbGeometry;
 
 namespace Spitfire.Contract {

@@ -26,7 +26,7 @@ namespace Spitfire.Contract
         /// origins allowed for it.
         /// </summary>
         public static IEnumerable<MDResult> MultiThreadCalc(DijkstraGraph graph, IList<PrivoraPoint> origins,
-            IList<PrivoraPoint> destinations, ProgressNotifier notifier, bool justFindBestDestination = true, CancellationToken cancellationToken = default)
+            IList<PrivoraPoint> destinations, ProgressNotifier notifier = null, bool justFindBestDestination = true, CancellationToken cancellationToken = default)
         {
             // Every requested origin and destination has to be among the points the graph was
             // built with. Otherwise its node ids do not exist and Run fails.

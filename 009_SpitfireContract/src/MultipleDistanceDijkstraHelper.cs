@@ -9,7 +9,6 @@ using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using Spitfire.Contract;
-using Spitfire.Contract.Enum;
 using Microsoft.SqlServer.Types;
 using PointMap;
 using PointMap.Geometry;

@@ -490,7 +490,7 @@ namespace Spitfire.Contract
             return new ODPathItem(route, totalWalkTime / 60d, 0);
         }
 
-        private static JourneyType ToJourneyType(VehicleType v)
+        internal static JourneyType ToJourneyType(VehicleType v)
         {
             switch (v)
             {
@@ -1627,7 +1627,7 @@ namespace Spitfire.Contract
 
             cancellationToken.ThrowIfCancellationRequested();
 
-            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, true, addHeaders: false);
+            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, true, withCountCheck: false);
 
             var stopIdOfNode = graph.NodeIdOfStop.ToDictionary(x => x.Value, x => x.Key);
 
@@ -1755,7 +1755,7 @@ namespace Spitfire.Contract
                             }
 
                             results.Add(result);
-                            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, false, addHeaders: true);
+                            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, false, withCountCheck: true);
                         }
                     }
                     // cnt++ is not atomic across threads, so progress values can skip or repeat.
@@ -1767,7 +1767,7 @@ namespace Spitfire.Contract
                 });
             if (!resultLoop.IsCompleted)
                 cancellationToken.ThrowIfCancellationRequested();
-            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, false, addHeaders: false);
+            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, false, withCountCheck: false);
             #endregion
             return results;
         }

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using Privora.IO.Contract.CIF.Lite;
-using Privora.IO.Contract.CIF.Lite.Extensions;
 using Privora.IO.Core.Extensions;
 using PointMap.Delegates;
 using PointMap.Geometry;
@@ -21,7 +20,14 @@ namespace Spitfire.Contract
             OriginToStop,
             StopToStop,
             DestinationToStop,
-            OriginToDestination
+            OriginToDestination,
+            OneToMany = OriginToStop,
+            OneToOneSymmetricAll = StopToStop,
+            ManyToOneInverse = DestinationToStop,
+            DestinationStop = OriginToStop,
+            OriginStop = StopToStop,
+            BothStop = DestinationToStop,
+            OneToOne = OriginToDestination
         }
 
         /// <summary>

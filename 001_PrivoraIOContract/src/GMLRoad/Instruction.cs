@@ -16,6 +16,12 @@ namespace Privora.IO.Contract.GMLRoad
         AccessLimitedTo,
         NoPedestrians,
         LeftTurn,
-        RightTurn
+        RightTurn,
+        GoForward = NoTurn,
+        GoForwardOrOnlyTurn = ComplexNoTurn,
+        DoNotTurnLeft = MandatoryTurn,
+        DoNotTurnRight = ComplexMandatoryTurn,
+        DoNotTurnBack = LeftTurn,
+        DoNotTurnAround = RightTurn
     }
 }

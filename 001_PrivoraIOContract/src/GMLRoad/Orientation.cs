@@ -6,6 +6,7 @@ namespace Privora.IO.Contract.GMLRoad
     public enum Orientation
     {
         A,
-        B
+        B,
+        Left = A
     }
 }

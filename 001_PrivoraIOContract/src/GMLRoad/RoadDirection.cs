@@ -7,6 +7,9 @@ namespace Privora.IO.Contract.GMLRoad
     {
         Bidirectional = 0,
         AB = -1,
-        BA = 1
+        BA = 1,
+        Bothway = Bidirectional,
+        Forward = AB,
+        Backward = BA
     }
 }

@@ -19,9 +19,9 @@ namespace Spitfire.Contract.Hansen
         /// <param name="deterrence"></param>
         /// <param name="cancellationToken"></param>
         /// <returns></returns>
-        IDictionary<(int, int), double> CalculateHansen(
+        IDictionary<(int originSuburbId, int destSuburbId), double> CalculateHansen(
             IDictionary<int, double> gravity,
-            IDictionary<(int, int), float> distance,
+            IDictionary<(int originSuburbId, int destSuburbId), float> distance,
             float deterrence,
             CancellationToken? cancellationToken);
     }

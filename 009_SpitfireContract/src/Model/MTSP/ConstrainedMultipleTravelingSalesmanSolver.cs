@@ -150,7 +150,7 @@ namespace Spitfire.Contract.Model.MTSP
                 // nodes only.
                 singleparam.Mapper.Clear();
                 
-                singleparam.InputNodes(singleSalesman, depot.Id,inverseWeight: true);
+                singleparam.InputNodes(singleSalesman, depot.Id,hasDepot: true);
                 var salesManSolver = new MultipleTravelingSalesmenProblem(singleparam);
                 
                 var wt = Stopwatch.StartNew();

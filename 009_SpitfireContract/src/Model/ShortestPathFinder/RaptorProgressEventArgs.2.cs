@@ -23,6 +23,14 @@ namespace Spitfire.Contract.Model.ShortestPathFinder
         [System.ComponentModel.Description("PT Calculations")]
         RaptorQuery = 6,
         [System.ComponentModel.Description("Generating Report")]
-        RaptorReport = 7
+        RaptorReport = 7,
+        [System.ComponentModel.Description("Calculating Walk Times")]
+        WalkTimeCalculation = 8,
+        DirectWalk_Net = WalkOriginToDestination,
+        PointToPoint_Direct = WalkStopToStop,
+        PointToPoint_WalkToStops = WalkOriginToStop,
+        PointToPoint_StopsToWalk = WalkStopToDestination,
+        ExecutingQueries = RaptorQuery,
+        Journey = RaptorReport
     };
 }

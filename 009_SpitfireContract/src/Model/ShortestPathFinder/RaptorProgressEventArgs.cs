@@ -15,6 +15,7 @@ namespace Spitfire.Contract.Model.ShortestPathFinder
         {
             s_raptorStagesDescription = Enum.GetValues(typeof(RaptorStagesEnum))
                                             .OfType<RaptorStagesEnum>()
+                                            .Distinct()
                                             .ToDictionary(x => x, x => GetEnumDescription(x));
             // Counts every enum member, so the "n/total" in the message assumes stage values run 1
             // to that count.

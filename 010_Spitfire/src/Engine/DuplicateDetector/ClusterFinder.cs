@@ -113,20 +113,20 @@ namespace Spitfire.Engine.DuplicateDetector
             var walkTimes = PointToPointWalktimeHelper.PointToPointsWalkTimeMultiThread(
                     cp,
                     roadNetwork,
-                    useWalkingTimesVariance: true,
+                    isRoadBase: true,
                     cutoffDistance,
                     stops,
                     PointToPointWalktimeHelper.PointToPointType.StopToStop,
-                    cutoffTimeInSeconds: int.MaxValue,
-                    disconinousWalk: false,
-                    exWalkDistance: 0,
-                    usableRoadPercentage: 100.0f,
-                    originsPercentFrom: 0,
-                    originsPercentTo: 100,
-                    filteredPoints: points,
+                    maxNumberOfNeighbours: int.MaxValue,
+                    saveGraph: false,
+                    progressStart: 0,
+                    progressSlice: 100.0f,
+                    currentStep: 0,
+                    totalSteps: 100,
+                    points: points,
                     cancellationToken: default,
-                    progressNotifier: null,
-                    closedSystem: true);
+                    notifier: null,
+                    hasInternalNotifier: true);
 
             var reachables = new Dictionary<int, HashSet<int>>();
             foreach (var point in walkTimes.Keys)

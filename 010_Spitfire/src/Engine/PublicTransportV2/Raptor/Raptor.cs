@@ -3,7 +3,6 @@ using System.Linq;
 using System.Threading;
 using Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2;
 using Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2.ResultHandlers;
-using Spitfire.Engine.PublicTransportV2.Helpers;
 using Spitfire.Engine.PublicTransportV2.ParrallelProcessing;
 using Spitfire.Engine.PublicTransportV2.Raptor.Utils;
 using Privora.IO.Contract.CIF.Lite;

@@ -199,7 +199,7 @@ namespace Spitfire.Engine.PublicTransportV2.Raptor
 							// Transit legs are recorded as odd leg numbers (round 1 gives leg 1,
 							// round 2 leg 3); walking legs recorded in CheckFootPaths use the
 							// following even number.
-							result.GetPathMem()?.AddJourneyLeg(t.VehicleType,
+							result.GetPathMem()?.AddJourneyLeg(PTMultipleDestinationDijkstra.ToJourneyType(t.VehicleType),
 								routeIdx,
 								t.TripHeaderId,
 								hopOnTrip.StopId,

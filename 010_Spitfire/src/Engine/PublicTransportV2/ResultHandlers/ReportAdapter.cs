@@ -9,7 +9,6 @@ using Spitfire.Contract.Model.Raptor;
 using Spitfire.Contract.Model.ShortestPathFinder;
 using Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2;
 using Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2.ResultHandlers;
-using Spitfire.Engine.ShortestPathFinder;
 using Stop = Privora.IO.Contract.CIF.Lite.Stop;
 
 namespace Spitfire.Engine.PublicTransportV2.ResultHandlers

@@ -3,7 +3,6 @@ using Spitfire.Contract;
 using Spitfire.Contract.Model.Raptor;
 using Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2;
 using Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2.ResultHandlers;
-using Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2.ResultHandlers.DepartAt;
 using Spitfire.Engine.PublicTransportV2;
 using Spitfire.Engine.PublicTransportV2.ParrallelProcessing;
 using Spitfire.Engine.PublicTransportV2.ResultHandlers;
@@ -91,8 +90,8 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
                 // Departure time uses the HHmm float format handled by TimeUtils, for example 830
                 // for 08:30.
                 result = raptorCore.Execute(origins, destinations, departureTime, numberOfInterchanges, maxJourneyTime,
-                    cp.InVehicleInterchangePenalty, cancellationToken, maxWaitingTime: maxWaitingTime,
-                    odmatchedDictionary: odMatchedOriginsIndices);
+                    cp.InVehicleInterchangePenalty, cancellationToken, savePath: savePath, maxWaitingTime: maxWaitingTime,
+                    odMatched: odMatchedOriginsIndices);
             }
             catch (OutOfMemoryException e)
             {
@@ -197,8 +196,8 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
 
                 // Here the time is the latest allowed arrival, also in HHmm form.
                 result = raptorCore.ExecuteBackward(origins, destinations, arrivalTime, numberOfInterchanges,
-                    maxJourneyTime, cp.InVehicleInterchangePenalty, cancellationToken, maxWaitingTime: maxWaitingTime,
-                    odmatchedDictionary: odMatchedOriginsIndices);
+                    maxJourneyTime, cp.InVehicleInterchangePenalty, cancellationToken, savePath: savePath, maxWaitingTime: maxWaitingTime,
+                    odMatched: odMatchedOriginsIndices);
             }
             catch (OutOfMemoryException e)
             {

@@ -3,7 +3,6 @@ using Privora.IO.Core.Extensions;
 using PointMap.Delegates;
 using PointMap.Geometry;
 using Spitfire.Contract;
-using Spitfire.Contract.Schedules;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -154,7 +153,7 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
                 calculationParams, roadNetworkFeatures, true, _stopCutOffDistance, stops,
                 PointToPointType.OneToOneSymmetricAll, int.MaxValue, saveGraph, 0f, 100f, 0, 100,
                 cancellationToken: cancellationToken,
-                progressNotifier: x =>
+                notifier: x =>
                 {
                     _progressHandler?.Invoke(new RaptorProgressEventArgs(RaptorStagesEnum.PointToPoint_Direct, x.PercentProgress));
                 });
