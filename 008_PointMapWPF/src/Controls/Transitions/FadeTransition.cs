@@ -10,7 +10,7 @@ namespace PointMap.Wpf.Controls.Transitions
             var storyboard = new Storyboard();
 
             DoubleAnimationUsingKeyFrames animation;
-            if (this.Direction == TransitionType.In)
+            if (this.Direction == TransitionDirection.Show)
             {
                 // Opacity is zeroed before the element is shown, so no frame appears at full
                 // opacity.
