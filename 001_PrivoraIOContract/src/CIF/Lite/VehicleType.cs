@@ -20,6 +20,7 @@ namespace Privora.IO.Contract.CIF.Lite
         Taxi = 12,
         Hyperloop = 13,
         Unknown = 14,
-        WorkAccount = 15
+        WorkAccount = 15,
+        NotApplicable = None
     }
 }
