@@ -19,6 +19,9 @@ namespace GARLELIO
             _out = output;
             _commands = new Dictionary<string, (string, Func<string[], int>)>(StringComparer.OrdinalIgnoreCase)
             {
+                ["cif-check"] = ("<in.cif> <out.cif> [--from yyyy-MM-dd --to yyyy-MM-dd] [--steps pre-process.xml]: read, pre-process and clean an ATCO-CIF file, report its problems and master routes, write the cleaned CIF", CifCheck),
+                ["cif-lite"] = ("<in.cif>: read an ATCO-CIF file into the Lite network and list its stops, routes, trips and times", CifLite),
+                ["pelvotec-to-cif"] = ("<in.pelvotec> <out.cif>: convert a PELVOTEC rail timetable to ATCO-CIF", PelvotecToCif),
                 ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
             };

@@ -90,6 +90,7 @@ namespace Privora.IO.Core.Importers
                                         network.ReportIncompleteQsProblems(stop.Type, line);
 
                                         qsVehicle = new QsVehicleJourney { Id = network.Journeys.Count + 1 };
+                                        privStop = null;
 
                                         qsVehicle.AddLine(line);
 
