@@ -1,7 +1,8 @@
 namespace Privora.IO.Contract.CIF.Lite
 {
     /// <summary>
-    /// None is zero, the enum default, so an unset field reads None rather than Bus.
+    /// None is zero, the enum default, so an unset field reads None rather than Bus. Each value has
+    /// one name: PTNetwork maps the names to the values, and ToString must give back that name.
     /// </summary>
     public enum VehicleType
     {
@@ -20,7 +21,6 @@ namespace Privora.IO.Contract.CIF.Lite
         Taxi = 12,
         Hyperloop = 13,
         Unknown = 14,
-        WorkAccount = 15,
-        NotApplicable = None
+        WorkAccount = 15
     }
 }
