@@ -23,9 +23,6 @@ namespace Privora.IO.Contract.Model.GMLRoad.OSHighways.GML
         public XLinkReference roadLink { get; set; }
 
         public ConnectingNodeGeometry geometry { get; set; }
-
-        [XmlAttribute(Form = System.Xml.Schema.XmlSchemaForm.Qualified, Namespace = GmlNamespaces.Gml)]
-        public string id { get; set; }
     }
 
     [XmlType(AnonymousType = true, Namespace = GmlNamespaces.Highway)]
