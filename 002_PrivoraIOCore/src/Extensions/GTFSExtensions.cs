@@ -6,6 +6,7 @@ using Privora.IO.Contract.Interfaces.Zip;
 using GTFS;
 using GTFS.Entities;
 using GTFS.Entities.Enumerations;
+using VehicleType = Privora.IO.Contract.CIF.Lite.VehicleType;
 
 namespace Privora.IO.Core.Extensions
 {
@@ -28,7 +29,7 @@ namespace Privora.IO.Core.Extensions
         /// deleted only if Compress returns without throwing, so a failed compression leaves it on
         /// disk.
         /// </summary>
-        public static void CompressAndRemoveDirectory(string dir, string zipPath, IZipService zipService)
+        public static void CompressAndRemoveDirectory(this string dir, string zipPath, IZipService zipService)
         {
             var data = Directory.GetFiles(dir);
             // Compression level 5 is passed as a fixed value for every feed.
@@ -56,18 +57,18 @@ namespace Privora.IO.Core.Extensions
             return vehicleType switch
             {
                 VehicleType.Bus => RouteTypeExtended.Bus,
-                VehicleType.MixedTransport => RouteTypeExtended.Bus,
+                VehicleType.GuidedBusway => RouteTypeExtended.Bus,
                 VehicleType.Coach => RouteTypeExtended.AllCoachServices,
                 VehicleType.Tram => RouteTypeExtended.Tram,
-                VehicleType.Train => RouteTypeExtended.Rail,
+                VehicleType.NationalRail => RouteTypeExtended.Rail,
                 VehicleType.LightRail => RouteTypeExtended.SuburbanRailway,
-                VehicleType.Underground => RouteTypeExtended.UndergroundService,
+                VehicleType.Tube => RouteTypeExtended.UndergroundService,
                 VehicleType.Ferry => RouteTypeExtended.Ferry,
-                VehicleType.Air => RouteTypeExtended.AirService,
+                VehicleType.Plane => RouteTypeExtended.AirService,
                 VehicleType.CableCar => RouteTypeExtended.CableTram,
                 VehicleType.Metro => RouteTypeExtended.SubwayMetro,
                 VehicleType.Taxi => RouteTypeExtended.TaxiService,
-                VehicleType.HighSpeedRail => RouteTypeExtended.HighSpeedRailService,
+                VehicleType.Hyperloop => RouteTypeExtended.HighSpeedRailService,
 
                 //Work Accounts, however this vehicle type does not exist in GTFS, so we are removing this trip/account..
                 VehicleType.Unknown => (RouteTypeExtended)(-1),
@@ -88,18 +89,18 @@ namespace Privora.IO.Core.Extensions
             {
                 RouteTypeExtended.Bus => VehicleType.Bus,
                 RouteTypeExtended.Tram => VehicleType.Tram,
-                RouteTypeExtended.Rail => VehicleType.Train,
-                RouteTypeExtended.LongDistanceTrains => VehicleType.Train,
+                RouteTypeExtended.Rail => VehicleType.NationalRail,
+                RouteTypeExtended.LongDistanceTrains => VehicleType.NationalRail,
                 RouteTypeExtended.SuburbanRailway => VehicleType.LightRail,
                 RouteTypeExtended.SubwayMetro => VehicleType.Metro,
                 RouteTypeExtended.Ferry => VehicleType.Ferry,
-                RouteTypeExtended.AirService => VehicleType.Air,
+                RouteTypeExtended.AirService => VehicleType.Plane,
                 RouteTypeExtended.CableTram => VehicleType.CableCar,
                 RouteTypeExtended.AerialLift => VehicleType.CableCar,
                 RouteTypeExtended.Funicular => VehicleType.CableCar,
                 RouteTypeExtended.Trolleybus => VehicleType.Bus,
                 RouteTypeExtended.Underground => VehicleType.Metro,
-                RouteTypeExtended.UndergroundService => VehicleType.Underground,
+                RouteTypeExtended.UndergroundService => VehicleType.Tube,
                 RouteTypeExtended.MetroService => VehicleType.Metro,
                 RouteTypeExtended.Metro => VehicleType.Metro,
                 RouteTypeExtended.CableCar => VehicleType.CableCar,
@@ -108,7 +109,7 @@ namespace Privora.IO.Core.Extensions
                 RouteTypeExtended.ShareTaxiService => VehicleType.Taxi,
                 _ => routeClass switch
                 {
-                    1 => VehicleType.Train,
+                    1 => VehicleType.NationalRail,
                     2 => VehicleType.Coach,
                     3 => VehicleType.LightRail,
                     4 => VehicleType.LightRail,
@@ -118,7 +119,7 @@ namespace Privora.IO.Core.Extensions
                     8 => VehicleType.Bus,
                     9 => VehicleType.Tram,
                     10 => VehicleType.Ferry,
-                    11 => VehicleType.Air,
+                    11 => VehicleType.Plane,
                     12 => VehicleType.Ferry,
                     13 => VehicleType.CableCar,
                     14 => VehicleType.CableCar,

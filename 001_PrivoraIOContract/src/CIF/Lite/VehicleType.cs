@@ -19,6 +19,7 @@ namespace Privora.IO.Contract.CIF.Lite
         Metro = 11,
         Taxi = 12,
         Hyperloop = 13,
-        Unknown = 14
+        Unknown = 14,
+        WorkAccount = 15
     }
 }

@@ -7,6 +7,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using Stop = Privora.IO.Contract.CIF.Lite.Stop;
 using Direction = Privora.IO.Contract.CIF.Lite.Direction;
 
 namespace Privora.IO.Core.Helper.GTFSToPTNetwork
@@ -206,9 +207,9 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
         {
             var routeDirections = new List<RouteDirection>();
             var i = 0;
-            routeDirections.Add(new RouteDirection { Name = Direction.I.ToString(), RouteDirectionId = ++i });
-            routeDirections.Add(new RouteDirection { Name = Direction.O.ToString(), RouteDirectionId = ++i });
-            routeDirections.Add(new RouteDirection { Name = Direction.Z.ToString(), RouteDirectionId = ++i });
+            routeDirections.Add(new RouteDirection { Name = Direction.Inbound.ToString(), RouteDirectionId = ++i });
+            routeDirections.Add(new RouteDirection { Name = Direction.Outbound.ToString(), RouteDirectionId = ++i });
+            routeDirections.Add(new RouteDirection { Name = Direction.Unknown.ToString(), RouteDirectionId = ++i });
             return routeDirections;
         }
 
@@ -219,19 +220,19 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                 var direction = (Direction)item.RouteDirectionId;
                 switch (direction)
                 {
-                    case Direction.I:
+                    case Direction.Inbound:
                     {
-                        item.RouteDirectionId = ptNetwork.RouteDirections.First(x => x.Name.ToLower() == Direction.I.ToString().ToLower()).RouteDirectionId;
+                        item.RouteDirectionId = ptNetwork.RouteDirections.First(x => x.Name.ToLower() == Direction.Inbound.ToString().ToLower()).RouteDirectionId;
                         break;
                     }
-                    case Direction.O:
+                    case Direction.Outbound:
                     {
-                        item.RouteDirectionId = ptNetwork.RouteDirections.First(x => x.Name.ToLower() == Direction.O.ToString().ToLower()).RouteDirectionId;
+                        item.RouteDirectionId = ptNetwork.RouteDirections.First(x => x.Name.ToLower() == Direction.Outbound.ToString().ToLower()).RouteDirectionId;
                         break;
                     }
                     default:
                     {
-                        item.RouteDirectionId = ptNetwork.RouteDirections.First(x => x.Name.ToLower() == Direction.Z.ToString().ToLower()).RouteDirectionId;
+                        item.RouteDirectionId = ptNetwork.RouteDirections.First(x => x.Name.ToLower() == Direction.Unknown.ToString().ToLower()).RouteDirectionId;
                         break;
                     }
                 }

@@ -3,6 +3,7 @@ using System.Linq;
 using Privora.IO.Contract.CIF.Lite;
 using GTFS;
 using GTFS.Entities;
+using Route = GTFS.Entities.Route;
 using GTFS.Entities.Enumerations;
 using PointMap;
 
@@ -126,7 +127,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                 // times is reported only once.
                 if (!StopIds.Keys.Contains(stopTime.StopId))
                 {
-                    var exception = new StopImportException(LogType.Warning, stopTime.StopId, stopTime.StopId ?? "");
+                    var exception = new StopImportException(LogType.StopNotFoundException, stopTime.StopId, stopTime.StopId ?? "");
 
                     ImportExceptions.Add(exception);
                     AddMissingStop(stopTime.StopId);

@@ -1,5 +1,6 @@
 using Privora.IO.Contract.CIF.Lite;
 using GTFS.Entities;
+using Route = GTFS.Entities.Route;
 using System.Collections.Generic;
 using System.Linq;
 using LogType = Privora.IO.Contract.CIF.Lite.LogType;
@@ -22,7 +23,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
             {
                 // Falls back to the route id when the short name is null or empty.
                 var serviceNumber = string.IsNullOrEmpty(route.ShortName) ? route.Id : route.ShortName;
-                var vehicleType = VehicleType.NA;
+                var vehicleType = VehicleType.None;
 
                 if (GTFSReaderData.VehicleTypeMapper.ContainsKey(route.Type))
                 {
@@ -31,8 +32,8 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                 else
                 {
                     // Unmapped route types are logged as a warning instead of aborting the import;
-                    // the service becomes VehicleType.NA and is suspended.
-                    GTFSReaderData.ImportExceptions.Add(new ImportException(LogType.Warn, $"Unsupported RouteType ({route.Type}) found"));
+                    // the service becomes VehicleType.None and is suspended.
+                    GTFSReaderData.ImportExceptions.Add(new ImportException(LogType.ServiceException, $"Unsupported RouteType ({route.Type}) found"));
                 }
 
                 var service = new Service
@@ -45,7 +46,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                     OperatorLegalName = ReadAgencyId(route),
                     ServiceId = GTFSReaderData.GTFSRouteIdIndex[route.Id],
                     VehicleType = vehicleType,
-                    Suspend = vehicleType == VehicleType.NA
+                    Suspend = vehicleType == VehicleType.None
                 };
 
                 return service;

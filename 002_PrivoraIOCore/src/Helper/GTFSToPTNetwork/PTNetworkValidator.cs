@@ -89,7 +89,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                     // e.g. arrival 08:00 after departure 08:05 gives -300 s.
                     if (departureArrivalDelta < 0)
                     {
-                        _ptNetwork.AddLog(LogType.TripTimeDepartureArrivalInconsistent, $"Service {service.Number}, Stop ID {_stopsDictionary[tripTime.NextStopId].Code}, Dept Time {tripTime.NextStopDepartureTime}, Arr Time {tripTime.NextStopArrivalTime}, " +
+                        _ptNetwork.AddLog(LogType.BackwardTimingException, $"Service {service.Number}, Stop ID {_stopsDictionary[tripTime.NextStopId].Code}, Dept Time {tripTime.NextStopDepartureTime}, Arr Time {tripTime.NextStopArrivalTime}, " +
                                                                                         $"Previous Stop ID {_stopsDictionary[tripTime.StopId].Code} Dept Time, {tripTime.DepartureTime} Arr Time {tripTime.ArrivalTime}");
                         trip.Suspend = true;
                         return;
@@ -116,7 +116,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                     {
                         Stop prevStop = _stopsDictionary[tripTime.StopId];
                         Stop nextStop = _stopsDictionary[tripTime.NextStopId];
-                        double distance = LocationHelpers.Distance(prevStop.YCoord, prevStop.XCoord, nextStop.YCoord, nextStop.XCoord, LocationHelpers.DistanceUnit.Kilometers);
+                        double distance = LocationHelpers.Distance(prevStop.YCoord, prevStop.XCoord, nextStop.YCoord, nextStop.XCoord, LocationHelpers.DistanceUnit.KiloMeter);
                         // Converts kilometres to whole metres so it can be compared with
                         // LongDistance, e.g. 2.3456 km becomes 2346.
                         distance = System.Math.Round(distance * 1000d, 0);
@@ -125,7 +125,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                         // share a time.
                         if (distance > LongDistance)
                         {
-                            _ptNetwork.AddLog(LogType.StopsDistantZeroLinkTime, $"Service {service.Number}, Leave {prevStop.Code} at {tripTime.DepartureTime}," +
+                            _ptNetwork.AddLog(LogType.ZeroTimeButLongDistanceException, $"Service {service.Number}, Leave {prevStop.Code} at {tripTime.DepartureTime}," +
                                                                                 $" arrive at same time to {nextStop.Code} and distance is {distance}");
                             trip.Suspend = true;
                             return;
@@ -153,7 +153,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                     {
                         Stop prevStop = _stopsDictionary[tripTime.StopId];
                         Stop nextStop = _stopsDictionary[tripTime.NextStopId];
-                        double distance = LocationHelpers.Distance(prevStop.YCoord, prevStop.XCoord, nextStop.YCoord, nextStop.XCoord, LocationHelpers.DistanceUnit.Kilometers);
+                        double distance = LocationHelpers.Distance(prevStop.YCoord, prevStop.XCoord, nextStop.YCoord, nextStop.XCoord, LocationHelpers.DistanceUnit.KiloMeter);
                         // The absolute value makes backward links yield a positive speed, so they
                         // can be flagged here too.
                         double durationHours = System.Math.Abs(departureArrivalDelta) / 3600;
@@ -163,7 +163,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
 
                         if (speed > FastTimingLinkThreshold)
                         {
-                            _ptNetwork.AddLog(LogType.FastTimingLink, $"Service {service.Number}, Leave {prevStop.Code} at {tripTime.DepartureTime} " +
+                            _ptNetwork.AddLog(LogType.HighSpeedException, $"Service {service.Number}, Leave {prevStop.Code} at {tripTime.DepartureTime} " +
                                                                       $"to {nextStop.Code} at {tripTime.NextStopArrivalTime} and speed is {speed} Km/h.");
                             trip.Suspend = true;
                             return;

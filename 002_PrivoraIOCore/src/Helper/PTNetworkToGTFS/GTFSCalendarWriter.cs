@@ -1,5 +1,6 @@
 using Privora.IO.Contract.CIF.Lite;
 using GTFS.Entities;
+using Calendar = GTFS.Entities.Calendar;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;

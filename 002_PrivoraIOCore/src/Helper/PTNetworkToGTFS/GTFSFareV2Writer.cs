@@ -2,6 +2,7 @@ using Privora.IO.Contract.CIF.Lite;
 using Privora.IO.Contract.Model.Fare;
 using Privora.IO.Core.Helper.PTNetworkToGTFS.Contracts;
 using GTFS.Entities;
+using Route = GTFS.Entities.Route;
 using GTFS.Entities.FareV2;
 using PointMap;
 using System.Collections.Generic;

@@ -1,5 +1,6 @@
 using Privora.IO.Contract.CIF.Lite;
 using GTFS.Entities;
+using Route = GTFS.Entities.Route;
 using GTFS.Entities.Enumerations;
 using System.Collections.Generic;
 using System.Linq;
