@@ -20,6 +20,9 @@ namespace GARLELIO
             _commands = new Dictionary<string, (string, Func<string[], int>)>(StringComparer.OrdinalIgnoreCase)
             {
                 ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
+                ["gtfs-to-lite"] = ("<feed.zip|folder> <start yyyy-MM-dd> <end yyyy-MM-dd>: a GTFS feed as a Lite network: routes, trips, days and fares (v1 or v2)", GtfsToLite),
+                ["gtfs-metadata"] = ("<feed.zip>: service dates and route types of a GTFS zip", GtfsMetadata),
+                ["lite-to-gtfs"] = ("<network> <start yyyy-MM-dd> <end yyyy-MM-dd> <out.zip> [none|v1|v2]: a Lite network (read from a GTFS feed) written as a GTFS zip with v1, v2 or no fares", LiteToGtfs),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
             };
         }

@@ -75,7 +75,8 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
         }
 
         /// <summary>
-        /// Shifts every copied time by the offset and points it at the new header.
+        /// Shifts every copied time, the next stop's times included, by the offset and points it at the
+        /// new header.
         /// </summary>
         private void UpdateTimes(IEnumerable<TripTime> copiedTripTimes, TimeSpan subtract, TripHeader copyOfTripHeader)
         {
@@ -83,6 +84,12 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
             {
                 tripTime.ArrivalTime = GetTime(tripTime.ArrivalTime, subtract);
                 tripTime.DepartureTime = GetTime(tripTime.DepartureTime, subtract);
+                // The next stop's times move with the copy; -1 marks the last stop, which has none.
+                if (tripTime.NextStopId != -1)
+                {
+                    tripTime.NextStopArrivalTime = GetTime(tripTime.NextStopArrivalTime, subtract);
+                    tripTime.NextStopDepartureTime = GetTime(tripTime.NextStopDepartureTime, subtract);
+                }
                 tripTime.TripHeaderId = copyOfTripHeader.TripHeaderId;
             }
         }

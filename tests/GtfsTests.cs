@@ -1,0 +1,99 @@
+using System;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Text.RegularExpressions;
+using GTFS;
+using Xunit;
+
+namespace GARLELIO.Tests
+{
+    public class GtfsTests
+    {
+        private static readonly string Feed = Path.Combine(AppContext.BaseDirectory, "Data", "gtfs-feed");
+        private static readonly string[] FaresV1 = { "fare_attributes.txt", "fare_rules.txt" };
+
+        private static string TempPath(string extension = "") => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
+
+        /// <summary>The feed folder copied without the given files.</summary>
+        private static string CopyFeed(params string[] without)
+        {
+            var folder = TempPath();
+            Directory.CreateDirectory(folder);
+            foreach (var file in Directory.GetFiles(Feed).Where(f => !without.Contains(Path.GetFileName(f))))
+                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
+            return folder;
+        }
+
+        private static string Run(params string[] args)
+        {
+            var output = new StringWriter();
+            Assert.Equal(0, new Commands(output).Run(args));
+            return output.ToString();
+        }
+
+        [Fact]
+        public void GtfsToLiteGivesTheTripsDaysAndV1Fares()
+        {
+            var output = Run("gtfs-to-lite", Feed, "2024-01-01", "2024-01-07");
+
+            Assert.Contains("Stops: 4, services: 2, route headers: 3, trips: 5, trip times: 14, tickets: 4, logs: 0", output);
+            // 1 January is taken out of the weekday service, 7 January added to the Saturday one.
+            Assert.Contains("Route R1 Outbound \"Town, Centre\": S1 S2 S3\n  Trip T1 days 0111100: S1@2340 S2@2350 S3@2405\n" +
+                "  Ticket F1 (GBP): S1-S2 1.5\n  Ticket F2 (GBP): S1-S3 2.5 S2-S3 2.5\n", output.Replace("\r\n", "\n"));
+            // The frequency repeats the trip every half hour, next-stop times moved with it.
+            Assert.Contains("Route R1 Inbound \"Station\": S3 S2 S1\n  Trip T2 days 0111100: S3@0800 S2@0810 S1@0820\n" +
+                "  Trip T2 days 0111100: S3@0830 S2@0840 S1@0850\n  Trip T2 days 0111100: S3@0900 S2@0910 S1@0920\n" +
+                "  Ticket F1 (GBP): S2-S1 1.5\n", output.Replace("\r\n", "\n"));
+            Assert.Contains("Route R2 Outbound \"Hospital\": S1 S4\n  Trip T3 days 0000011: S1@1000 S4@1015\n  Ticket F2 (GBP): S1-S4 2.5\n", output.Replace("\r\n", "\n"));
+        }
+
+        [Fact]
+        public void FaresV2AreReadByAreaNetworkDistanceAndProduct()
+        {
+            var output = Run("gtfs-to-lite", CopyFeed(FaresV1), "2024-01-01", "2024-01-07").Replace("\r\n", "\n");
+
+            Assert.Contains("\"Town, Centre\": S1 S2 S3\n  Trip T1 days 0111100: S1@2340 S2@2350 S3@2405\n" +
+                "  Ticket Single (GBP): S1-S3 2 S2-S3 2\n  Ticket Short (GBP): S1-S2 1 S2-S3 1\n  Pass Day Ticket (GBP): 4.5\n", output);
+            Assert.Contains("  Ticket Short (GBP): S3-S2 1 S2-S1 1\n  Pass Day Ticket (GBP): 4.5\n", output);
+            Assert.Contains("Trip T3 days 0000011: S1@1000 S4@1015\n  Ticket Short (GBP): S1-S4 1\n", output);
+        }
+
+        [Theory]
+        [InlineData("v1")]
+        [InlineData("v2")]
+        public void LiteNetworkWrittenToGtfsReadsBackTheSame(string fares)
+        {
+            var feed = fares == "v1" ? Feed : CopyFeed(FaresV1);
+            var zip = TempPath(".zip");
+            Assert.Contains("3 routes, 5 trips, 14 stop times", Run("lite-to-gtfs", feed, "2024-01-01", "2024-01-07", zip, fares));
+
+            // Route and trip ids are new in the written feed (R1 twice becomes R1 and R1_1).
+            string Content(string output) => Regex.Replace(output, @"(Route|Trip) \S+", "$1");
+            var before = Run("gtfs-to-lite", feed, "2024-01-01", "2024-01-07");
+            var after = Run("gtfs-to-lite", zip, "2024-01-01", "2024-01-07");
+            Assert.Equal(Content(before), Content(after));
+            Assert.Contains("Route R1_1 Inbound \"Station\"", after);
+        }
+
+        [Fact]
+        public void MetadataOfAGtfsZip()
+        {
+            var zip = TempPath(".zip");
+            ZipFile.CreateFromDirectory(Feed, zip);
+
+            var output = Run("gtfs-metadata", zip);
+
+            Assert.Contains("Service dates: 2024-01-01 to 2024-01-31", output);
+            Assert.Contains("Route types: Bus, 700", output);
+        }
+
+        [Fact]
+        public void FeedWithoutARequiredFileIsRefused()
+        {
+            var feed = CopyFeed("stop_times.txt");
+            var problem = Assert.Throws<GTFSRequiredFileMissingException>(() => new Commands(new StringWriter()).Run(new[] { "gtfs-to-lite", feed, "2024-01-01", "2024-01-07" }));
+            Assert.Equal("stop_times.txt", problem.FileName);
+        }
+    }
+}
