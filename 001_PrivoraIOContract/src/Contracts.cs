@@ -103,7 +103,8 @@ namespace Privora.IO.Contract
         JourneyPatterns,
         JourneyPatternTimingLinks,
         Services,
-        VehicleJourneys
+        VehicleJourneys,
+        ServicedOrganisations
     }
 
 
@@ -246,7 +247,11 @@ namespace Privora.IO.Contract
         None,
         Minimum,
         Maximum,
-        Average
+        Average,
+        Disabled = None,
+        BestDropOffTime = Minimum,
+        HighestDropOffTime = Maximum,
+        AverageDropOffTime = Average
     }
 
     /// <summary>

@@ -490,7 +490,7 @@ namespace Spitfire.Contract
             return new ODPathItem(route, totalWalkTime / 60d, 0);
         }
 
-        private static JourneyType ToJourneyType(VehicleType v)
+        internal static JourneyType ToJourneyType(VehicleType v)
         {
             switch (v)
             {
@@ -512,7 +512,7 @@ namespace Spitfire.Contract
                     return JourneyType.Metro;
                 case VehicleType.NationalRail:
                     return JourneyType.NationalRail;
-                case VehicleType.NotApplicable:
+                case VehicleType.None:
                     return JourneyType.None;
                 case VehicleType.Plane:
                     return JourneyType.Plane;
@@ -650,7 +650,7 @@ namespace Spitfire.Contract
                     {
                         ArrivalTime = 0, DepartureTime = 0, NextStopArrivalTime = 0, NextStopDepartureTime = 0,
                         NextStopId = -1, PTNetworkId = 0, StopId = -1, TripHeaderId = -1, TripTimeId = -1,
-                        VehicleType = VehicleType.NotApplicable
+                        VehicleType = VehicleType.None
                     };
                     if (node.IsWalkBus)
                     {
@@ -1627,7 +1627,7 @@ namespace Spitfire.Contract
 
             cancellationToken.ThrowIfCancellationRequested();
 
-            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, true, addHeaders: false);
+            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, true, withCountCheck: false);
 
             var stopIdOfNode = graph.NodeIdOfStop.ToDictionary(x => x.Value, x => x.Key);
 
@@ -1755,7 +1755,7 @@ namespace Spitfire.Contract
                             }
 
                             results.Add(result);
-                            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, false, addHeaders: true);
+                            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, false, withCountCheck: true);
                         }
                     }
                     // cnt++ is not atomic across threads, so progress values can skip or repeat.
@@ -1767,7 +1767,7 @@ namespace Spitfire.Contract
                 });
             if (!resultLoop.IsCompleted)
                 cancellationToken.ThrowIfCancellationRequested();
-            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, false, addHeaders: false);
+            CheckAndDirectSaveToCsv(graph.CalculationParams, results, ignoreColumns, false, withCountCheck: false);
             #endregion
             return results;
         }
