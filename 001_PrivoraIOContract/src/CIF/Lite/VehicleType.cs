@@ -1,7 +1,8 @@
 namespace Privora.IO.Contract.CIF.Lite
 {
     /// <summary>
-    /// None is zero, the enum default, so an unset field reads None rather than Bus.
+    /// None is zero, the enum default, so an unset field reads None rather than Bus. Each value has
+    /// one name: PTNetwork maps the names to the values, and ToString must give back that name.
     /// </summary>
     public enum VehicleType
     {
