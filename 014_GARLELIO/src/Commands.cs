@@ -27,6 +27,11 @@ namespace GARLELIO
                 ["gtfs-metadata"] = ("<feed.zip>: service dates and route types of a GTFS zip", GtfsMetadata),
                 ["lite-to-gtfs"] = ("<network> <start yyyy-MM-dd> <end yyyy-MM-dd> <out.zip> [none|v1|v2]: a Lite network (read from a GTFS feed) written as a GTFS zip with v1, v2 or no fares", LiteToGtfs),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
+                ["os-highways"] = ("<folder> <roads.tsv> [temp-folder]: read OS Highways GML (.gml/.gz) road, path and connecting links, turn restrictions and connecting nodes into a road-network file", OsHighways),
+                ["itn"] = ("<road-folder> <roads.tsv> [path-folder]: read ITN road links (and urban paths, joined to the roads by virtual links) into a road-network file", Itn),
+                ["zip"] = ("<out.zip> <file>...: compress files into a zip", Zip),
+                ["zip-list"] = ("<in.zip>: list the entries of a zip", ZipList),
+                ["zip-extract"] = ("<in.zip> <folder> [name]...: extract a zip, or only the entries ending with the names given", ZipExtract),
             };
         }
 

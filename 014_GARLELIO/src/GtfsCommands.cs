@@ -85,7 +85,5 @@ namespace GARLELIO
             var vehicleTypes = feed.Routes.Select(r => r.Type).Distinct().ToDictionary(t => t, t => t.ToVehicleTypeDefault());
             return new Converter(feed, vehicleTypes).Convert(start, end);
         }
-
-        private static DateTime Date(string text) => DateTime.ParseExact(text, "yyyy-MM-dd", CultureInfo.InvariantCulture);
     }
 }
