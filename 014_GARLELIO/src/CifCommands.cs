@@ -30,13 +30,7 @@ namespace GARLELIO
             network.FindMasterRoute();
 
             // The stops the file lists in its QL/QB records stand for NaPTAN.
-            var stops = network.QLGroups.Where(g => g.LLine != null && g.BLine != null)
-                .GroupBy(g => g.LLine.Location).Select(g => g.First())
-                .ToDictionary(g => g.LLine.Location, g => new NaPTANStop
-                {
-                    ATCOCode = g.LLine.Location, CommonName = g.LLine.FullLocation,
-                    Easting = Number(g.BLine.Easting), Northing = Number(g.BLine.Northing)
-                });
+            var stops = CifStops(network);
             network.CalculateHighSpeedForJourneys(stops);
 
             _out.WriteLine($"Journeys: {network.Journeys.Count}, stops: {stops.Count}, pre-process steps: {steps.Count}");

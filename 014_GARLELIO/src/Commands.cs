@@ -31,6 +31,9 @@ namespace GARLELIO
                 ["itn"] = ("<road-folder> <roads.tsv> [path-folder]: read ITN road links (and urban paths, joined to the roads by virtual links) into a road-network file", Itn),
                 ["zip"] = ("<out.zip> <file>...: compress files into a zip", Zip),
                 ["zip-list"] = ("<in.zip>: list the entries of a zip", ZipList),
+                ["cif-to-txc"] = ("<in.cif> <out.xml>: convert an ATCO-CIF file to TransXChange, its QL/QB records as the stops", CifToTxc),
+                ["txc-to-cif"] = ("<txc.xml> <out.cif> | --by-vehicle-type <folder> [--types code=type,...] <txc.xml>...: convert TransXChange to ATCO-CIF, one file, or several into one CIF file per vehicle type and a stop file", TxcToCif),
+                ["txc-to-lite"] = ("<txc.xml> <start yyyy-MM-dd> <end yyyy-MM-dd> [schema.xsd]: TransXChange services running in the dates as a Lite network: stops, routes, trips, times, log", TxcToLite),
                 ["zip-extract"] = ("<in.zip> <folder> [name]...: extract a zip, or only the entries ending with the names given", ZipExtract),
             };
         }

@@ -66,14 +66,14 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
         _txc.ModificationDateTime = TXCPTIDateHelper.GetPTIDateFormatForCurrentDateTime();
         _txc.Modification = "new";
         _txc.RegistrationDocument = false.ToString().ToLower();
-        _progress.Stage = CiftoTXCConvertStage.ValidatingTheConvertedStructure;
+        _progress.Stage = CiftoTXCConvertStage.ServicedOrganisations;
 
         _txc.ServicedOrganisations = ServicedOrganisationsConverter.Convert(_tXCPTIConverterOptions.PtNetwork.ZTLines);
 
         Dictionary<string, NaPTANStop> naptanStops = GetNaptanStopsFromCifFile();
         _txc.StopPoints = StopPointsConverter.FillStopPoints(naptanStops);
 
-        _progress.Stage = CiftoTXCConvertStage.AddingOperatorsToTXC;
+        _progress.Stage = CiftoTXCConvertStage.Operators;
 
         // Operators come from the operator lines when any exist. Otherwise they come from each
         // journey header's operator.
@@ -96,7 +96,7 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
         JourneyPatternConverter journeyPatternConverter = new(MasterJourneys, _progress, allRouteLinks);
         _txc.JourneyPatternSections = journeyPatternConverter.FillJourneyPatternSections(_progress);
 
-        _progress.Stage = CiftoTXCConvertStage.AddingServicesToTXC;
+        _progress.Stage = CiftoTXCConvertStage.Services;
 
         TXCPTIServiceConverter txcpServiceConverter = new(new TXCServiceOptions()
         {
@@ -123,7 +123,7 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
         UpdateRouteDescription();
         UpdateLicenceNumber();
         AddSequenceNumber();
-        _progress.Stage = CiftoTXCConvertStage.AddingVehicleJourniesToTXC;
+        _progress.Stage = CiftoTXCConvertStage.VehicleJourneys;
 
         TXCPTIVehilceJourneyConverter txcpVehicleJourneyConverter = new(new TXCVehicleJourneyBaseOptions()
         {

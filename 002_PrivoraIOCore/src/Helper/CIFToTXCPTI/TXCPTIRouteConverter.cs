@@ -94,7 +94,7 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
             // Link numbers keep counting across journeys so link ids stay unique over the whole
             // output.
             int rlIndex = 0;
-            progress.Stage = CiftoTXCConvertStage.SECTION_AND_ROUTE;
+            progress.Stage = CiftoTXCConvertStage.RouteLinks;
             foreach (QsVehicleJourney schedualJp in _masterJourneys)
             {
                 var routeSectionLinks = new List<RouteLinkPTI>();

@@ -220,11 +220,11 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
                             {
                                 // A known floor type writes "true" for Low and "false" for any
                                 // other type; None leaves LowFloor untouched.
-                                service.VehicleType.VehicleEquipment.AccessVehicleEquipment.LowFloor = (data.FloorType == FloorTypes.Low).ToString().ToLower();
+                                service.VehicleType.VehicleEquipment.AccessVehicleEquipment.LowFloor = (data.FloorType == FloorTypes.LF).ToString().ToLower();
                             }
                             // A ramp is declared only for a low-floor vehicle that is also
                             // wheelchair accessible.
-                            if (data.FloorType == FloorTypes.Low && data.IsWheelchairAccessible)
+                            if (data.FloorType == FloorTypes.LF && data.IsWheelchairAccessible)
                             {
                                 service.VehicleType.VehicleEquipment.AccessVehicleEquipment.Ramp = true.ToString().ToLower();
                             }
@@ -281,7 +281,7 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
                 var standardService =  service.StandardServices.FirstOrDefault();
                 // Direction is compared with the lower-cased enum name, the same form written into
                 // JourneyPattern.Direction.
-                var inboundJourneyPattern = standardService != null ? standardService.JourneyPatterns.Where(jp => jp.Direction == TXCDirection.InBound.ToString().ToLower()).Distinct() : null ;
+                var inboundJourneyPattern = standardService != null ? standardService.JourneyPatterns.Where(jp => jp.Direction == TXCDirection.Inbound.ToString().ToLower()).Distinct() : null ;
                 if (inboundJourneyPattern != null && inboundJourneyPattern.Any())
                 {
                     // The line origin is the text before the first '-' in the first pattern's
@@ -299,7 +299,7 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
 
                 // Outbound patterns follow the same rules as inbound. A line with no pattern in a
                 // direction gets no description for that direction.
-                var outBoundJourneyPattern = standardService != null ? standardService.JourneyPatterns.Where(jp => jp.Direction == TXCDirection.OutBound.ToString().ToLower()).Distinct() : null;
+                var outBoundJourneyPattern = standardService != null ? standardService.JourneyPatterns.Where(jp => jp.Direction == TXCDirection.Outbound.ToString().ToLower()).Distinct() : null;
                 if (outBoundJourneyPattern != null && outBoundJourneyPattern.Any())
                 {
                     var outBoundStartStrings = outBoundJourneyPattern.FirstOrDefault().DestinationDisplay;

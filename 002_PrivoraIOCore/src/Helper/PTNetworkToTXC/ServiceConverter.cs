@@ -4,6 +4,9 @@ using System.Linq;
 using Privora.IO.Contract;
 using Privora.IO.Contract.CIF.Lite;
 using Privora.IO.Contract.Model;
+using PTNetwork = Privora.IO.Contract.CIF.Lite.PTNetwork;
+using Service = Privora.IO.Contract.Service;
+using AssistanceService = Privora.IO.Contract.AssistanceService;
 
 namespace Privora.IO.Core.Helper.PTNetworkToTXC
 {

@@ -1,5 +1,6 @@
 using Privora.IO.Contract;
 using Privora.IO.Contract.CIF.Lite;
+using PTNetwork = Privora.IO.Contract.CIF.Lite.PTNetwork;
 using System.Collections.Generic;
 using System.Linq;
 

@@ -15,6 +15,8 @@ using System.Globalization;
 using System.Linq;
 using System.Threading;
 using Service = Privora.IO.Contract.Service;
+using PTNetwork = Privora.IO.Contract.CIF.Lite.PTNetwork;
+using VehicleType = Privora.IO.Contract.CIF.Lite.VehicleType;
 
 namespace Privora.IO.Core.Helper.TXCToPT
 {
@@ -111,7 +113,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
             {
                 // When the importer reports any exception, the network is returned holding only
                 // critical log entries, with no services or stops.
-                txcImporter.Exceptions.ForEach((e) => _network.AddLog(LogType.Critical, e.Message));
+                txcImporter.Exceptions.ForEach((e) => _network.AddLog(LogType.TXCSchemaValidationException, e.Message));
                 return _network;
             }
 
@@ -465,7 +467,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
                 if (runTime.Contains('-'))
                 {
                     // if the run time is negative, change to zero and write to Log
-                    _network.AddLog(LogType.Warning, $"Backwards timing at timing link ID: {timingLink.Id} from stop point {timingLink.Froms.First().StopPointRef} to stop point {timingLink.Tos.First().StopPointRef}. Changed to 'PT0M'");
+                    _network.AddLog(LogType.BackwardTimingException, $"Backwards timing at timing link ID: {timingLink.Id} from stop point {timingLink.Froms.First().StopPointRef} to stop point {timingLink.Tos.First().StopPointRef}. Changed to 'PT0M'");
                     runTime = $"PT0M";
                 }
 
@@ -651,9 +653,6 @@ namespace Privora.IO.Core.Helper.TXCToPT
             }
 
             List<VehicleJourney> allJourneys = _TXC.VehicleJourneys.Where(j => j != null).ToList();
-            // Services are keyed by RegisteredOperatorRef, and ToDictionary throws on duplicate
-            // keys. This requires at most one service per registered operator.
-            var servicesDic = _TXC.Services.ToDictionary(s => s.RegisteredOperatorRef, s => s);
             Dictionary<string, JourneyPatternSection> journeyPatternSectionDic = _TXC.JourneyPatternSectionsDictionary;
 
             var vehicleJourneyId = 1;
@@ -668,7 +667,9 @@ namespace Privora.IO.Core.Helper.TXCToPT
             {
                 // Find type of services with the same stop pattern
                 string operatorCode = serviceJourney.Key.Item1;
-                Service service = servicesDic[operatorDictionary[operatorCode].Id];
+                // The service of this operator that holds the line (a file may hold several
+                // services of one operator).
+                Service service = _TXC.Services.First(s => s.Description != "IGNORE" && s.RegisteredOperatorRef == operatorDictionary[operatorCode].Id && s.Lines.Any(l => l.LineName == serviceJourney.Key.Item2));
                 VehicleType vehicleType = TXCtoPTHelper.GetVehicleType(_vehicleMapping, service.Mode ?? "");
                 var startDate = service.OperatingPeriods[0].StartDate;
                 var endDate = service.OperatingPeriods[0].EndDate;
@@ -748,7 +749,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
                             // logged.
                             if (!DateTime.TryParse(vehicleJourney.DepartureTime, formatProvider, DateTimeStyles.None, out sequenceRunningTime))
                             {
-                                _network.AddLog(LogType.CriticalWarning, "Departure Time is invalid for vehicle journey " + vehicleJourney.Id + " (" + vehicleJourney.DepartureTime + ") and set to (" + sequenceRunningTime.ToLongTimeString() + ")");
+                                _network.AddLog(LogType.Default, "Departure Time is invalid for vehicle journey " + vehicleJourney.Id + " (" + vehicleJourney.DepartureTime + ") and set to (" + sequenceRunningTime.ToLongTimeString() + ")");
                             }
 
                             // The wait-out value is carried across section boundaries, so a wait
@@ -838,10 +839,10 @@ namespace Privora.IO.Core.Helper.TXCToPT
             {
                 operatingDays = TXCtoPTHelper.FindOperatingDays(regularDayType.DaysOfWeek?.FirstOrDefault());
 
-                // A HolidaysOnly element marks the profile as running on bank holidays (FbhOn).
+                // A HolidaysOnly element marks the profile as running on bank holidays (B, bank holidays only).
                 if (regularDayType.HolidaysOnly != null)
                 {
-                    bankHolidayType = CIFBankHolidayType.FbhOn.ToString();
+                    bankHolidayType = CIFBankHolidayType.B.ToString();
                 }
             }
 
@@ -966,7 +967,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
                 OperatorOperator @operator = operators[service.RegisteredOperatorRef];
 
                 var mode = service.Mode ?? "";
-                VehicleType vehicleType = VehicleType.LightRail_Tram;
+                VehicleType vehicleType = VehicleType.LightRail;
 
                 vehicleType = TXCtoPTHelper.GetVehicleType(_vehicleMapping, mode);
 
@@ -977,7 +978,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
                 // skip if the service does not run between selective period
                 if (!TXCtoPTHelper.LiesWithinOperatingPeriod(_startDate, _endDate, startDate, endDate))
                 {
-                    _network.AddLog(LogType.Warning, "Service " + service.ServiceCode + " does not run within the selected dates, " + "\r\n" +
+                    _network.AddLog(LogType.ServiceException, "Service " + service.ServiceCode + " does not run within the selected dates, " + "\r\n" +
                                                      $" this service operates from {startDate.ToShortDateString()} to {endDate.ToShortDateString()}");
 
                     // "IGNORE" is a marker that ConvertSync and FindJourneysInEachService check.
@@ -1120,8 +1121,8 @@ namespace Privora.IO.Core.Helper.TXCToPT
             foreach (string direction in choices)
             {
                 // A direction whose first letter matches no Direction name is stored as the first
-                // letter of Direction.Undefined.
-                _network.AddRouteDirection(directions.Contains(direction.ToUpper().Substring(0, 1)) ? direction.ToUpper().Substring(0, 1) : Direction.Undefined.ToString().Substring(0, 1));
+                // letter of Direction.Unknown.
+                _network.AddRouteDirection(directions.Contains(direction.ToUpper().Substring(0, 1)) ? direction.ToUpper().Substring(0, 1) : Direction.Unknown.ToString().Substring(0, 1));
             }
 
             _network.RouteDirections.ForEach(rd =>
@@ -1178,7 +1179,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
 
             if (logRecords.Any())
             {
-                _network.AddLog(LogType.Info, "Some data is not referenced correctly and has not been imported:\r\n\t" + string.Join("\r\n\t", logRecords));
+                _network.AddLog(LogType.ReferencesMissing, "Some data is not referenced correctly and has not been imported:\r\n\t" + string.Join("\r\n\t", logRecords));
             }
         }
     }

@@ -6,6 +6,7 @@ using Privora.IO.Contract;
 using Privora.IO.Contract.CIF.Lite;
 using Privora.IO.Contract.Extensions;
 using Privora.IO.Library;
+using VehicleType = Privora.IO.Contract.CIF.Lite.VehicleType;
 
 
 namespace Privora.IO.Core.Helper.TXCToPT

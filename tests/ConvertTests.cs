@@ -1,0 +1,108 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using Privora.IO.Contract;
+using Privora.IO.Core.Importers;
+using Xunit;
+
+namespace GARLELIO.Tests
+{
+    public class ConvertTests
+    {
+        private static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
+
+        private static readonly string CifSample = Data("cif-two-journeys.cif");
+        private static readonly string TxcSample = Data("txc-two-services.xml");
+
+        private static string TempFile(string extension, string text = null)
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
+            if (text != null) File.WriteAllText(path, text);
+            return path;
+        }
+
+        private static (int Code, string Output) Run(params string[] args)
+        {
+            var output = new StringWriter();
+            var code = new Commands(output).Run(args);
+            return (code, output.ToString());
+        }
+
+        private static List<QsVehicleJourney> Journeys(string cif) => new CIFImporter(cif, new List<Command>()).Import().Journeys;
+
+        /// <summary>What a journey must keep through TransXChange: stops, times, days, dates, exceptions, direction.</summary>
+        private static string Describe(QsVehicleJourney j) =>
+            $"{j.Header.Operator} {j.Header.RouteNumberId} {j.Header.RouteDirection} {j.Header.StartDateOfOperation:yyyyMMdd}-{j.Header.EndDateOfOperation:yyyyMMdd} " +
+            string.Concat(new[] { j.Header.IsOperatesOnMonday, j.Header.IsOperatesOnTuesday, j.Header.IsOperatesOnWednesday, j.Header.IsOperatesOnThursday,
+                j.Header.IsOperatesOnFriday, j.Header.IsOperatesOnSaturday, j.Header.IsOperatesOnSunday }.Select(d => d ? '1' : '0')) +
+            $" {j.DepartureTime:HHmm} " + string.Join(" ", j.Stops.Select(s => $"{s.Location}+{s.RunTime}")) +
+            " " + string.Join(" ", j.ExceptionLines.Select(e => $"{e.StartOfExceptionalPeriod:yyyyMMdd}-{e.EndOfExceptionalPeriod:yyyyMMdd}:{e.OperationCode}"));
+
+        [Fact]
+        public void CifGoesToTxcAndBackWithTheSameJourneys()
+        {
+            var txcFile = TempFile(".xml");
+            var (code, output) = Run("cif-to-txc", CifSample, txcFile);
+            Assert.Equal(0, code);
+            Assert.Contains("1 services, 2 journey pattern sections, 2 vehicle journeys, 3 stops", output);
+
+            var txc = new TransXChangeImporter(txcFile).Import();
+            Assert.Equal(new[] { "490000001A", "490000002B", "490000003C" }, txc.StopPoints.AnnotatedStopPointRef.Select(s => s.StopPointRef));
+            Assert.Equal(new[] { "outbound", "inbound" }, txc.Services[0].StandardServices[0].JourneyPatterns.Select(p => p.Direction));
+            Assert.Equal(new[] { "08:00:00", "09:00:00" }, txc.VehicleJourneys.Select(v => v.DepartureTime));
+
+            var cifFile = TempFile(".cif");
+            (code, output) = Run("txc-to-cif", txcFile, cifFile);
+            Assert.Equal(0, code);
+            Assert.Contains("2 journeys", output);
+            Assert.Equal(Journeys(CifSample).Select(Describe), Journeys(cifFile).Select(Describe));
+        }
+
+        [Fact]
+        public void TxcFilesGoToCifByVehicleType()
+        {
+            var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            var (code, output) = Run("txc-to-cif", "--by-vehicle-type", folder, "--types", "bus=Bus", TxcSample);
+            Assert.Equal(0, code);
+            Assert.Contains("Bus_1.cif (Bus)", output);
+            var journeys = Journeys(Path.Combine(folder, "Bus_1.cif"));
+            Assert.Equal(new[] { "Bus", "Bus" }, journeys.Select(j => j.Header.VehicleType));
+            Assert.Equal(new[] { "1 0730 0100BRA001+0 0100BRA002+4 0100BRA003+6", "2 0800 0100BRA001+0 0100BRA002+4 0100BRA003+6" },
+                journeys.Select(j => $"{j.Header.RouteNumberId} {j.DepartureTime:HHmm} " + string.Join(" ", j.Stops.Select(s => $"{s.Location}+{s.RunTime}"))));
+        }
+
+        [Fact]
+        public void TxcGoesToTheLiteNetworkForTheWeekAsked()
+        {
+            // Two services of one operator: each trip takes the days and mode of its own service.
+            var (code, output) = Run("txc-to-lite", TxcSample, "2024-01-08", "2024-01-14");
+            Assert.Equal(0, code);
+            Assert.Contains("Stops: 3, services: 2, routes: 2, trips: 2, times: 6", output);
+            Assert.Contains("Trip VJ1 Bus days 1111100 2024-01-08 to 2024-01-13: 0100BRA001@0730/0730 0100BRA002@0734/0734 0100BRA003@0740/0740", output);
+            Assert.Contains("Trip VJ2 Bus days 0000010 2024-01-08 to 2024-01-13: 0100BRA001@0800/0800 0100BRA002@0804/0804 0100BRA003@0810/0810", output);
+
+            // Before the operating period every service is left out.
+            (code, output) = Run("txc-to-lite", TxcSample, "2023-01-02", "2023-01-08");
+            Assert.Contains("Stops: 0, services: 0, routes: 0, trips: 0", output);
+            Assert.Contains("ServiceException: Service BRB_1 does not run within the selected dates", output);
+        }
+
+        [Fact]
+        public void ConvertersRefuseInputWithoutJourneys()
+        {
+            var stopsOnly = TempFile(".cif", string.Join("\n", File.ReadLines(CifSample).Where(l => !l.StartsWith("Q") || l.StartsWith("QL") || l.StartsWith("QB"))));
+            var (code, output) = Run("cif-to-txc", stopsOnly, TempFile(".xml"));
+            Assert.Equal(1, code);
+            Assert.Contains("has no journeys to convert", output);
+            var network = new CIFImporter(stopsOnly, new List<Command>()).Import();
+            Assert.Throws<PTNetworkWithNoJournyException>(() => new Privora.IO.Core.Helper.CIFToTXC.Converter(network, new Dictionary<string, NaPTANStop>()).Convert());
+
+            var noSections = TempFile(".xml", Regex.Replace(File.ReadAllText(TxcSample), "<JourneyPatternSections>.*</JourneyPatternSections>", "<JourneyPatternSections />", RegexOptions.Singleline));
+            (code, output) = Run("txc-to-cif", noSections, TempFile(".cif"));
+            Assert.Equal(1, code);
+            Assert.Contains("has no journeys to convert", output);
+        }
+    }
+}
