@@ -1,5 +1,21 @@
 using System;
 using System.Net.Http;
+using System.Runtime.CompilerServices;
+using Core.Contract.Data.Engines;
+using Core.Contract.Data.IO;
+using Core.Contract.DependencyInjection;
+using Core.Contract.Interfaces.Mvvm;
+using Core.Contract.Mailing;
+using Core.Contract.RequirementsChecker;
+using Core.Contract.RequirementsChecker.Operations;
+using Core.Service;
+using Core.Service.Data.Engines;
+using Core.Service.Data.IO;
+using Core.Service.DependencyInjection;
+using Core.Service.Mailing;
+using Core.Service.Mvvm;
+using Core.Service.RequirementsChecker;
+using Core.Service.RequirementsChecker.Operations;
 using Autofac;
 using Core.Common;
 using Core.Contract;
@@ -42,6 +58,21 @@ namespace GARLELIO
         {
             var builder = new ContainerBuilder();
             builder.RegisterInstance(new HttpClient());
+            builder.RegisterType<DependencyInjectionService>().As<IDependencyInjectionService>().SingleInstance();
+            builder.RegisterType<EnvironmentService>().As<IEnvironmentService>().SingleInstance();
+            builder.RegisterType<SettingsService>().As<ISettingsService>().SingleInstance();
+            builder.RegisterType<FileService>().As<IFileService>().SingleInstance();
+            builder.RegisterType<DirectoryService>().As<IDirectoryService>().SingleInstance();
+            // The operations keep the history of their last run, so each caller gets its own.
+            builder.RegisterType<Core.Service.RequirementsChecker.Operations.ZipService>().As<Core.Contract.RequirementsChecker.Operations.IZipService>();
+            builder.RegisterType<DownloadFileService>().As<IDownloadFileService>();
+            builder.RegisterType<SetupInstallerService>().As<ISetupInstallerService>();
+            builder.RegisterType<SqlServerLocalDbCheckerService>().As<ISqlServerLocalDbCheckerService>();
+            builder.RegisterType<SqlServerLocalDbService>().As<ISqlServerLocalDbService>().SingleInstance();
+            builder.RegisterType<MailingService>().As<IMailingService>().SingleInstance();
+            builder.RegisterType<BackgroundWorkerService>().As<IBackgroundWorkerService>();
+            if (Type.GetType("System.Windows.MessageBox, PresentationFramework") != null)
+                RegisterWpfServices(builder);
             builder.RegisterType<DispatcherService>().As<IDispatcherService>().SingleInstance();
             builder.RegisterType<LicenseManager>().As<ILicenseManager>().SingleInstance();
             builder.RegisterType<JWTService>().As<IJWTService>().SingleInstance();
@@ -50,6 +81,16 @@ namespace GARLELIO
             builder.RegisterType<ConcurrentLicenseService>().As<IConcurrentLicenseService>().SingleInstance();
             builder.RegisterType<GarlelioLicenseService>().As<IGarlelioLicenseService>().SingleInstance();
             return builder.Build();
+        }
+
+        /// <summary>
+        /// The services that show WPF windows, registered only where WPF is there. Apart, so that
+        /// BuildContainer runs where their types can't be loaded.
+        /// </summary>
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        private static void RegisterWpfServices(ContainerBuilder builder)
+        {
+            builder.RegisterType<DisplayMessageService>().As<IDisplayMessageService>().SingleInstance();
         }
     }
 }

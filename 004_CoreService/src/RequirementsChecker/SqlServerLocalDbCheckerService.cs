@@ -123,7 +123,7 @@ namespace Core.Service.RequirementsChecker
             }
             catch (Exception ex)
             {
-                CheckerProgress = ReportException(ex, "Engine installation checking failed.");
+                CheckerProgress = ReportException(ex, message: "Engine installation checking failed.");
                 result = false;
             }
 

@@ -55,7 +55,9 @@ namespace Core.Service.RequirementsChecker.Operations
                 // A first pass only counts entries so the started report carries the real total;
                 // an archive with no entries reports a total of zero.
                 int totalCount = 0;
-                using (var reader = new ZipInputStream(FileService.OpenRead(input.SourceFilePath), 4096))
+                // Skipping an encrypted entry whose sizes follow its data means reading it, which
+                // takes the password.
+                using (var reader = new ZipInputStream(FileService.OpenRead(input.SourceFilePath), 4096) { Password = input.Password })
                 {
                     while (reader.GetNextEntry() != null)
                     {
@@ -128,11 +130,11 @@ namespace Core.Service.RequirementsChecker.Operations
                     }
                 }
 
-                // Cancellation after the last entry still reports cancelled; a cancelled progress
-                // set inside the loop is kept as it is.
+                // Cancellation after the last entry still reports cancelled; a cancelled or failed
+                // progress set inside the loop is kept as it is.
                 result.Progress = token.IsCancellationRequested
                                       ? ReportCancellationRequested()
-                                      : result.Progress.State != OperationState.Cancelled
+                                      : result.Progress.State != OperationState.Cancelled && result.Progress.State != OperationState.Failed
                                             ? ReportCompleted("Unzipping completed.")
                                             : result.Progress;
                 return result;

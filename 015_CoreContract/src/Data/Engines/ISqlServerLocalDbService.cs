@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using MartinCostello.SqlLocalDb;
 
 namespace Core.Contract.Data.Engines
 {
@@ -7,6 +8,10 @@ namespace Core.Contract.Data.Engines
         IReadOnlyList<string> Versions { get; }
 
         bool IsLocalDBInstalled();
+
+        IReadOnlyList<ISqlLocalDbInstanceInfo> GetInstances();
+
+        IReadOnlyList<ISqlLocalDbVersionInfo> GetVersions();
 
         bool InstanceExists(string instanceName);
 
