@@ -77,6 +77,18 @@ namespace GARLELIO.Tests
         }
 
         [Fact]
+        public void CifNetworkWrittenToGtfs()
+        {
+            var zip = TempPath(".zip");
+            Run("lite-to-gtfs", Path.Combine(AppContext.BaseDirectory, "Data", "cif-two-journeys.cif"), "2024-01-08", "2024-01-14", zip);
+
+            var output = Run("gtfs-to-lite", zip, "2024-01-08", "2024-01-14").Replace("\r\n", "\n");
+            Assert.Contains("Stops: 3, services: 1, route headers: 2, trips: 2, trip times: 6", output);
+            Assert.Contains("Route 000101 Outbound \"\": 490000001A 490000002B 490000003C\n  Trip 1 days 1111100: 490000001A@0800 490000002B@0811 490000003C@0825\n", output);
+            Assert.Contains("Route 000102 Inbound \"\": 490000003C 490000002B 490000001A\n  Trip 2 days 0000011: 490000003C@0900 490000002B@0914 490000001A@0930\n", output);
+        }
+
+        [Fact]
         public void MetadataOfAGtfsZip()
         {
             var zip = TempPath(".zip");

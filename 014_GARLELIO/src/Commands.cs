@@ -25,7 +25,7 @@ namespace GARLELIO
                 ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
                 ["gtfs-to-lite"] = ("<feed.zip|folder> <start yyyy-MM-dd> <end yyyy-MM-dd>: a GTFS feed as a Lite network: routes, trips, days and fares (v1 or v2)", GtfsToLite),
                 ["gtfs-metadata"] = ("<feed.zip>: service dates and route types of a GTFS zip", GtfsMetadata),
-                ["lite-to-gtfs"] = ("<network> <start yyyy-MM-dd> <end yyyy-MM-dd> <out.zip> [none|v1|v2]: a Lite network (read from a GTFS feed) written as a GTFS zip with v1, v2 or no fares", LiteToGtfs),
+                ["lite-to-gtfs"] = ("<network.cif|feed.zip|folder> <start yyyy-MM-dd> <end yyyy-MM-dd> <out.zip> [none|v1|v2]: a Lite network (read from CIF, or from GTFS over the dates) written as a GTFS zip with v1, v2 or no fares", LiteToGtfs),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
                 ["os-highways"] = ("<folder> <roads.tsv> [temp-folder]: read OS Highways GML (.gml/.gz) road, path and connecting links, turn restrictions and connecting nodes into a road-network file", OsHighways),
                 ["itn"] = ("<road-folder> <roads.tsv> [path-folder]: read ITN road links (and urban paths, joined to the roads by virtual links) into a road-network file", Itn),

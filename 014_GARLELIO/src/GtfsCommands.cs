@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.IO.Abstractions;
 using System.Linq;
 using DateTimeProviders;
@@ -11,6 +12,7 @@ using Privora.IO.Contract.CIF.Lite;
 using Privora.IO.Core.Extensions;
 using Privora.IO.Core.Helper.GTFSToPTNetwork;
 using Privora.IO.Core.Helper.PTNetworkToGTFS;
+using Privora.IO.Core.Importers;
 using Privora.IO.Core.Services;
 using Converter = Privora.IO.Core.Helper.GTFSToPTNetwork.Converter;
 
@@ -61,7 +63,9 @@ namespace GARLELIO
         {
             if (args.Length != 4 && args.Length != 5) return Usage("lite-to-gtfs");
             var fares = args.Length == 5 ? args[4].ToLowerInvariant() : "none";
-            var network = ReadGtfsNetwork(args[0], Date(args[1]), Date(args[2]));
+            var network = Path.GetExtension(args[0]).Equals(".cif", StringComparison.OrdinalIgnoreCase)
+                ? new LiteCIFImporter(args[0]).ImportSync()
+                : ReadGtfsNetwork(args[0], Date(args[1]), Date(args[2]));
             var routeTypes = Enum.GetValues<VehicleType>().Where(v => v != VehicleType.None).ToDictionary(v => v, v => v.ToRouteTypeDefault());
             var converter = fares switch
             {
