@@ -121,7 +121,7 @@ namespace GARLELIO.Services.Data.ContextBase
         /// </summary>
         /// <param name="connectionType"></param>
         /// <returns></returns>
-        public SqlConnectionStringBuilder CreateConnectionStringBuilder(DatabaseConnectionType connectionType)
+        public SqlConnectionStringBuilder CreateConnectionStringBuilder(DatabaseConnectionType connectionType = DatabaseConnectionType.SqlLocal)
         {
             switch (connectionType)
             {

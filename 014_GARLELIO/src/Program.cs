@@ -1,14 +1,19 @@
 using System;
+using System.Configuration;
 using System.Net.Http;
 using Autofac;
 using Core.Common;
 using Core.Contract;
+using Core.Contract.Data;
+using Core.Contract.Data.Engines;
 using Core.Contract.LicenseCenter;
 using Core.Contract.LicenseCenter.ConcurrentLicense;
 using Core.Contract.LicenseCenter.ConcurrentLicense.Authorization;
 using Core.Service.LicenseCenter;
 using Core.Service.LicenseCenter.ConcurrentLicense;
 using Core.Service.LicenseCenter.ConcurrentLicense.Authorization;
+using GARLELIO.Services.Data.Contract;
+using GARLELIO.Services.Data.ContextBase;
 
 namespace GARLELIO
 {
@@ -49,6 +54,19 @@ namespace GARLELIO
             builder.RegisterType<ClientUserManager>().As<IClientUserManager>().SingleInstance();
             builder.RegisterType<ConcurrentLicenseService>().As<IConcurrentLicenseService>().SingleInstance();
             builder.RegisterType<GarlelioLicenseService>().As<IGarlelioLicenseService>().SingleInstance();
+
+            // The project database (SQL Server): the active project's connection comes from the
+            // setting ActiveProjectConnectionString of GARLELIO.dll.config.
+            var activeProjectConnection = ConfigurationManager.AppSettings["ActiveProjectConnectionString"];
+            if (!string.IsNullOrEmpty(activeProjectConnection))
+                ApplicationLifeTimeService.ActiveProject = new Project { ConnectionString = activeProjectConnection };
+            builder.RegisterType<DbConnectionService>().As<IDbConnectionService>().SingleInstance();
+            builder.RegisterType<GARLELIODbConnectionFactory>().As<ITRACCDbConnectionFactory>().As<System.Data.Entity.Infrastructure.IDbConnectionFactory>().SingleInstance();
+            builder.RegisterType<DbCommandFactory>().As<IDbCommandFactory>().SingleInstance();
+            builder.RegisterType<SqlServerService>().As<ISqlServerService>().SingleInstance();
+            builder.RegisterType<DbEngineConnectivityService>().As<IDbEngineConnectivityService>().SingleInstance();
+            builder.RegisterType<SqlManagementObjectFactory>().As<ISqlManagementObjectFactory>().SingleInstance();
+            builder.RegisterType<TRACCDbContextFactory>().As<ITRACCDbContextFactory>().SingleInstance();
             return builder.Build();
         }
     }
