@@ -236,5 +236,15 @@ namespace GARLELIO.Tests
             Assert.True(completed.Wait(5000));
             Assert.True(outcome.Cancelled);
         }
+
+        [Fact]
+        public void LocalDbCheckerReportsTheEngineNotInstalled()
+        {
+            var checker = Resolve<ISqlServerLocalDbCheckerService>();
+
+            Assert.False(checker.Check());
+            Assert.Equal(OperationState.Failed, checker.CheckerProgress.State);
+            Assert.Equal("Engine is not installed.", checker.CheckerProgress.RawMessage);
+        }
     }
 }
