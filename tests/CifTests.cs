@@ -142,12 +142,18 @@ namespace GARLELIO.Tests
         }
 
         [Fact]
-        public void ImporterRefusesAnImpossibleDate()
+        public void ImporterRefusesAnImpossibleDateAndTheCheckFindsAChangedOne()
         {
             var path = Planted("QSNBRB 00010120240108", "QSNBRB 00010120241308");
 
             var error = Assert.Throws<Exception>(() => new CIFImporter(path, new List<Command>()).Import());
             Assert.StartsWith("QSNBRB 00010120241308", error.Message);
+
+            // Reading rewrites the dates, so only a header changed afterwards has a date problem.
+            var network = new CIFImporter(Sample, new List<Command>()).Import(withCleaning: false);
+            network.Journeys[1].Header.Line = network.Journeys[1].Header.Line.Replace("20240630", "2024063x");
+            var problem = Assert.Single(network.FindDateProblems());
+            Assert.Equal(("BRB", "1", network.Journeys[1].Header.Line), (problem.Operator, problem.Id, problem.RawLine));
         }
 
         [Fact]
