@@ -9,7 +9,9 @@ namespace Privora.IO.Contract.GMLRoad
         AB = -1,
         BA = 1,
         Bothway = Bidirectional,
-        Forward = AB,
-        Backward = BA
+        // The road calculation searches from the destination back to the origin and names the
+        // directions of that search: its Backward link is travelled from A to B.
+        Forward = BA,
+        Backward = AB
     }
 }

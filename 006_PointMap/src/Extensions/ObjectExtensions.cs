@@ -89,9 +89,10 @@ namespace PointMap
 
 		/// <summary>
 		/// One line per item of the public readable properties, less those marked [CSVIgnore] or
-		/// named in ignoreColumns. A white-space quote character means no quoting.
+		/// named in ignoreColumns. A white-space quote character means no quoting. The result
+		/// writers append rows under the header they write themselves, so no header by default.
 		/// </summary>
-		public static StringBuilder ToCSV<T>(this IEnumerable<T> items, char quote = '"', char separator = ',', bool withHeader = true, List<string> ignoreColumns = null)
+		public static StringBuilder ToCSV<T>(this IEnumerable<T> items, char quote = '"', char separator = ',', bool withHeader = false, List<string> ignoreColumns = null)
 		{
 			var properties = typeof(T).GetProperties(BindingFlags.Instance | BindingFlags.Public)
 				.Where(p => p.CanRead && p.GetIndexParameters().Length == 0 && p.GetCustomAttribute<CSVIgnoreAttribute>() == null

@@ -16,7 +16,7 @@ namespace Privora.IO.Contract.Model.GMLRoad
     /// </code>
     /// - RoadLinkId, USRN, Name: text ('#' already removed from ids; tabs and line breaks in names become spaces).
     /// - Code: Link.Code (the RoadTypes value, 3010 for paths). Type: (int)RoadTypes. Nature: (int)RoadNature, 0 for a link that is not a road link.
-    /// - Direction: (int)RoadDirection: 0 both ways, -1 AB (Forward, along the digitised direction), 1 BA (Backward).
+    /// - Direction: (int)RoadDirection: 0 both ways, -1 AB (along the digitised direction), 1 BA (against it).
     ///   Taken from the link's first directed link (orientation B = AB, A = BA), else from a OneWay restriction's effected head.
     /// - AGradeSeparation, BGradeSeparation: grade separation of the start (A) and end (B) node, 0 when not given.
     /// - Length: the link's length (RoadLink.Length), or the 2D length of its vertices when that is 0.

@@ -1,0 +1,128 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using PointMap.Geometry;
+using Privora.IO.Contract.CIF.Lite;
+using Privora.IO.Contract.GMLRoad;
+using Privora.IO.Contract.Model.GMLRoad;
+using Privora.IO.Core.Importers;
+using Spitfire.Contract;
+using Spitfire.Engine;
+using Spitfire.Engine.Helper;
+using Stubs.Spatial;
+
+namespace GARLELIO
+{
+    /// <summary>
+    /// Calculation jobs (C1 to C7): road and public-transport accessibility, RAPTOR journeys,
+    /// Hansen, clusters, the travelling salesmen and walk times. Points come from a CSV file with
+    /// the header Id,X,Y; road links from the road-network file (RoadNetworkFile); a public
+    /// transport network from an ATCO-CIF file read into the Lite network.
+    /// </summary>
+    public partial class Commands
+    {
+        private int RoadAccess(string[] args)
+        {
+            if (args.Length != 6 && args.Length != 7) return Usage("road-access");
+            var cp = new RoadCalculationParams
+            {
+                AccessibilityType = Parse(args[3], ("walk", AccessibilityType.Walk), ("cycle", AccessibilityType.Cycle), ("car", AccessibilityType.Car)),
+                CalculationType = Parse(args[4], ("fastest", CalculationType.FastestPath), ("shortest", CalculationType.ShortestPath), ("range", CalculationType.Range)),
+                Features = ReadRoadNetwork(args[0]),
+                Origins = ReadPoints(args[1]),
+                Destinations = ReadPoints(args[2]),
+                SaveAsCSVOnly = true,
+                SaveAsCSVPath = args[5],
+            };
+            if (args.Length == 7 && cp.CalculationType == CalculationType.Range)
+                cp.DistanceCatchment = int.Parse(args[6], CultureInfo.InvariantCulture);
+            else if (args.Length == 7)
+                cp.TimeCatchment = int.Parse(args[6], CultureInfo.InvariantCulture);
+            File.Delete(args[5]);
+            using (var calculator = new Calculator(cp))
+                calculator.Calculate(CancellationToken.None);
+            _out.WriteLine($"Written {args[5]} ({File.ReadLines(args[5]).Count() - 1} origin-destination pairs, {cp.Features.Count} road links)");
+            return 0;
+        }
+
+        private int PtAccess(string[] args)
+        {
+            if (args.Length != 7 && args.Length != 8) return Usage("pt-access");
+            var cp = PtParams(args[0], args[1], args[2], args.Length == 8 ? args[7] : null);
+            cp.DepartureTimeInSecond = Seconds(args[3]);
+            cp.ArrivalTimeInSecond = Seconds(args[4]);
+            cp.MaxNumberOfInterchanges = int.Parse(args[5], CultureInfo.InvariantCulture);
+            cp.SaveAsCSVOnly = true;
+            cp.SaveAsCSVPath = args[6];
+            File.Delete(args[6]);
+            using (var calculator = new Calculator(cp))
+                calculator.Calculate(CancellationToken.None);
+            _out.WriteLine($"Written {args[6]} ({File.ReadLines(args[6]).Count() - 1} origin-destination pairs, {cp.Network.Stops.Count} stops, {cp.Network.TripHeaders.Count} trips)");
+            return 0;
+        }
+
+        private static PTCalculationParams PtParams(string network, string origins, string destinations, string roads)
+        {
+            var cp = new PTCalculationParams
+            {
+                AccessibilityType = roads == null ? AccessibilityType.PublicTransport : AccessibilityType.PTRoad,
+                Network = new LiteCIFImporter(network).ImportSync(),
+                Origins = ReadPoints(origins),
+                Destinations = ReadPoints(destinations),
+            };
+            if (roads != null)
+                cp.Features = ReadRoadNetwork(roads);
+            return cp;
+        }
+
+        /// <summary>Reads the road-network file into features keyed by road link id, with the default speeds of their road type.</summary>
+        private static Dictionary<string, PrivoraFeature> ReadRoadNetwork(string path)
+        {
+            NtsSpatialServices.Register();
+            var lines = File.ReadAllLines(path);
+            if (lines.Length == 0 || lines[0] != RoadNetworkFile.Header)
+                throw new InvalidDataException($"{path} is not a road-network file (its first line must be the header {RoadNetworkFile.Header.Replace('\t', ' ')}).");
+            var features = new Dictionary<string, PrivoraFeature>();
+            foreach (var f in lines.Skip(1).Where(l => l.Length > 0).Select(l => l.Split('\t')))
+            {
+                var feature = new PrivoraFeature
+                {
+                    RoadLinkId = f[0], USRN = f[1], Name = f[2], Code = Int(f[3]), Type = (RoadTypes)Int(f[4]),
+                    Nature = (RoadNature)Int(f[5]), Direction = (RoadDirection)Int(f[6]),
+                    AGradeSeparation = Int(f[7]), BGradeSeparation = Int(f[8]),
+                    Location = f[11],
+                };
+                feature.Length = double.Parse(f[9], CultureInfo.InvariantCulture);
+                feature.Restrictions = f[10].Split(';', StringSplitOptions.RemoveEmptyEntries).Select(r => r.Split(',')).Select(r => new LinkRestriction
+                {
+                    Instruction = (Instruction)Int(r[0]), EffectedHead = (Orientation)Int(r[1]),
+                    SecondLinkId = r[2].Length == 0 ? null : r[2], SecondLinkEffectedHead = (Orientation)Int(r[3]),
+                    VehicleQualifierTypes = r[4].Split('|', StringSplitOptions.RemoveEmptyEntries).Select(v => (VehicleQualifierTypes)Int(v)).ToList(),
+                }).ToList();
+                features.Add(feature.RoadLinkId, feature);
+            }
+            RoadTypeHelper.SetDefaultSpeeds(features);
+            return features;
+        }
+
+        /// <summary>Reads a CSV file of points with the header Id,X,Y.</summary>
+        private static List<PrivoraPoint> ReadPoints(string path) =>
+            File.ReadLines(path).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split(','))
+                .Select(p => new PrivoraPoint(Double(p[1]), Double(p[2])) { Id = Int(p[0]) }).ToList();
+
+        private static T Parse<T>(string value, params (string Name, T Value)[] choices) =>
+            choices.FirstOrDefault(c => c.Name.Equals(value, StringComparison.OrdinalIgnoreCase)) is var c && c.Name != null
+                ? c.Value
+                : throw new ArgumentException($"'{value}' is not one of {string.Join(", ", choices.Select(x => x.Name))}.");
+
+        /// <summary>Seconds after midnight of a clock time written HHmm, 0830 for 08:30.</summary>
+        private static int Seconds(string hhmm) => Int(hhmm) / 100 * 3600 + Int(hhmm) % 100 * 60;
+
+        private static int Int(string text) => int.Parse(text.Trim(), CultureInfo.InvariantCulture);
+
+        private static double Double(string text) => double.Parse(text.Trim(), CultureInfo.InvariantCulture);
+    }
+}
