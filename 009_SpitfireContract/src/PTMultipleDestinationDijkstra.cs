@@ -512,7 +512,7 @@ namespace Spitfire.Contract
                     return JourneyType.Metro;
                 case VehicleType.NationalRail:
                     return JourneyType.NationalRail;
-                case VehicleType.NotApplicable:
+                case VehicleType.None:
                     return JourneyType.None;
                 case VehicleType.Plane:
                     return JourneyType.Plane;
@@ -650,7 +650,7 @@ namespace Spitfire.Contract
                     {
                         ArrivalTime = 0, DepartureTime = 0, NextStopArrivalTime = 0, NextStopDepartureTime = 0,
                         NextStopId = -1, PTNetworkId = 0, StopId = -1, TripHeaderId = -1, TripTimeId = -1,
-                        VehicleType = VehicleType.NotApplicable
+                        VehicleType = VehicleType.None
                     };
                     if (node.IsWalkBus)
                     {

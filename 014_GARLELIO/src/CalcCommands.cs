@@ -10,6 +10,7 @@ using Privora.IO.Contract.GMLRoad;
 using Privora.IO.Contract.Model.GMLRoad;
 using Privora.IO.Core.Importers;
 using Spitfire.Contract;
+using Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2;
 using Spitfire.Engine;
 using Spitfire.Engine.Helper;
 using Stubs.Spatial;
@@ -61,6 +62,33 @@ namespace GARLELIO
             using (var calculator = new Calculator(cp))
                 calculator.Calculate(CancellationToken.None);
             _out.WriteLine($"Written {args[6]} ({File.ReadLines(args[6]).Count() - 1} origin-destination pairs, {cp.Network.Stops.Count} stops, {cp.Network.TripHeaders.Count} trips)");
+            return 0;
+        }
+
+        private int Raptor(string[] args)
+        {
+            if (args.Length != 6 && args.Length != 7) return Usage("raptor");
+            var cp = PtParams(args[0], args[1], args[2], args.Length == 7 ? args[6] : null);
+            cp.MaxNumberOfInterchanges = int.Parse(args[5], CultureInfo.InvariantCulture);
+            cp.CalculateEnhancedOutput = true;
+            var adaptor = new RaptorAdaptor();
+            var output = Parse(args[3], ("depart", true), ("arrive", false))
+                ? adaptor.DepartAt(cp, Int(args[4]))
+                : adaptor.ArriveBy(cp, Int(args[4]));
+            foreach (var pair in output.Results.Values.OrderBy(r => r.OriginId).ThenBy(r => r.DestinationId))
+            {
+                if (pair.BreakDown == JourneyBreakDown.NoJourney)
+                {
+                    _out.WriteLine($"{pair.OriginId} -> {pair.DestinationId}: no journey");
+                    continue;
+                }
+                _out.WriteLine($"{pair.OriginId} -> {pair.DestinationId}: depart {pair.BestDepartureTime:0000} arrive {pair.BestArrivalTime:0000}, " +
+                               $"{pair.TotalJourneyTime:0.##} min, {pair.NumberOfInterchanges} interchanges, wait {pair.TotalWaitTime:0.##} min, " +
+                               string.Join(" ", pair.TimeOnEachMode.Where(m => m.Value > 0).Select(m => $"{m.Key} {m.Value:0.##}")));
+                foreach (var leg in pair.PtRoute)
+                    _out.WriteLine($"  {leg.Row} {leg.StopName} {leg.JourneyType} {leg.ServiceNumber} arrive {leg.StopArrivalTime:0000} depart {leg.StopDepartureTime:0000} at {leg.Cumulativetime:0.##} min");
+            }
+            _out.WriteLine("Service usages: " + string.Join(" ", output.NumberOfServiceUsages.OrderBy(u => u.Key).Select(u => $"{u.Key}:{u.Value}")));
             return 0;
         }
 

@@ -21,6 +21,7 @@ namespace GARLELIO
             {
                 ["road-access"] = ("<roads.tsv> <origins.csv> <destinations.csv> <walk|cycle|car> <fastest|shortest|range> <out.csv> [catchment, minutes or metres for range]: road accessibility, times and distances to CSV", RoadAccess),
                 ["pt-access"] = ("<network.cif> <origins.csv> <destinations.csv> <from HHmm> <to HHmm> <interchanges, -1 any> <out.csv> [roads.tsv]: public-transport accessibility in a departure window, walking over the roads when given", PtAccess),
+                ["raptor"] = ("<network.cif> <origins.csv> <destinations.csv> <depart|arrive> <HHmm> <interchanges> [roads.tsv]: RAPTOR journeys leaving at or arriving by a time, with their legs", Raptor),
                 ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
             };

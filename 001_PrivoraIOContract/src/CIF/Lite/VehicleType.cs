@@ -20,7 +20,6 @@ namespace Privora.IO.Contract.CIF.Lite
         Taxi = 12,
         Hyperloop = 13,
         Unknown = 14,
-        WorkAccount = 15,
-        NotApplicable = None
+        WorkAccount = 15
     }
 }

@@ -71,7 +71,8 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
             Dictionary<int, RaptorResult> result;
             Dictionary<int, HashSet<int>> odMatchedOriginsIndices = null;
 
-            var numberOfInterchanges = cp.MaxNumberOfInterchanges;
+            // -1, the default, is no limit, as in the Dijkstra calculation: rounds stop when no stop improves.
+            var numberOfInterchanges = cp.MaxNumberOfInterchanges == -1 ? int.MaxValue - 1 : cp.MaxNumberOfInterchanges;
 
             try
             {
@@ -179,7 +180,8 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
             Dictionary<int, RaptorResult> result;
             Dictionary<int, HashSet<int>> odMatchedOriginsIndices = null;
 
-            var numberOfInterchanges = cp.MaxNumberOfInterchanges;
+            // -1, the default, is no limit, as in the Dijkstra calculation: rounds stop when no stop improves.
+            var numberOfInterchanges = cp.MaxNumberOfInterchanges == -1 ? int.MaxValue - 1 : cp.MaxNumberOfInterchanges;
 
             try
             {
