@@ -1,0 +1,103 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace GARLELIO.Tests
+{
+    /// <summary>
+    /// The road grid (calc-roads.tsv) runs in 100 m links at 35 km/h by car, 4.8 km/h on foot:
+    /// point 1 at (-100,0) and point 2 at (100,200) are 400 m apart through (0,0), (100,0) and
+    /// (100,100). L6, (100,0) to (100,100), is one-way northwards and the turn from L1 into L6 is
+    /// banned, so a car goes round by (200,0) and (200,100): 600 m both ways.
+    /// The network (calc-network.cif) has four stops and three trips: X1 from High Street 08:00 and
+    /// 08:30 through Market Place (+10 min) to Station Road (+20 min), Y2 from Market Place 08:15 to
+    /// Church Lane 08:30. Each point of calc-od.csv lies 100 m from a stop: a 1.5 min walk
+    /// (100 m x 1.2 / 1.33 m/s).
+    /// </summary>
+    public class CalcTests
+    {
+        private static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
+
+        private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
+
+        private static (int Code, string Output) Run(params string[] args)
+        {
+            var output = new StringWriter();
+            var code = new Commands(output).Run(args);
+            return (code, output.ToString());
+        }
+
+        /// <summary>Result rows keyed "origin-destination", the other columns as numbers.</summary>
+        private static Dictionary<string, double[]> ReadResults(string path) =>
+            File.ReadLines(path).Skip(1).Select(l => l.Replace("\"", "").Split(','))
+                .ToDictionary(r => r[0] + "-" + r[1], r => r.Skip(2).Select(v => double.Parse(v, CultureInfo.InvariantCulture)).ToArray());
+
+        [Fact]
+        public void RoadAccessKeepsOneWaysAndTurnBansForCarsOnly()
+        {
+            var target = TempFile(".csv");
+            var (code, output) = Run("road-access", Data("calc-roads.tsv"), Data("calc-points.csv"), Data("calc-points.csv"), "car", "fastest", target);
+            Assert.Equal(0, code);
+            Assert.Contains("(4 origin-destination pairs, 7 road links)", output);
+            var car = ReadResults(target);
+            // 600 m at 9.72 m/s: 61.7 s.
+            Assert.Equal(new[] { 600, 1.03 }, car["1-2"]);
+            Assert.Equal(new[] { 600, 1.03 }, car["2-1"]);
+            Assert.Equal(new double[] { 0, 0 }, car["1-1"]);
+
+            Run("road-access", Data("calc-roads.tsv"), Data("calc-points.csv"), Data("calc-points.csv"), "walk", "fastest", target);
+            var walk = ReadResults(target);
+            Assert.Equal(new double[] { 400, 5 }, walk["1-2"]);
+            Assert.Equal(new double[] { 400, 5 }, walk["2-1"]);
+
+            // Range: the cost is the distance, limited to 500 m.
+            Run("road-access", Data("calc-roads.tsv"), Data("calc-points.csv"), Data("calc-points.csv"), "car", "range", target, "500");
+            Assert.Equal(new double[] { 10000000, 10000000 }, ReadResults(target)["1-2"]);
+            Run("road-access", Data("calc-roads.tsv"), Data("calc-points.csv"), Data("calc-points.csv"), "cycle", "range", target, "500");
+            Assert.Equal(new[] { 400, 1.5 }, ReadResults(target)["1-2"]);
+        }
+
+        [Fact]
+        public void PtAccessFindsTheInterchangeOnlyWhenInterchangesAreAllowed()
+        {
+            var target = TempFile(".csv");
+            var (code, output) = Run("pt-access", Data("calc-network.cif"), Data("calc-od.csv"), Data("calc-od.csv"), "0755", "0900", "-1", target);
+            Assert.Equal(0, code);
+            Assert.Contains("(9 origin-destination pairs, 4 stops, 3 trips)", output);
+            var any = ReadResults(target);
+            // Walk 1.5, X1 08:00 to 08:20, walk 1.5.
+            Assert.Equal(23.01, any["1-3"][0]);
+            // Walk 1.5, X1 08:00 to 08:10, wait 5, Y2 08:15 to 08:30, walk 1.5.
+            Assert.Equal(33.01, any["1-2"][0]);
+            Assert.Equal(10000000, any["3-1"][0]);
+
+            Run("pt-access", Data("calc-network.cif"), Data("calc-od.csv"), Data("calc-od.csv"), "0755", "0900", "0", target);
+            var direct = ReadResults(target);
+            Assert.Equal(23.01, direct["1-3"][0]);
+            Assert.Equal(10000000, direct["1-2"][0]);
+        }
+
+        [Fact]
+        public void RaptorDepartsAtAndArrivesByWithLegsAndInterchanges()
+        {
+            var (code, output) = Run("raptor", Data("calc-network.cif"), Data("calc-od.csv"), Data("calc-od.csv"), "depart", "0755", "-1");
+            Assert.Equal(0, code);
+            Assert.Contains("1 -> 2: depart 0758 arrive 0832, 33.01 min, 1 interchanges, wait 5 min, Walk 3 Bus 25", output);
+            Assert.Contains("  5 Market Place Bus  arrive 0815 depart 0815 at 16.5 min", output);
+            Assert.Contains("1 -> 3: depart 0758 arrive 0822, 23.01 min, 0 interchanges", output);
+            Assert.Contains("3 -> 1: no journey", output);
+
+            // Arriving by 09:00 takes the later X1 trip.
+            output = Run("raptor", Data("calc-network.cif"), Data("calc-od.csv"), Data("calc-od.csv"), "arrive", "0900", "-1").Output;
+            Assert.Contains("1 -> 3: depart 0828 arrive 0852, 23.01 min, 0 interchanges", output);
+            Assert.Contains("1 -> 2: depart 0758 arrive 0832", output);
+
+            output = Run("raptor", Data("calc-network.cif"), Data("calc-od.csv"), Data("calc-od.csv"), "depart", "0755", "0").Output;
+            Assert.Contains("1 -> 2: no journey", output);
+            Assert.Contains("1 -> 3: depart 0758 arrive 0822", output);
+        }
+    }
+}
