@@ -22,8 +22,16 @@ namespace GARLELIO
                 ["road-access"] = ("<roads.tsv> <origins.csv> <destinations.csv> <walk|cycle|car> <fastest|shortest|range> <out.csv> [catchment, minutes or metres for range]: road accessibility, times and distances to CSV", RoadAccess),
                 ["pt-access"] = ("<network.cif> <origins.csv> <destinations.csv> <from HHmm> <to HHmm> <interchanges, -1 any> <out.csv> [roads.tsv]: public-transport accessibility in a departure window, walking over the roads when given", PtAccess),
                 ["raptor"] = ("<network.cif> <origins.csv> <destinations.csv> <depart|arrive> <HHmm> <interchanges> [roads.tsv]: RAPTOR journeys leaving at or arriving by a time, with their legs", Raptor),
+                ["cif-check"] = ("<in.cif> <out.cif> [--from yyyy-MM-dd --to yyyy-MM-dd] [--steps pre-process.xml]: read, pre-process and clean an ATCO-CIF file, report its problems and master routes, write the cleaned CIF", CifCheck),
+                ["cif-lite"] = ("<in.cif>: read an ATCO-CIF file into the Lite network and list its stops, routes, trips and times", CifLite),
+                ["pelvotec-to-cif"] = ("<in.pelvotec> <out.cif>: convert a PELVOTEC rail timetable to ATCO-CIF", PelvotecToCif),
                 ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
+                ["os-highways"] = ("<folder> <roads.tsv> [temp-folder]: read OS Highways GML (.gml/.gz) road, path and connecting links, turn restrictions and connecting nodes into a road-network file", OsHighways),
+                ["itn"] = ("<road-folder> <roads.tsv> [path-folder]: read ITN road links (and urban paths, joined to the roads by virtual links) into a road-network file", Itn),
+                ["zip"] = ("<out.zip> <file>...: compress files into a zip", Zip),
+                ["zip-list"] = ("<in.zip>: list the entries of a zip", ZipList),
+                ["zip-extract"] = ("<in.zip> <folder> [name]...: extract a zip, or only the entries ending with the names given", ZipExtract),
             };
         }
 
