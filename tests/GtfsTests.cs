@@ -3,7 +3,12 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Collections.Generic;
 using GTFS;
+using Privora.IO.Contract.Model.TicketMachine;
+using Privora.IO.Core.Helper.PTNetworkToGTFS;
+using Privora.IO.Core.Helper.TicketMachine;
+using Privora.IO.Core.Services;
 using Xunit;
 
 namespace GARLELIO.Tests
@@ -86,6 +91,35 @@ namespace GARLELIO.Tests
             Assert.Contains("Stops: 3, services: 1, route headers: 2, trips: 2, trip times: 6", output);
             Assert.Contains("Route 000101 Outbound \"\": 490000001A 490000002B 490000003C\n  Trip 1 days 1111100: 490000001A@0800 490000002B@0811 490000003C@0825\n", output);
             Assert.Contains("Route 000102 Inbound \"\": 490000003C 490000002B 490000001A\n  Trip 2 days 0000011: 490000003C@0900 490000002B@0914 490000001A@0930\n", output);
+        }
+
+        /// <summary>
+        /// The ticket-machine readers that feed this job read Excel through OLE DB (Windows only),
+        /// so the fare model is built here as they return it.
+        /// </summary>
+        [Fact]
+        public void FareTablesWrittenAsExtendedGtfs()
+        {
+            var service = new Service("X1");
+            service.OutboundStops.AddRange(new[] { ("490A", 1), ("490B", 2), ("490C", 3) }.Select(s => new Stop { Name = s.Item1, NaptanCode = s.Item1, StageId = s.Item2 }));
+            service.InboundStops.Add(new Stop { Name = "490D", NaptanCode = "490D", StageId = 3 });
+            service.Fares["X1_Adult"] = new() { [1] = new() { [2] = 150, [3] = 250 }, [2] = new() { [3] = 150 } };
+            service.Fares["X1_Child"] = new() { [1] = new() { [2] = 80, [3] = 120 } };
+            var feed = new FaresToGtfsConverter("fares", new List<Service> { service }, new Dictionary<string, string> { ["X1"] = "OP1" }).Convert();
+            var zip = TempPath(".zip");
+            new ExtendedGTFSWriter().Write(feed, zip, new ZipService());
+
+            using var archive = ZipFile.OpenRead(zip);
+            string Text(string name) { using var reader = new StreamReader(archive.GetEntry(name).Open()); return reader.ReadToEnd().Replace("\r\n", "\n"); }
+            Assert.Equal(new[] { "fare_attributes.txt", "fare_products.txt", "fare_rules.txt", "fare_stages.txt" }, archive.Entries.Select(e => e.Name).OrderBy(n => n));
+            Assert.Equal("FARE_PRODUCT_ID,FARE_DESCRIPTION\n250,\"Adult\"\n251,\"Child\"\n", Text("fare_products.txt"));
+            // Stages are numbered in the order of the stops, inbound first.
+            Assert.Equal("fare_stage_id,stop_point\n9201,\"490D\"\n9201,\"490C\"\n9202,\"490A\"\n9203,\"490B\"\n", Text("fare_stages.txt"));
+            Assert.Equal("fare_id,price,currency_type,payment_method,transfers,agency_id,transfer_duration,FARE_PRODUCT_ID\n" +
+                "4639,1.50,GBP,0,0,,,250\n4640,2.50,GBP,0,0,,,250\n4641,0.80,GBP,0,0,,,251\n4642,1.20,GBP,0,0,,,251\n", Text("fare_attributes.txt"));
+            Assert.Equal("fare_id,route_id,origin_id,destination_id,contains_id,REVERSIBLE,OPERATOR_ID\n" +
+                "4639,\"X1\",9202,9203,,1,\"OP1\"\n4640,\"X1\",9202,9201,,1,\"OP1\"\n4639,\"X1\",9203,9201,,1,\"OP1\"\n" +
+                "4641,\"X1\",9202,9203,,1,\"OP1\"\n4642,\"X1\",9202,9201,,1,\"OP1\"\n", Text("fare_rules.txt"));
         }
 
         [Fact]
