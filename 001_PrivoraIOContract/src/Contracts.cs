@@ -197,7 +197,14 @@ namespace Privora.IO.Contract
     {
         Jet4,
         Ace12,
-        Proxy
+        Proxy,
+        Jet = Jet4,
+        UseJet = Jet4,
+        ADO = Ace12,
+        UseOLEDB = Ace12,
+        OleDb = Ace12,
+        ProxyOLEDB = Proxy,
+        UseOLEDBProxy = Proxy
     }
 
     public enum AdditionalQsFiles

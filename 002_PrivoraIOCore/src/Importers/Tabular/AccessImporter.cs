@@ -20,7 +20,7 @@ namespace Privora.IO.Core.Importers.Tabular
             {
                 case AccessReaderEngine.UseOLEDB:
                 case AccessReaderEngine.UseJet:
-                    DataReaderEngine = new Core.AccessOLEDBDataREader(filename, accessReaderEngine, "", password);
+                    DataReaderEngine = new AccessOLEDBDataREader(filename, accessReaderEngine, "", password);
                     break;
                 case AccessReaderEngine.UseOLEDBProxy:
                     DataReaderEngine = new ProxyOLEDDataReader(filename, "", password);

@@ -26,10 +26,10 @@ namespace Privora.IO.Core.Importers.Tabular
         public string LogFile { get; set; } 
 
         /// <summary>
-        /// The constructor argument is in ticks, so this is 2000 ticks, which is 0.2 ms. It is
-        /// applied to each send and each receive.
+        /// Applied to each send and each receive; the first receive also waits for the proxy to
+        /// start and read the file.
         /// </summary>
-        readonly TimeSpan _timeout = new TimeSpan(2000);
+        readonly TimeSpan _timeout = TimeSpan.FromSeconds(30);
 
         public ProxyOLEDDataReader(string filePath, string extendedProperties="",string password="") : base(filePath, AccessReaderEngine.ProxyOLEDB, extendedProperties, password)
         {
@@ -82,8 +82,8 @@ namespace Privora.IO.Core.Importers.Tabular
             {
                 Command = Commands.Columns,
             };
-            // The requested data holder name is not sent. The proxy receives an empty query.
-            return (List<string>)ExecuteCommand(msg, "");
+            // The data holder name travels as the query.
+            return (List<string>)ExecuteCommand(msg, dataHolderName);
         }
 
         private object ExecuteCommand(IPCMessage message, string query)
@@ -210,7 +210,7 @@ namespace Privora.IO.Core.Importers.Tabular
 
             // The proxy executable must sit in an OLEDBProxy folder under the application base
             // directory.
-            var exeName = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), @"OLEDBProxy\OLEDBProxy.exe");
+            var exeName = Path.Combine(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory), "OLEDBProxy", "OLEDBProxy.exe");
 
             process.StartInfo.FileName = exeName;
 

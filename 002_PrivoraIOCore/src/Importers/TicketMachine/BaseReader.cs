@@ -9,6 +9,7 @@ using Privora.IO.Contract.Exceptions.TicketMachine;
 using Privora.IO.Contract.Model.TicketMachine;
 using Privora.IO.Core.Extensions;
 using PointMap;
+using Service = Privora.IO.Contract.Model.TicketMachine.Service;
 
 namespace Privora.IO.Core.Importers.TicketMachine
 {
