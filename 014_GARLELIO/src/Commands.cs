@@ -21,6 +21,11 @@ namespace GARLELIO
             {
                 ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
+                ["table-list"] = ("<file.csv|dbf|xls|xlsx|mdb> [--header]: tables of a tabular file with their row counts and columns (OLE DB proxy)", TableList),
+                ["table-rows"] = ("<file> <n> [table] [--header]: the first n rows of a table, the first table when none is named (OLE DB proxy)", TableRows),
+                ["table-select"] = ("<file.dbf|mdb> <select>: run a select on a DBF or Access file (OLE DB proxy)", TableSelect),
+                ["cif-additional-qs"] = ("<stops-in-cluster.csv>: CIF QC lines of the stop clusters (direct OLE DB, Windows only)", CifAdditionalQs),
+                ["coach-references"] = ("<coach-references.csv>: ATCO code and national coach code pairs (direct OLE DB, Windows only)", CoachReferences),
             };
         }
 

@@ -27,6 +27,9 @@ namespace OLEDBProxy
         private readonly string _path;
         private readonly List<DataTable> _tables;
 
+        // ExcelDataReader reads older workbooks and text files in Windows code pages.
+        static TabularFile() => Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
+
         public TabularFile(string path, string connectionString)
         {
             _path = path;
@@ -48,7 +51,6 @@ namespace OLEDBProxy
                     break;
                 case ".xls":
                 case ".xlsx":
-                    Encoding.RegisterProvider(CodePagesEncodingProvider.Instance);
                     using (var stream = File.OpenRead(path))
                     using (var reader = ExcelReaderFactory.CreateReader(stream))
                         _tables = Read(reader, header, sheet => Regex.IsMatch(sheet, @"^\w+$") ? sheet + "$" : $"'{sheet}$'");
@@ -77,7 +79,7 @@ namespace OLEDBProxy
                 return _tables.First();
             var key = Key(name);
             return _tables.FirstOrDefault(t => Key(t.TableName) == key || Path.GetFileNameWithoutExtension(Key(t.TableName)) == key)
-                ?? throw new Exception($"Table '{name.Trim()}' not found in {Path.GetFileName(_path)}.");
+                ?? throw new Exception($"Table '{name.Trim().Trim('[', ']')}' not found in {Path.GetFileName(_path)}.");
         }
 
         public DataTable Select(string query)
