@@ -29,6 +29,11 @@ namespace GARLELIO
                 ["table-select"] = ("<file.dbf|mdb> <select>: run a select on a DBF or Access file (OLE DB proxy)", TableSelect),
                 ["cif-additional-qs"] = ("<stops-in-cluster.csv>: CIF QC lines of the stop clusters (direct OLE DB, Windows only)", CifAdditionalQs),
                 ["coach-references"] = ("<coach-references.csv>: ATCO code and national coach code pairs (direct OLE DB, Windows only)", CoachReferences),
+                ["os-highways"] = ("<folder> <roads.tsv> [temp-folder]: read OS Highways GML (.gml/.gz) road, path and connecting links, turn restrictions and connecting nodes into a road-network file", OsHighways),
+                ["itn"] = ("<road-folder> <roads.tsv> [path-folder]: read ITN road links (and urban paths, joined to the roads by virtual links) into a road-network file", Itn),
+                ["zip"] = ("<out.zip> <file>...: compress files into a zip", Zip),
+                ["zip-list"] = ("<in.zip>: list the entries of a zip", ZipList),
+                ["zip-extract"] = ("<in.zip> <folder> [name]...: extract a zip, or only the entries ending with the names given", ZipExtract),
             };
         }
 
