@@ -6,12 +6,14 @@ using Core.Common;
 using Core.Contract;
 using Core.Contract.Data;
 using Core.Contract.Data.Engines;
+using Core.Contract.Interfaces.Spitfire;
 using Core.Contract.LicenseCenter;
 using Core.Contract.LicenseCenter.ConcurrentLicense;
 using Core.Contract.LicenseCenter.ConcurrentLicense.Authorization;
 using Core.Service.LicenseCenter;
 using Core.Service.LicenseCenter.ConcurrentLicense;
 using Core.Service.LicenseCenter.ConcurrentLicense.Authorization;
+using Core.Service.Spitfire;
 using GARLELIO.Services.Data.Contract;
 using GARLELIO.Services.Data.ContextBase;
 
@@ -67,6 +69,13 @@ namespace GARLELIO
             builder.RegisterType<DbEngineConnectivityService>().As<IDbEngineConnectivityService>().SingleInstance();
             builder.RegisterType<SqlManagementObjectFactory>().As<ISqlManagementObjectFactory>().SingleInstance();
             builder.RegisterType<TRACCDbContextFactory>().As<ITRACCDbContextFactory>().SingleInstance();
+            builder.RegisterType<PTNetworkService>().As<IPTNetworkService>();
+            builder.RegisterType<ResultHeaderService>().As<IResultHeaderService>();
+            builder.RegisterType<OriginHeaderService>().As<IOriginHeaderService>();
+            builder.RegisterType<DestinationHeaderService>().As<IDestinationHeaderService>();
+            builder.RegisterType<PTALDatabaseService>().As<IPTALDatabaseService>();
+            builder.RegisterType<ResultService>().As<IResultService>();
+            builder.RegisterType<TripTimeService>().As<ITripTimeService>();
             return builder.Build();
         }
     }

@@ -33,7 +33,12 @@ using ThinkGeo.Core;
 using Privora.IO.Contract.Formatter.PublicTransport.ATCO;
 using Common.Helpers.PublicTransport;
 using GARLELIO.General.Enumerations;
-using IServiceResult = Core.Contract.Interfaces.IServiceResult;
+using PTNetwork = Privora.IO.Contract.CIF.Lite.PTNetwork;
+using AssistanceService = Privora.IO.Contract.CIF.Lite.AssistanceService;
+using AccessVehicleEquipment = Privora.IO.Contract.CIF.Lite.AccessVehicleEquipment;
+using VehicleType = Privora.IO.Contract.CIF.Lite.VehicleType;
+using VehiclePassengerInfoEquipment = Privora.IO.Contract.CIF.Lite.VehiclePassengerInfoEquipment;
+using WheelchairVehicleEquipment = Privora.IO.Contract.CIF.Lite.WheelchairVehicleEquipment;
 
 namespace Core.Service.Spitfire
 {

@@ -18,6 +18,8 @@ using Core.Contract.Spitfire;
 using System.Data.SqlClient;
 using System.Threading.Tasks;
 using GARLELIO.Services.Data;
+using AccessibilityType = Core.Contract.Enumeration.AccessibilityType;
+using CalculationType = Core.Contract.Enumeration.CalculationType;
 
 namespace Core.Service.Spitfire
 {
@@ -43,13 +45,7 @@ namespace Core.Service.Spitfire
 
         public ResultHeaderContract MapToContractObject(ResultHeader item)
         {
-            // Results is ignored so the map never copies that collection into the contract.
-            Mapper.CreateMap<ResultHeader, ResultHeaderContract>()
-            .ForMember(des => des.Results, opt =>
-            {
-                opt.Ignore();
-            });
-
+            // The map, with Results ignored, is set up in SpitfireMappingProfile.
             return Mapper.Map<ResultHeader, ResultHeaderContract>(item);
         }
 
@@ -203,7 +199,7 @@ namespace Core.Service.Spitfire
                 ResultHeader result = spitfireContext.ResultHeaders.Single(x => x.ResultHeaderId == integerId);
 
                 //check if the result does not has any relationship with results
-                hasNoResult = spitfireContext.Results.Any(item => item.ResultHeaderId == result.ResultHeaderId);
+                hasNoResult = !spitfireContext.Results.Any(item => item.ResultHeaderId == result.ResultHeaderId);
 
                 // Enum.Parse throws if the stored text is not an AccessibilityType name.
                 type = (AccessibilityType)Enum.Parse(typeof(AccessibilityType), result.AccessibilityType);

@@ -5,13 +5,13 @@ namespace GARLELIO.Services.Data.Entities
 {
     /// <summary>
     /// A calculation job: its parameters as the job was run, its status and its origin and
-    /// destination sets. ResultHeaderId1 names the parent job of a child job.
+    /// destination sets. ResultHeaderId1 names the parent job of a child job, 0 for a job of its own.
     /// </summary>
     public class ResultHeader
     {
         public int ResultHeaderId { get; set; }
 
-        public int? ResultHeaderId1 { get; set; }
+        public int ResultHeaderId1 { get; set; }
 
         public string Name { get; set; }
 
