@@ -19,6 +19,9 @@ namespace GARLELIO
             _out = output;
             _commands = new Dictionary<string, (string, Func<string[], int>)>(StringComparer.OrdinalIgnoreCase)
             {
+                ["road-access"] = ("<roads.tsv> <origins.csv> <destinations.csv> <walk|cycle|car> <fastest|shortest|range> <out.csv> [catchment, minutes or metres for range]: road accessibility, times and distances to CSV", RoadAccess),
+                ["pt-access"] = ("<network.cif> <origins.csv> <destinations.csv> <from HHmm> <to HHmm> <interchanges, -1 any> <out.csv> [roads.tsv]: public-transport accessibility in a departure window, walking over the roads when given", PtAccess),
+                ["raptor"] = ("<network.cif> <origins.csv> <destinations.csv> <depart|arrive> <HHmm> <interchanges> [roads.tsv]: RAPTOR journeys leaving at or arriving by a time, with their legs", Raptor),
                 ["cif-check"] = ("<in.cif> <out.cif> [--from yyyy-MM-dd --to yyyy-MM-dd] [--steps pre-process.xml]: read, pre-process and clean an ATCO-CIF file, report its problems and master routes, write the cleaned CIF", CifCheck),
                 ["cif-lite"] = ("<in.cif>: read an ATCO-CIF file into the Lite network and list its stops, routes, trips and times", CifLite),
                 ["pelvotec-to-cif"] = ("<in.pelvotec> <out.cif>: convert a PELVOTEC rail timetable to ATCO-CIF", PelvotecToCif),
