@@ -1,10 +1,8 @@
 using System;
-using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Net.Mail;
 using System.Net.Sockets;
 using System.Diagnostics;
 using System.Text;
@@ -12,10 +10,8 @@ using System.Threading;
 using System.Threading.Tasks;
 using Core.Common;
 using Core.Contract.Interfaces.Mvvm;
-using Core.Contract.Mailing;
 using Core.Contract.RequirementsChecker;
 using Core.Contract.RequirementsChecker.Operations;
-using Prism.Commands;
 using Xunit;
 
 namespace GARLELIO.Tests
@@ -43,39 +39,36 @@ namespace GARLELIO.Tests
             return path;
         }
 
+        private (int ExitCode, string Output) Run(params string[] args)
+        {
+            var output = new StringWriter();
+            return (new Commands(output).Run(args), output.ToString());
+        }
+
         [Fact]
-        public async Task ZipWithPasswordUnzipsWithItAndRefusesAnother()
+        public void ZipWithPasswordUnzipsWithItWithProgressAndRefusesAnother()
         {
             WriteFile("run/a.txt", "first");
             WriteFile("run/sub/b.txt", "second");
             var zipFile = Path.Combine(_folder, "run.zip");
-            var zipService = Resolve<IZipService>();
-            var reported = new List<OperationState>();
-            zipService.ProgressChangedCommand = new DelegateCommand<OperationProgress>(p => reported.Add(p.State));
 
-            var zipped = await zipService.ZipAsync(new ZipInput
-            {
-                SourceDirectory = Path.Combine(_folder, "run"), SearchPattern = "*", SearchOption = SearchOption.AllDirectories,
-                ZipFilePath = zipFile, Password = "secret"
-            }, CancellationToken.None);
+            var zipped = Run("zip-protect", Path.Combine(_folder, "run"), zipFile, "secret");
 
-            Assert.True(zipped.Progress.Completed, zipped.Progress.RawMessage);
-            Assert.Equal(2, zipped.ZippedFiles.Count);
-            Assert.Equal(OperationState.Started, reported.First());
-            Assert.Equal(2, reported.Count(s => s == OperationState.InProgress));
+            Assert.Equal(0, zipped.ExitCode);
+            Assert.Contains("[50%] Zipping '/run/", zipped.Output);
+            Assert.EndsWith("[100%] Zipping completed.", zipped.Output.Trim());
 
-            var unzipService = Resolve<IZipService>();
             var output = Path.Combine(_folder, "out");
-            var unzipped = await unzipService.UnZipAsync(new UnzipInput { SourceFilePath = zipFile, DestinationDirectory = output, Password = "secret" }, CancellationToken.None);
+            var unzipped = Run("unzip-protected", zipFile, output, "secret");
 
-            Assert.True(unzipped.Progress.Completed, unzipped.Progress.RawMessage);
+            Assert.Equal(0, unzipped.ExitCode);
+            Assert.Contains("'b.txt' unzipped.", unzipped.Output);
             Assert.Equal("second", File.ReadAllText(Path.Combine(output, "run", "sub", "b.txt")));
-            Assert.Equal(2, unzipped.UnzippedFiles.Count);
 
-            var refused = await unzipService.UnZipAsync(new UnzipInput { SourceFilePath = zipFile, DestinationDirectory = Path.Combine(_folder, "wrong"), Password = "other" }, CancellationToken.None);
+            var refused = Run("unzip-protected", zipFile, Path.Combine(_folder, "wrong"), "other");
 
-            Assert.Equal(OperationState.Failed, refused.Progress.State);
-            Assert.NotNull(refused.Progress.FailureException);
+            Assert.Equal(1, refused.ExitCode);
+            Assert.Contains("password", refused.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Last(), StringComparison.OrdinalIgnoreCase);
         }
 
         [Fact]
@@ -120,18 +113,18 @@ namespace GARLELIO.Tests
                     context.Response.Close();
                 }
             });
-            var downloadService = Resolve<IDownloadFileService>();
             var target = Path.Combine(_folder, "setup.zip");
 
-            var downloaded = await downloadService.DownloadAsync(new DownloadFileInput { DownloadLink = $"http://localhost:{port}/setup.zip", DownloadedFilePath = target }, CancellationToken.None);
+            var downloaded = Run("download", $"http://localhost:{port}/setup.zip", target);
 
-            Assert.True(downloaded.Progress.Completed, downloaded.Progress.RawMessage);
-            Assert.Equal("setup bytes", File.ReadAllText(downloaded.DownloadedFilePath));
+            Assert.Equal(0, downloaded.ExitCode);
+            Assert.Contains("Download completed successfully", downloaded.Output);
+            Assert.Equal("setup bytes", File.ReadAllText(target));
 
-            var missing = await downloadService.DownloadAsync(new DownloadFileInput { DownloadLink = $"http://localhost:{port}/missing.zip", DownloadedFilePath = Path.Combine(_folder, "missing.zip") }, CancellationToken.None);
+            var missing = Run("download", $"http://localhost:{port}/missing.zip", Path.Combine(_folder, "missing.zip"));
 
-            Assert.Equal(OperationState.Failed, missing.Progress.State);
-            Assert.Contains("404", missing.Progress.RawMessage);
+            Assert.Equal(1, missing.ExitCode);
+            Assert.Contains("404", missing.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Last());
             await serving;
         }
 
@@ -168,7 +161,7 @@ namespace GARLELIO.Tests
                 var logs = WriteFile("logs.zip", "log content");
                 var mailFile = Path.Combine(_folder, "MailFile.eml");
 
-                Resolve<IMailingService>().Send(new Feedback { SenderEmail = "user@example.org", Comment = "It stops." }, mailFile, new Attachment(logs));
+                Assert.Equal(0, Run("support-mail", "user@example.org", "It stops.", mailFile, logs).ExitCode);
 
                 Assert.StartsWith("X-Unsent: 1", File.ReadAllText(mailFile));
                 var mail = MimeKit.MimeMessage.Load(mailFile);

@@ -32,6 +32,10 @@ namespace GARLELIO
                 ["zip"] = ("<out.zip> <file>...: compress files into a zip", Zip),
                 ["zip-list"] = ("<in.zip>: list the entries of a zip", ZipList),
                 ["zip-extract"] = ("<in.zip> <folder> [name]...: extract a zip, or only the entries ending with the names given", ZipExtract),
+                ["zip-protect"] = ("<folder> <out.zip> <password>: zip a folder with a password, the folder's name first in each entry, reporting progress", ZipProtect),
+                ["unzip-protected"] = ("<in.zip> <folder> <password>: unzip a password-protected zip, refusing entries that point outside the folder", UnzipProtected),
+                ["download"] = ("<url> <file>: download a file, reporting progress", Download),
+                ["support-mail"] = ("<sender-email> <comment> <out.eml> [attachment]...: save a support mail as an unsent .eml and open it", SupportMail),
             };
         }
 
