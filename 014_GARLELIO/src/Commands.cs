@@ -43,6 +43,10 @@ namespace GARLELIO
                 ["txc-to-cif"] = ("<txc.xml> <out.cif> | --by-vehicle-type <folder> [--types code=type,...] <txc.xml>...: convert TransXChange to ATCO-CIF, one file, or several into one CIF file per vehicle type and a stop file", TxcToCif),
                 ["txc-to-lite"] = ("<txc.xml> <start yyyy-MM-dd> <end yyyy-MM-dd> [schema.xsd]: TransXChange services running in the dates as a Lite network: stops, routes, trips, times, log", TxcToLite),
                 ["zip-extract"] = ("<in.zip> <folder> [name]...: extract a zip, or only the entries ending with the names given", ZipExtract),
+                ["zip-protect"] = ("<folder> <out.zip> <password>: zip a folder with a password, the folder's name first in each entry, reporting progress", ZipProtect),
+                ["unzip-protected"] = ("<in.zip> <folder> <password>: unzip a password-protected zip, refusing entries that point outside the folder", UnzipProtected),
+                ["download"] = ("<url> <file>: download a file, reporting progress", Download),
+                ["support-mail"] = ("<sender-email> <comment> <out.eml> [attachment]...: save a support mail as an unsent .eml and open it", SupportMail),
             };
         }
 
