@@ -34,6 +34,7 @@ namespace GARLELIO
                 ["table-rows"] = ("<file> <n> [table] [--header]: the first n rows of a table, the first table when none is named (OLE DB proxy)", TableRows),
                 ["table-select"] = ("<file.dbf|mdb> <select>: run a select on a DBF or Access file (OLE DB proxy)", TableSelect),
                 ["cif-additional-qs"] = ("<stops-in-cluster.csv>: CIF QC lines of the stop clusters (direct OLE DB, Windows only)", CifAdditionalQs),
+                ["fares-to-gtfs"] = ("<ticketer|vixerg> <folder> <out.zip> <inbound-sheet> <outbound-sheet> <operator> [naptan-codes.txt]: the fare workbooks of a folder as extended GTFS fare tables (direct OLE DB, Windows only)", FaresToGtfs),
                 ["coach-references"] = ("<coach-references.csv>: ATCO code and national coach code pairs (direct OLE DB, Windows only)", CoachReferences),
                 ["os-highways"] = ("<folder> <roads.tsv> [temp-folder]: read OS Highways GML (.gml/.gz) road, path and connecting links, turn restrictions and connecting nodes into a road-network file", OsHighways),
                 ["itn"] = ("<road-folder> <roads.tsv> [path-folder]: read ITN road links (and urban paths, joined to the roads by virtual links) into a road-network file", Itn),

@@ -5,15 +5,21 @@ using System.IO;
 using System.Linq;
 using Privora.IO.Contract;
 using Privora.IO.Core.Helper;
+using Privora.IO.Core.Helper.PTNetworkToGTFS;
+using Privora.IO.Core.Helper.TicketMachine;
 using Privora.IO.Core.Importers;
 using Privora.IO.Core.Importers.Tabular;
+using Privora.IO.Core.Importers.TicketMachine;
+using Privora.IO.Core.Services;
+using Service = Privora.IO.Contract.Model.TicketMachine.Service;
 
 namespace GARLELIO
 {
     /// <summary>
     /// Tabular import (T13): the tables of a CSV, DBF, Excel (or Access) file through the OLE DB
     /// proxy, and selects through QueryableImporter; the stops-in-cluster and coach-reference
-    /// imports of T12, which read through direct OLE DB (Windows only).
+    /// imports of T12 and the ticket-machine fare workbooks of T10, which read through direct
+    /// OLE DB (Windows only).
     /// </summary>
     public partial class Commands
     {
@@ -82,6 +88,27 @@ namespace GARLELIO
         {
             if (args.Length != 1) return Usage("coach-references");
             new CoachReferenceImporter(args[0]).Import().ForEach(r => _out.WriteLine($"{r.ATCOCode} {r.NationalCoachCode}"));
+            return 0;
+        }
+
+        private int FaresToGtfs(string[] args)
+        {
+            if ((args.Length != 6 && args.Length != 7) || (args[0] != "ticketer" && args[0] != "vixerg")) return Usage("fares-to-gtfs");
+            var naptanStops = new HashSet<string>(args.Length == 7 ? File.ReadAllLines(args[6]).Select(l => l.Trim()) : Enumerable.Empty<string>());
+            var notFareSheets = new[] { args[3], args[4] };
+            var services = new List<Service>();
+            foreach (var file in FaresHelper.GetExcelFiles(args[1]))
+            {
+                BaseReader reader = args[0] == "ticketer"
+                    ? new TicketerFareReader(file, args[3], args[4], notFareSheets, naptanStops)
+                    : new VixErgFareReader(file, args[3], args[4], notFareSheets, naptanStops);
+                var service = reader.ReadFareData();
+                if (service != null) services.Add(service);
+                reader.Exceptions.ForEach(e => _out.WriteLine($"{Path.GetFileName(file)}: {e.Message}"));
+            }
+            var feed = new FaresToGtfsConverter(args[1], services, services.Select(s => s.Servicecode).Distinct().ToDictionary(c => c, c => args[5])).Convert();
+            new ExtendedGTFSWriter().Write(feed, args[2], new ZipService());
+            _out.WriteLine($"Written {args[2]}: {services.Count} services, {feed.FareProducts.Count()} fare products, {feed.FareAttributes.Count()} fares, {feed.FareStages.Count()} fare stages");
             return 0;
         }
 
