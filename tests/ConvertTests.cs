@@ -3,7 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Xml.Serialization;
 using Privora.IO.Contract;
+using Privora.IO.Contract.Model.TXC_PTI;
 using Privora.IO.Core.Importers;
 using Xunit;
 
@@ -103,6 +105,29 @@ namespace GARLELIO.Tests
             (code, output) = Run("txc-to-cif", noSections, TempFile(".cif"));
             Assert.Equal(1, code);
             Assert.Contains("has no journeys to convert", output);
+        }
+    
+        [Fact]
+        public void CifGoesToTxcPtiWithItsPtiElements()
+        {
+            var file = TempFile(".xml");
+            var (code, output) = Run("cif-to-txc-pti", CifSample, file, "--licences", "BRB=PB0001234");
+            Assert.Equal(0, code);
+            Assert.Contains("1 services, 2 routes, 2 route sections, 2 vehicle journeys", output);
+
+            TransXChangePTI pti;
+            using (var reader = new StreamReader(file))
+                pti = (TransXChangePTI)new XmlSerializer(typeof(TransXChangePTI)).Deserialize(reader);
+            Assert.Equal("2.4", pti.SchemaVersion);
+            Assert.Equal("PB0001234:1", pti.Operators.Operators[0].LicenceNumber);
+            var service = pti.Services[0];
+            Assert.Equal(("PB0001234:1", "1", "bus"), (service.ServiceCode, service.PrivateCode, service.Mode));
+            Assert.Equal(new[] { "R1 RS1", "R2 RS2" }, pti.Routes.Select(r => $"{r.Id} {string.Join(" ", r.RouteSectionRefs.Select(s => s.Value))}"));
+            // Each route link joins two stops of the section, its distance from their eastings and northings.
+            Assert.Equal(new[] { "490000001A>490000002B 1118", "490000002B>490000003C 1118", "490000003C>490000002B 1118", "490000002B>490000001A 1118" },
+                pti.RouteSections.SelectMany(s => s.RouteLinks).Select(l => $"{l.Froms[0].StopPointRef}>{l.Tos[0].StopPointRef} {l.Distance}"));
+            Assert.Equal(new[] { "R1", "R2" }, service.StandardServices[0].JourneyPatterns.Select(p => p.RouteRef));
+            Assert.Equal(new[] { "000101 JP1 08:00:00", "000102 JP2 09:00:00" }, pti.VehicleJourneys.Select(v => $"{v.VehicleJourneyCode} {v.JourneyPatternRef} {v.DepartureTime}"));
         }
     }
 }

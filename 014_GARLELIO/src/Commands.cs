@@ -42,6 +42,7 @@ namespace GARLELIO
                 ["zip"] = ("<out.zip> <file>...: compress files into a zip", Zip),
                 ["zip-list"] = ("<in.zip>: list the entries of a zip", ZipList),
                 ["cif-to-txc"] = ("<in.cif> <out.xml>: convert an ATCO-CIF file to TransXChange, its QL/QB records as the stops", CifToTxc),
+                ["cif-to-txc-pti"] = ("<in.cif> <out.xml> [--licences NOC=licence,...] [--if145 file.csv] [--if156 file.csv]: convert an ATCO-CIF file to the TransXChange PTI profile, with accessibility from the IF145/IF156 files when given (direct OLE DB, Windows only)", CifToTxcPti),
                 ["txc-to-cif"] = ("<txc.xml> <out.cif> | --by-vehicle-type <folder> [--types code=type,...] <txc.xml>...: convert TransXChange to ATCO-CIF, one file, or several into one CIF file per vehicle type and a stop file", TxcToCif),
                 ["txc-to-lite"] = ("<txc.xml> <start yyyy-MM-dd> <end yyyy-MM-dd> [schema.xsd]: TransXChange services running in the dates as a Lite network: stops, routes, trips, times, log", TxcToLite),
                 ["zip-extract"] = ("<in.zip> <folder> [name]...: extract a zip, or only the entries ending with the names given", ZipExtract),

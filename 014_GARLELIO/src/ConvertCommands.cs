@@ -2,9 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Xml.Serialization;
 using Privora.IO.Contract;
+using Privora.IO.Contract.Model.TXC_PTI;
 using Privora.IO.Core.Exporters;
 using Privora.IO.Core.Helper;
+using Privora.IO.Core.Helper.CIFToTXCPTI;
 using Privora.IO.Core.Helper.TXC;
 using Privora.IO.Core.Importers;
 
@@ -28,6 +31,30 @@ namespace GARLELIO
             _out.WriteLine($"Written {args[1]} (TransXChange {txc.SchemaVersion}): {txc.Services?.Count ?? 0} services, " +
                 $"{txc.JourneyPatternSections?.Count ?? 0} journey pattern sections, {txc.VehicleJourneys?.Count ?? 0} vehicle journeys, " +
                 $"{txc.StopPoints?.AnnotatedStopPointRef?.Count ?? 0} stops");
+            return 0;
+        }
+
+        private int CifToTxcPti(string[] args)
+        {
+            var options = Options(args, 2, "--licences", "--if145", "--if156");
+            if (options == null) return Usage("cif-to-txc-pti");
+            var network = ReadCifForTxc(args[0]);
+            var converter = new TXCPTIConverter(new TXCPTIConverterOptions
+            {
+                PtNetwork = network,
+                Stops = CifStops(network),
+                NocLicenceMapUsedInCifFile = options.TryGetValue("--licences", out var licences) ? Pairs(licences) : null,
+                Accessibility145sFileName = options.GetValueOrDefault("--if145"),
+                Accessibility156sFileName = options.GetValueOrDefault("--if156")
+            });
+            if (!converter.CanConvert()) return NothingToConvert(args[0]);
+            var txc = converter.Convert();
+            // Empty lists are left out of the XML, as TransXChangeExporter does for TransXChange.
+            new TransXChangeExporter().SetNullIfEmptyRecursively(txc);
+            using (var writer = new StreamWriter(args[1]))
+                new XmlSerializer(typeof(TransXChangePTI)).Serialize(writer, txc);
+            _out.WriteLine($"Written {args[1]} (TransXChange PTI {txc.SchemaVersion}): {txc.Services?.Count ?? 0} services, " +
+                $"{txc.Routes?.Count ?? 0} routes, {txc.RouteSections?.Count ?? 0} route sections, {txc.VehicleJourneys?.Count ?? 0} vehicle journeys");
             return 0;
         }
 
