@@ -27,7 +27,6 @@ namespace GARLELIO
                 ["pelvotec-to-cif"] = ("<in.pelvotec> <out.cif>: convert a PELVOTEC rail timetable to ATCO-CIF", PelvotecToCif),
                 ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
                 ["gtfs-to-lite"] = ("<feed.zip|folder> <start yyyy-MM-dd> <end yyyy-MM-dd>: a GTFS feed as a Lite network: routes, trips, days and fares (v1 or v2)", GtfsToLite),
-                ["fares-to-gtfs"] = ("<ticketer|vixerg> <folder> <inbound sheet> <outbound sheet> <out.zip> <operator> [naptan.cif]: the fare workbooks of a folder as extended GTFS fare tables (Windows only: Excel through OLE DB)", FaresToGtfs),
                 ["gtfs-metadata"] = ("<feed.zip>: service dates and route types of a GTFS zip", GtfsMetadata),
                 ["lite-to-gtfs"] = ("<network.cif|feed.zip|folder> <start yyyy-MM-dd> <end yyyy-MM-dd> <out.zip> [none|v1|v2]: a Lite network (read from CIF, or from GTFS over the dates) written as a GTFS zip with v1, v2 or no fares", LiteToGtfs),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),

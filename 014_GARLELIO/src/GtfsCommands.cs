@@ -12,20 +12,15 @@ using Privora.IO.Contract.CIF.Lite;
 using Privora.IO.Core.Extensions;
 using Privora.IO.Core.Helper.GTFSToPTNetwork;
 using Privora.IO.Core.Helper.PTNetworkToGTFS;
-using Privora.IO.Core.Helper.CIF;
-using Privora.IO.Core.Helper.TicketMachine;
 using Privora.IO.Core.Importers;
-using Privora.IO.Core.Importers.TicketMachine;
 using Privora.IO.Core.Services;
 using Converter = Privora.IO.Core.Helper.GTFSToPTNetwork.Converter;
-using TicketMachineService = Privora.IO.Contract.Model.TicketMachine.Service;
 
 namespace GARLELIO
 {
     /// <summary>
-    /// GTFS jobs (T8, T9, T10): a GTFS feed to a Lite network with its fares, the metadata of a
-    /// GTFS zip, a Lite network to a GTFS zip with v1 or v2 fares, and ticket-machine fare tables
-    /// to an extended GTFS zip.
+    /// GTFS jobs (T8, T9): a GTFS feed to a Lite network with its fares, the metadata of a GTFS
+    /// zip, and a Lite network to a GTFS zip with v1 or v2 fares.
     /// </summary>
     public partial class Commands
     {
@@ -84,35 +79,6 @@ namespace GARLELIO
             new GTFSWriter().Write(feed, args[3], new ZipService());
             _out.WriteLine($"Written {args[3]}: {feed.Routes.Count()} routes, {feed.Trips.Count()} trips, {feed.StopTimes.Count()} stop times, " +
                 $"{feed.FareAttributes.Count()} fare attributes, {feed.FareRules.Count()} fare rules, {feed.FareLegRules.Count()} fare leg rules, {feed.FareProducts.Count()} fare products");
-            return 0;
-        }
-
-        /// <summary>
-        /// Reads every Excel workbook of the folder with the Ticketer or VixErg reader (one service
-        /// per workbook, named after it; the stop sheets are not fare sheets), then writes the fare
-        /// tables as an extended GTFS zip. Stop codes are checked against the stops of the CIF file
-        /// when one is given.
-        /// </summary>
-        private int FaresToGtfs(string[] args)
-        {
-            if (args.Length < 6 || args.Length > 7 || args[0] != "ticketer" && args[0] != "vixerg") return Usage("fares-to-gtfs");
-            var (inbound, outbound, operatorCode) = (args[2], args[3], args[5]);
-            var naptanStops = new HashSet<string>(args.Length == 7 ? CifHelper.GetCifStops(args[6]) : new List<string>());
-            var services = new List<TicketMachineService>();
-            foreach (var file in FaresHelper.GetExcelFiles(args[1]))
-            {
-                BaseReader reader = args[0] == "ticketer"
-                    ? new TicketerFareReader(file, inbound, outbound, new[] { inbound, outbound }, naptanStops)
-                    : new VixErgFareReader(file, inbound, outbound, new[] { inbound, outbound }, naptanStops);
-                var service = reader.ReadFareData();
-                reader.Exceptions.ForEach(e => _out.WriteLine($"{Path.GetFileName(file)}: {e.Message}"));
-                if (service != null)
-                    services.Add(service);
-            }
-            var feed = new FaresToGtfsConverter(args[1], services, services.ToDictionary(s => s.Servicecode, s => operatorCode)).Convert();
-            new ExtendedGTFSWriter().Write(feed, args[4], new ZipService());
-            _out.WriteLine($"Written {args[4]}: {services.Count} services, {feed.FareProducts.Count()} fare products, {feed.FareStages.Count()} fare stages, " +
-                $"{feed.FareAttributes.Count()} fare attributes, {feed.FareRules.Count()} fare rules");
             return 0;
         }
 
