@@ -7,7 +7,8 @@ namespace Core.Map
     public enum MapControlInstanceType
     {
         MainWindow = 0,
-        Other
+        Other,
+        Find
     }
 
     public enum InteractionMode

@@ -259,8 +259,8 @@ namespace Core.Map
         public bool HasSelectedFeatures => SelectedFeatures?.Any() == true;
         public bool HasSelectionLayer => _selectionSource != null;
 
-        public RelayCommand<SelectionChangedEventArgs> HighlightFeaturesCommand =>
-            new RelayCommand<SelectionChangedEventArgs>(HighlightFeaturesCommandExecute, false);
+        public RelayCommand<System.Windows.Controls.SelectionChangedEventArgs> HighlightFeaturesCommand =>
+            new RelayCommand<System.Windows.Controls.SelectionChangedEventArgs>(HighlightFeaturesCommandExecute, false);
 
         public bool IsDrawing => DrawingStack.Any();
 
@@ -2062,7 +2062,7 @@ namespace Core.Map
             return Overlays[key];
         }
 
-        private void HighlightFeaturesCommandExecute(SelectionChangedEventArgs args)
+        private void HighlightFeaturesCommandExecute(System.Windows.Controls.SelectionChangedEventArgs args)
         {
             // Ids follow the grid's selection deltas. Remove drops only the first matching id.
             foreach (var removed in args.RemovedItems.OfType<Feature>())

@@ -23,7 +23,7 @@ namespace Core.Map.Overlays
         /// Without convert the amount stays in m or m². With convert, amounts over 1000 switch to
         /// km or km². The n0 format drops decimals, so 12,345 m becomes "12 km".
         /// </summary>
-        public string ToMetricString(bool convert)
+        public string ToMetricString(bool convert = true)
         {
             if (!convert)
             {
