@@ -78,6 +78,7 @@ namespace GARLELIO
             builder.RegisterType<SqlServerLocalDbService>().As<ISqlServerLocalDbService>().SingleInstance();
             builder.RegisterType<MailingService>().As<IMailingService>().SingleInstance();
             builder.RegisterType<BackgroundWorkerService>().As<IBackgroundWorkerService>();
+            builder.RegisterType<Core.Service.Styles.GeoStyleService>().As<Core.Contract.Styles.Interfaces.IGeoStyleService>().SingleInstance();
             if (Type.GetType("System.Windows.MessageBox, PresentationFramework") != null)
                 RegisterWpfServices(builder);
             builder.RegisterType<DispatcherService>().As<IDispatcherService>().SingleInstance();
