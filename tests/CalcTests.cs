@@ -99,5 +99,65 @@ namespace GARLELIO.Tests
             Assert.Contains("1 -> 2: no journey", output);
             Assert.Contains("1 -> 3: depart 0758 arrive 0822", output);
         }
+
+        [Fact]
+        public void HansenSumsGravityOverCostToTheDeterrence()
+        {
+            var (code, output) = Run("hansen", Data("calc-costs.csv"), Data("calc-gravity.csv"), "2");
+            Assert.Equal(0, code);
+            // 100 / 10^2 + 400 / 20^2 and 400 / 5^2.
+            Assert.Contains("1: 2 (2 1, 3 1)", output);
+            Assert.Contains("2: 16 (3 16)", output);
+        }
+
+        [Fact]
+        public void ClustersGroupPointsReachingTheSameStops()
+        {
+            var (code, output) = Run("clusters", Data("calc-cluster-points.csv"), Data("calc-network.cif"), "300");
+            Assert.Equal(0, code);
+            Assert.Contains("Points 1 2: stops 490000001A", output);
+            Assert.Contains("Points 3: stops 490000002B", output);
+            Assert.Contains("Points 4: stops " + Environment.NewLine, output);
+        }
+
+        [Fact]
+        public void MtspGivesEachCarOneGroupOfDropOffsFromTheDepot()
+        {
+            var target = TempFile(".csv");
+            var (code, output) = Run("mtsp", Data("calc-dropoffs.csv"), Data("calc-cars.csv"), target, "200");
+            Assert.Equal(0, code);
+            // Two drop-offs 1 km east and two 1 km west of the depot, two cars carrying two each.
+            var tours = output.Split(Environment.NewLine).Where(l => l.StartsWith("Car ")).Select(l => l.Split(':')[1].Split(',')[0].Trim().Split(' ').Select(int.Parse).ToList()).ToList();
+            Assert.Equal(2, tours.Count);
+            Assert.All(tours, t => Assert.True(t.First() == 0 && t.Last() == 0 && t.Count == 4));
+            Assert.Equal(new[] { "1 2", "3 4" }, tours.Select(t => string.Join(" ", t.Skip(1).Take(2).OrderBy(i => i))).OrderBy(t => t));
+            Assert.Contains("Not delivered: " + Environment.NewLine, output);
+            var rows = File.ReadAllLines(target);
+            Assert.Equal("TourId,Row,DropOffId,X,Y,Weight", rows[0]);
+            Assert.Equal(9, rows.Length);
+        }
+
+        [Fact]
+        public void DrtDropOffTimesOnlyTheOriginsInThePickupArea()
+        {
+            var (code, output) = Run("drt-dropoff", Data("calc-roads.tsv"), Data("calc-points.csv"), Data("calc-drt-routes.tsv"));
+            Assert.Equal(0, code);
+            // Point 1 to (200,0): 300 m at half of 35 km/h is 61.7 s, and 2 min of waiting.
+            Assert.Equal("1: stop 7 3.03 min" + Environment.NewLine, output);
+        }
+
+        [Fact]
+        public void WalkTimesGoOnTheRoadsWhenGiven()
+        {
+            var (code, output) = Run("walk-times", Data("calc-points.csv"), Data("calc-points.csv"), "1000", Data("calc-roads.tsv"));
+            Assert.Equal(0, code);
+            // 400 m at 1.33 m/s, one-way links walked both ways.
+            Assert.Contains("1 -> 2: 5 min", output);
+            Assert.Contains("2 -> 1: 5 min", output);
+            // 283 m crow-fly, x 1.2.
+            Assert.Contains("1 -> 2: 4.25 min", Run("walk-times", Data("calc-points.csv"), Data("calc-points.csv"), "1000").Output);
+            // 283 m crow-fly is within 300 m, the 400 m walk is not.
+            Assert.Contains("1 -> 2: beyond reach", Run("walk-times", Data("calc-points.csv"), Data("calc-points.csv"), "300", Data("calc-roads.tsv")).Output);
+        }
     }
 }

@@ -5,13 +5,17 @@ using System.IO;
 using System.Linq;
 using System.Threading;
 using PointMap.Geometry;
+using Privora.IO.Contract;
 using Privora.IO.Contract.CIF.Lite;
 using Privora.IO.Contract.GMLRoad;
 using Privora.IO.Contract.Model.GMLRoad;
 using Privora.IO.Core.Importers;
 using Spitfire.Contract;
 using Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2;
+using Spitfire.Contract.Model.MTSP;
 using Spitfire.Engine;
+using Spitfire.Engine.DuplicateDetector;
+using Spitfire.Engine.Hansen;
 using Spitfire.Engine.Helper;
 using Stubs.Spatial;
 
@@ -89,6 +93,103 @@ namespace GARLELIO
                     _out.WriteLine($"  {leg.Row} {leg.StopName} {leg.JourneyType} {leg.ServiceNumber} arrive {leg.StopArrivalTime:0000} depart {leg.StopDepartureTime:0000} at {leg.Cumulativetime:0.##} min");
             }
             _out.WriteLine("Service usages: " + string.Join(" ", output.NumberOfServiceUsages.OrderBy(u => u.Key).Select(u => $"{u.Key}:{u.Value}")));
+            return 0;
+        }
+
+        private int Hansen(string[] args)
+        {
+            if (args.Length != 3) return Usage("hansen");
+            var gravity = File.ReadLines(args[1]).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split(','))
+                .ToDictionary(g => Int(g[0]), g => Double(g[1]));
+            var costs = File.ReadLines(args[0]).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Replace("\"", "").Split(','))
+                .ToDictionary(c => (Int(c[0]), Int(c[1])), c => (float)Double(c[c.Length - 1]));
+            var hansen = new HansenCalc().CalculateHansen(gravity, costs, (float)Double(args[2]));
+            foreach (var origin in hansen.GroupBy(h => h.Key.originSuburbId).OrderBy(g => g.Key))
+                _out.WriteLine($"{origin.Key}: {origin.Sum(h => h.Value).ToString("0.####", CultureInfo.InvariantCulture)} (" +
+                               string.Join(", ", origin.OrderBy(h => h.Key.destSuburbId).Select(h => $"{h.Key.destSuburbId} {h.Value.ToString("0.####", CultureInfo.InvariantCulture)}")) + ")");
+            return 0;
+        }
+
+        private int Clusters(string[] args)
+        {
+            if (args.Length != 3 && args.Length != 4) return Usage("clusters");
+            var points = ReadPoints(args[0]);
+            var stops = new LiteCIFImporter(args[1]).ImportSync().Stops;
+            var cutoff = Int(args[2]);
+            var reachables = args.Length == 4
+                ? ReachabilityAnalysis.OnRoadAnalysis(ReadRoadNetwork(args[3]), points, stops, 1.33f, 1.2f, cutoff)
+                : ReachabilityAnalysis.CrowFlyAnalysis(points, stops, cutoff);
+            var codes = stops.ToDictionary(s => s.StopId, s => s.Code);
+            foreach (var cluster in ClusterFinder.FindClusters(reachables).OrderBy(c => c.Min()))
+                _out.WriteLine($"Points {string.Join(" ", cluster.OrderBy(p => p))}: stops " +
+                               string.Join(" ", reachables[cluster.First()].Select(s => codes[s]).OrderBy(c => c)));
+            return 0;
+        }
+
+        private int Mtsp(string[] args)
+        {
+            if (args.Length != 3 && args.Length != 4) return Usage("mtsp");
+            var dropOffs = File.ReadLines(args[0]).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split(','))
+                .Select((d, i) => new DropOff(i, Double(d[0]), Double(d[1]), Double(d[2]))).ToDictionary(d => d.Id);
+            var parameters = new Parameters
+            {
+                DropOffs = dropOffs,
+                Depot = dropOffs[0],
+                Cars = File.ReadLines(args[1]).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split(','))
+                    .Select(c => new Car { Id = Int(c[0]), LoadCapacity = Int(c[1]), ListedRange = Int(c[2]) }).ToList(),
+                OriginDestinationCost = dropOffs.Values.ToDictionary(a => a.Id, a => dropOffs.Values.ToDictionary(b => b.Id, b => a.Distance(b))),
+                NumberOfPopulation = 100,
+                NumberOfGenerations = args.Length == 4 ? Int(args[3]) : 500,
+                MutationChance = 0.1f,
+            };
+            parameters.InputNodes(dropOffs.Keys.ToList(), 0, hasDepot: true);
+            var solver = new ConstrainedMultipleTravelingSalesmanSolver(parameters);
+            var tour = solver.Solve(false);
+            File.Delete(args[2]);
+            solver.SaveTour(args[2], tour);
+            foreach (var car in tour)
+                _out.WriteLine($"Car {car.Key}: {string.Join(" ", car.Value.Select(d => d.Id))}, load {car.Value.Sum(d => d.Weight)}");
+            _out.WriteLine($"Not delivered: {string.Join(" ", solver.OverflowPackages)}");
+            return 0;
+        }
+
+        private int DrtDropOff(string[] args)
+        {
+            if (args.Length != 3) return Usage("drt-dropoff");
+            var features = ReadRoadNetwork(args[0]);
+            var origins = ReadPoints(args[1]);
+            var routes = File.ReadLines(args[2]).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split('\t')).Select(r => new DRTRoute
+            {
+                RouteId = Int(r[0]), StopId = r[1].Length == 0 ? (int?)null : Int(r[1]),
+                PickupAreaLocationString = r[2], DropOffPointLocationString = r[3],
+                WaitTime = Double(r[4]), NumberOfPickUps = Int(r[5]), ProportionateSpeed = Double(r[6]), MaximumSpeed = Double(r[7]),
+                TreatAllPickupAreaStatus = Parse(r[8], ("none", DRTRouteTreatAllStatus.Disabled), ("best", DRTRouteTreatAllStatus.BestDropOffTime),
+                    ("highest", DRTRouteTreatAllStatus.HighestDropOffTime), ("average", DRTRouteTreatAllStatus.AverageDropOffTime)),
+            }).ToArray();
+            // Seconds by car from each origin in a pickup area to the route's drop-off point, plus the wait for the pickups.
+            var times = PointToPointWalktimeHelper.DRTCalculation(features, routes, origins, 0, 100, 1, 1, null);
+            foreach (var origin in times.OrderBy(t => t.Key))
+                _out.WriteLine($"{origin.Key}: " + string.Join(", ", origin.Value.OrderBy(t => t.Key).Select(t => $"stop {t.Key} " +
+                    (t.Value >= float.MaxValue ? "not reached" : (t.Value / 60).ToString("0.##", CultureInfo.InvariantCulture) + " min"))));
+            return 0;
+        }
+
+        private int WalkTimes(string[] args)
+        {
+            if (args.Length != 3 && args.Length != 4) return Usage("walk-times");
+            var cp = new PTCalculationParams
+            {
+                AccessibilityType = args.Length == 4 ? AccessibilityType.PTRoad : AccessibilityType.PublicTransport,
+                Origins = ReadPoints(args[0]),
+                Destinations = ReadPoints(args[1]),
+            };
+            cp.MaxODCrowFliesDistance = cp.MaxExternalConnectionDistance = cp.MaxConnectionDistanceToFirstStopInPTRoadWhenWeAreInRoad = Int(args[2]);
+            var features = args.Length == 4 ? ReadRoadNetwork(args[3]) : null;
+            var pairs = MultipleDistanceDijkstraHelper.LimiteNumberOfDestinationPerEachOrigin(cp.Origins, cp.Destinations,
+                cp.MaxODCrowFliesDistance, cp.MaxNumberOfDestinationPerOrigin, cp.ODMatching);
+            var walkTimes = PointToPointWalktimeHelper.OriginToDestinationWalkTime(cp, false, features, pairs, 0, 100, 1, 1, null);
+            foreach (var time in walkTimes.SelectMany(d => d.Value.Select(o => (Origin: o.Key, Destination: d.Key, Minutes: o.Value))).OrderBy(t => t.Origin).ThenBy(t => t.Destination))
+                _out.WriteLine($"{time.Origin} -> {time.Destination}: " + (time.Minutes >= cp.IgnoreValue ? "beyond reach" : time.Minutes.ToString("0.##", CultureInfo.InvariantCulture) + " min"));
             return 0;
         }
 
