@@ -46,6 +46,17 @@ namespace GARLELIO.Tests
         }
 
         [Fact]
+        public void DbConnectionCommandClassesTheEngineAndReachesItOnMaster()
+        {
+            AutofacDependencyInjector.Container = Program.BuildContainer();
+            var output = new System.IO.StringWriter();
+
+            Assert.Equal(0, new Commands(output).Run(new[] { "db-connection", @"Data Source=localhost\Projects;Initial Catalog=Bristol;AttachDBFilename=C:\Db\Bristol.mdf" }));
+
+            Assert.Equal(new[] { "SqlEmbedded", @"Data Source=localhost\Projects;Initial Catalog=master;Connect Timeout=9" }, output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+        }
+
+        [Fact]
         public void ConnectionStringsUseTheUserOnlyWhenBothUserAndPasswordAreGiven()
         {
             var withUser = _connections.CreateConnectionStringBuilder("db.example.org", "Projects", "planner", "secret");
@@ -134,6 +145,25 @@ namespace GARLELIO.Tests
             Assert.Equal(50, Assert.Single(network.RouteStops).StopId);
             var stop = Assert.Single(network.Stops);
             Assert.Equal(("0100BRP90312", null, "Bristol", 358000.0), (stop.Code, stop.Name, stop.Town, stop.XCoord));
+        }
+
+        [Fact]
+        public void PTNetworkAndJobInfoCommandsReadTheProjectDatabase()
+        {
+            var db = new MemoryContext();
+            db.PTNetworks.Add(new PTNetworkHeader { PTNetworkId = 3, Name = "Bristol 2024" });
+            db.Stops.Add(new Stop { StopId = 50, PTNetworkId = 3, Code = "0100BRP90312" });
+            db.ResultHeaders.Add(new ResultHeader { ResultHeaderId = 7, Name = "Schools", PTNetworkId = 3, AccessibilityType = "CrowFlies", SpeedColumn = "Walk" });
+            Services(db);
+            var output = new System.IO.StringWriter();
+
+            Assert.Equal(0, new Commands(output).Run(new[] { "pt-network", "3" }));
+            Assert.Equal(0, new Commands(output).Run(new[] { "job-info", "7" }));
+
+            var lines = output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal("Bristol 2024: 0 services, 0 trips, 0 trip times, 0 route stops, 1 stops", lines[0]);
+            Assert.Contains("PTNetwork Name: Bristol 2024", lines);
+            Assert.Contains("Speed Column: Walk", lines);
         }
 
         [Fact]

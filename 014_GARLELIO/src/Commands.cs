@@ -46,6 +46,11 @@ namespace GARLELIO
                 ["unzip-protected"] = ("<in.zip> <folder> <password>: unzip a password-protected zip, refusing entries that point outside the folder", UnzipProtected),
                 ["download"] = ("<url> <file>: download a file, reporting progress", Download),
                 ["support-mail"] = ("<sender-email> <comment> <out.eml> [attachment]...: save a support mail as an unsent .eml and open it", SupportMail),
+                ["db-connection"] = ("<connection-string>: where a connection's SQL Server engine runs (LocalDB, this machine or another server) and the connection that reaches it on master", DbConnection),
+                ["pt-network"] = ("<network-id>: read a PT network whole from the active project's database (SQL Server) and count its parts", PtNetwork),
+                ["jobs"] = (": the completed calculation jobs of the active project's database (SQL Server) with their result counts", Jobs),
+                ["job-info"] = ("<job-id>: the parameters of a calculation job of the active project's database (SQL Server)", JobInfo),
+                ["db-backup"] = ("<database> <file.bak>: back up a database of the active project's SQL Server to a file", DbBackup),
             };
         }
 
