@@ -1,5 +1,6 @@
 using System.Configuration;
 using Core.Contract;
+using Core.Contract.Setting.ApplicationSettings;
 
 namespace Core.Service
 {
