@@ -191,10 +191,10 @@ namespace GARLELIO.Tests
             Assert.Equal(new[]
             {
                 "QSNGW  C1234520240108202406301111100  GW    1A23TRAIN           U",
-                "QO9100PADTON  08001  T0  ",
-                "QI9100READING 08250827B4  T0  ",
-                "QI9100CHOLSEY 08450845S2  T0  ",
-                "QT9100OXFD    08553  T0  ",
+                "QO9100PADTON  08001  T0F0",
+                "QI9100READING 08250827B4  T0F0",
+                "QI9100CHOLSEY 08450845S2  T0F0",
+                "QT9100OXFD    08553  T0F0",
             }, File.ReadAllLines(target));
         }
     }

@@ -245,6 +245,7 @@ namespace Privora.IO.Contract
             this.Location = location;
             this.BayNumber = bayNumber;
             this.TimingPointIndicator = timingPointIndicator;
+            this.FareStageIndicator = fareStageIndicator;
         }
 
         /// <summary>

@@ -246,7 +246,7 @@ namespace Privora.IO.Contract
             CIFFareStageIndicator fareStageIndicator)
             : base(CIFLineType.QI, location, bayNumber, timingPointIndicator, fareStageIndicator)
         {
-            // Type, location, bay and timing point are already set by the base constructor.
+            // Type, location, bay, timing point and fare stage are already set by the base constructor.
             this.PublishedArrivalTime = publishedArrivalTime;
             this.PublishedDepartureTime = publishedDepartureTime;
             this.ActivityFlag = activity;

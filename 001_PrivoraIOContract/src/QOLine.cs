@@ -82,7 +82,7 @@ namespace Privora.IO.Contract
             CIFFareStageIndicator fareStageIndicator)
             : base(CIFLineType.QO, location, bayNumber, timingPointIndicator, fareStageIndicator)
         {
-            // Type, location, bay and timing point are already set by the base constructor.
+            // Type, location, bay, timing point and fare stage are already set by the base constructor.
             this.PublishedDepartureTime = publishedDepartureTime;
         }
     }
