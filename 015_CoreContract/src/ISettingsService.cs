@@ -2,12 +2,7 @@ namespace Core.Contract
 {
     public interface ISettingsService
     {
-        Settings Load();
-    }
-
-    public class Settings
-    {
-        public DatabaseSettings DatabaseSettingsV2_1 { get; set; }
+        Setting.ApplicationSettings.Settings Load();
     }
 
     public class DatabaseSettings
@@ -16,5 +11,13 @@ namespace Core.Contract
         /// The connection to the SQL Server LocalDB engine; empty means the default one.
         /// </summary>
         public string ActiveSqlServerLocalDbEngineConnection { get; set; }
+    }
+}
+
+namespace Core.Contract.Setting.ApplicationSettings
+{
+    public partial class Settings
+    {
+        public DatabaseSettings DatabaseSettingsV2_1 { get; set; }
     }
 }
