@@ -83,7 +83,7 @@ namespace GARLELIO.RequirementsInstaller
             }
             catch (Exception exc)
             {
-                CheckerProgress = ReportException(exc, $"Access connectivity Engine downloading failed. {CheckerProgress.RawMessage}");
+                CheckerProgress = ReportException(exc, message: $"Access connectivity Engine downloading failed. {CheckerProgress.RawMessage}");
                 result = false;
             }
 
@@ -177,7 +177,7 @@ namespace GARLELIO.RequirementsInstaller
             }
             catch (Exception exc)
             {
-                CheckerProgress = ReportException(exc, $"Access connectivity Engine installation failed. {CheckerProgress.RawMessage}");
+                CheckerProgress = ReportException(exc, message: $"Access connectivity Engine installation failed. {CheckerProgress.RawMessage}");
                 result = false;
             }
 

@@ -132,7 +132,7 @@ namespace GARLELIO.RequirementsInstaller
             }
             catch (Exception exc)
             {
-                CheckerProgress = ReportException(exc, $".Net installation failed. {CheckerProgress.RawMessage}");
+                CheckerProgress = ReportException(exc, message: $".Net installation failed. {CheckerProgress.RawMessage}");
                 result = false;
             }
 
@@ -184,7 +184,7 @@ namespace GARLELIO.RequirementsInstaller
             }
             catch (Exception exc)
             {
-                CheckerProgress = ReportException(exc, $".Net 3.5 downloading failed. {CheckerProgress.RawMessage}");
+                CheckerProgress = ReportException(exc, message: $".Net 3.5 downloading failed. {CheckerProgress.RawMessage}");
                 result = false;
             }
 

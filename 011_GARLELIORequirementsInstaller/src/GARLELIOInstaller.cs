@@ -19,7 +19,7 @@ namespace GARLELIO.RequirementsInstaller
 
             try
             {
-                CheckerProgress = ReportStarted(progressPercentage: 2, rawMessage: $"Start downloading '{RequirementDownloadLink}'");
+                CheckerProgress = ReportStarted(totalProgress: 2, message: $"Start downloading '{RequirementDownloadLink}'");
                 var downloadedFilePath = Path.Combine(WorkingDirectory, Path.GetFileName(RequirementDownloadLink));
                 var input = new DownloadFileInput() { DownloadLink = RequirementDownloadLink, DownloadedFilePath = downloadedFilePath };
                 DownloadFileService.ProgressChangedCommand = new DelegateCommand<OperationProgress>(progress =>
@@ -29,23 +29,23 @@ namespace GARLELIO.RequirementsInstaller
                     ProgressChangedCommand?.Execute(progress);
                 });
 
-                CheckerProgress = ReportProgress(rawMessage: $"Downloading {RequirementDownloadLink}");
+                CheckerProgress = ReportProgress(message: $"Downloading {RequirementDownloadLink}");
                 var downloadResult = await DownloadFileService.DownloadAsync(input, token);
                 if (downloadResult.Progress.Completed)
                 {
-                    CheckerProgress = ReportCompleted(rawMessage: "Setup File Downloaded successfully.");
+                    CheckerProgress = ReportCompleted(message: "Setup File Downloaded successfully.");
                     DownloadedFiles.Add(downloadResult.DownloadedFilePath);
                     result = true;
                 }
                 else
                 {
                     var rawMessage = CheckerProgress.RawMessage.Contains("Internet connection is not available") ? "Could not complete installation, no internet connection available." : CheckerProgress.RawMessage;
-                    CheckerProgress = ReportInternalFailureOccurred(rawMessage: $"{rawMessage}");
+                    CheckerProgress = ReportInternalFailureOccurred(message: $"{rawMessage}");
                 }
             }
             catch (Exception exception)
             {
-                CheckerProgress = ReportException(exception, $"GARLELIO installation file downloading failed. {CheckerProgress.RawMessage}");
+                CheckerProgress = ReportException(exception, message: $"GARLELIO installation file downloading failed. {CheckerProgress.RawMessage}");
                 result = false;
             }
 
@@ -60,7 +60,7 @@ namespace GARLELIO.RequirementsInstaller
             {
                 try
                 {
-                    CheckerProgress = ReportStarted(progressPercentage: 3, rawMessage: "Start installing...");
+                    CheckerProgress = ReportStarted(totalProgress: 3, message: "Start installing...");
                     var downloadedSetupFile = DownloadedFiles?.FirstOrDefault();
                     if (!string.IsNullOrWhiteSpace(downloadedSetupFile) && FileService.Exists(downloadedSetupFile))
                     {
@@ -87,7 +87,7 @@ namespace GARLELIO.RequirementsInstaller
                                 var installResult = await InstallerService.InstallAsync(input1, token);
                                 if (installResult.Progress.Completed)
                                 {
-                                    CheckerProgress = ReportCompleted(rawMessage: "Setup File installed successfully.");
+                                    CheckerProgress = ReportCompleted(message: "Setup File installed successfully.");
                                     result = true;
                                 }
                                 else
@@ -100,17 +100,17 @@ namespace GARLELIO.RequirementsInstaller
                         }
                         else
                         {
-                            CheckerProgress = ReportInternalFailureOccurred(rawMessage: $"Installation failed, could not unzip the downloaded setup file. {CheckerProgress.RawMessage}");
+                            CheckerProgress = ReportInternalFailureOccurred(message: $"Installation failed, could not unzip the downloaded setup file. {CheckerProgress.RawMessage}");
                         }
                     }
                     else
                     {
-                        CheckerProgress = ReportInternalFailureOccurred(rawMessage: $"Installation failed due to setup file path not found. {CheckerProgress.RawMessage}");
+                        CheckerProgress = ReportInternalFailureOccurred(message: $"Installation failed due to setup file path not found. {CheckerProgress.RawMessage}");
                     }
                 }
                 catch (Exception exception)
                 {
-                    CheckerProgress = ReportException(exception, $"GARLELIO installation failed. {CheckerProgress.RawMessage}");
+                    CheckerProgress = ReportException(exception, message: $"GARLELIO installation failed. {CheckerProgress.RawMessage}");
                     result = false;
                 }
             }

@@ -82,7 +82,7 @@ namespace GARLELIO.RequirementsInstaller
             }
             catch (Exception exc)
             {
-                CheckerProgress = ReportException(exc, $"GeoCoder Engine downloading failed. {CheckerProgress.RawMessage}");
+                CheckerProgress = ReportException(exc, message: $"GeoCoder Engine downloading failed. {CheckerProgress.RawMessage}");
                 result = false;
             }
 
@@ -141,7 +141,7 @@ namespace GARLELIO.RequirementsInstaller
             }
             catch (Exception exc)
             {
-                CheckerProgress = ReportException(exc, $"GeoCoder Engine installation failed. {CheckerProgress.RawMessage}");
+                CheckerProgress = ReportException(exc, message: $"GeoCoder Engine installation failed. {CheckerProgress.RawMessage}");
                 result = false;
             }
 
