@@ -25,6 +25,11 @@ namespace GARLELIO
                 ["cif-check"] = ("<in.cif> <out.cif> [--from yyyy-MM-dd --to yyyy-MM-dd] [--steps pre-process.xml]: read, pre-process and clean an ATCO-CIF file, report its problems and master routes, write the cleaned CIF", CifCheck),
                 ["cif-lite"] = ("<in.cif>: read an ATCO-CIF file into the Lite network and list its stops, routes, trips and times", CifLite),
                 ["pelvotec-to-cif"] = ("<in.pelvotec> <out.cif>: convert a PELVOTEC rail timetable to ATCO-CIF", PelvotecToCif),
+                ["hansen"] = ("<costs.csv> <gravity.csv> <deterrence>: Hansen accessibility per origin, gravity of the destination over cost^deterrence; costs are OriginId,DestinationId,...,cost (a road-access or pt-access result), gravity Id,Gravity", Hansen),
+                ["clusters"] = ("<points.csv> <network.cif> <cutoff metres> [roads.tsv]: points that reach the same stops within the cutoff, crow-fly or on the roads", Clusters),
+                ["mtsp"] = ("<dropoffs.csv> <cars.csv> <tour.csv> [generations]: vehicle tours from the depot (first row of X,Y,Weight; drop-offs numbered from 1) for cars Id,LoadCapacity,Range", Mtsp),
+                ["drt-dropoff"] = ("<roads.tsv> <origins.csv> <drt-routes.tsv>: demand-responsive drop-off times from the origins in each route's pickup area to its stop", DrtDropOff),
+                ["walk-times"] = ("<origins.csv> <destinations.csv> <max metres> [roads.tsv]: walk times between points, crow-fly or on the roads", WalkTimes),
                 ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
                 ["gtfs-to-lite"] = ("<feed.zip|folder> <start yyyy-MM-dd> <end yyyy-MM-dd>: a GTFS feed as a Lite network: routes, trips, days and fares (v1 or v2)", GtfsToLite),
                 ["gtfs-metadata"] = ("<feed.zip>: service dates and route types of a GTFS zip", GtfsMetadata),
@@ -45,6 +50,11 @@ namespace GARLELIO
                 ["unzip-protected"] = ("<in.zip> <folder> <password>: unzip a password-protected zip, refusing entries that point outside the folder", UnzipProtected),
                 ["download"] = ("<url> <file>: download a file, reporting progress", Download),
                 ["support-mail"] = ("<sender-email> <comment> <out.eml> [attachment]...: save a support mail as an unsent .eml and open it", SupportMail),
+                ["db-connection"] = ("<connection-string>: where a connection's SQL Server engine runs (LocalDB, this machine or another server) and the connection that reaches it on master", DbConnection),
+                ["pt-network"] = ("<network-id>: read a PT network whole from the active project's database (SQL Server) and count its parts", PtNetwork),
+                ["jobs"] = (": the completed calculation jobs of the active project's database (SQL Server) with their result counts", Jobs),
+                ["job-info"] = ("<job-id>: the parameters of a calculation job of the active project's database (SQL Server)", JobInfo),
+                ["db-backup"] = ("<database> <file.bak>: back up a database of the active project's SQL Server to a file", DbBackup),
             };
         }
 
