@@ -207,7 +207,7 @@ namespace GARLELIO
             return cp;
         }
 
-        /// <summary>Reads the road-network file into features keyed by road link id, with the default speeds of their road type.</summary>
+        /// <summary>Reads the road-network file into features keyed by road link id, with the default speeds of their road type code.</summary>
         private static Dictionary<string, PrivoraFeature> ReadRoadNetwork(string path)
         {
             NtsSpatialServices.Register();
@@ -233,7 +233,9 @@ namespace GARLELIO
                 }).ToList();
                 features.Add(feature.RoadLinkId, feature);
             }
-            RoadTypeHelper.SetDefaultSpeeds(features);
+            // Links of a code without default speeds (ITN's virtual links) keep speed 0, which leaves them out of the graph.
+            var known = RoadTypeHelper.DefaultSpeeds();
+            RoadTypeHelper.SetDefaultSpeeds(features.Where(f => known.ContainsKey(f.Value.Code)).ToDictionary(f => f.Key, f => f.Value));
             return features;
         }
 
