@@ -131,10 +131,11 @@ namespace GARLELIO.Tests
             var target = TempFile();
             var (_, output) = Run("cif-check", Sample, target, "--steps", Data("cif-steps.xml"));
 
-            Assert.Contains("Journeys: 2, stops: 3, pre-process steps: 3", output);
+            Assert.Contains("Journeys: 2, stops: 3, pre-process steps: 4", output);
             var written = File.ReadAllLines(target);
             Assert.Equal(2, written.Count(l => l == "QE20240212202402130"));
             Assert.All(written.Where(l => l.StartsWith("QS")), l => Assert.Equal("Coach   ", l.Substring(48, 8)));
+            Assert.All(written.Where(l => l.StartsWith("QS")), l => Assert.Equal("20240620", l.Substring(21, 8)));
 
             Assert.Contains("Journeys: 0", Run("cif-check", Sample, TempFile(), "--from", "2024-07-01", "--to", "2024-12-31").Output);
             Assert.Contains("Journeys: 2", Run("cif-check", Sample, TempFile(), "--from", "2024-06-30", "--to", "2024-12-31").Output);

@@ -87,6 +87,7 @@ namespace Privora.IO.Contract {
                     ReplaceJourneyEndDateByOperator((cmd as ReplaceCommand<Tuple<string,DateTime,DateTime>>).Lookup);
                     break;
                 case PreProcessCommadType.ReplaceJourneyEndDateByOperatorAndServiceId:
+                case PreProcessCommadType.ReplaceJourneyEndDateByOperatorAndServiceIdWithinPeriod:
                     ReplaceJourneyEndDateByOperatorAndServiceId((cmd as ReplaceCommand<Tuple<string,string, DateTime, DateTime>>).Lookup);
                     break;
                 case PreProcessCommadType.ReplaceOperatorByRoute:

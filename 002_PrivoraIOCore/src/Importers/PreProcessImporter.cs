@@ -83,7 +83,6 @@ namespace Privora.IO.Core.Importers
                         command = new Command();
                         break;
 
-                    case PreProcessCommadType.ReplaceJourneyEndDateByOperatorAndServiceId:
                     case PreProcessCommadType.ReplaceJourneyEndDateByServiceId:
                     case PreProcessCommadType.ReplaceVehicleTypeByRouteNumber:
                     case PreProcessCommadType.ReplaceIsPopularByServiceId:
@@ -101,6 +100,7 @@ namespace Privora.IO.Core.Importers
                         command = ReplaceJourneyEndDateByOperator(step.Value);
                         break;
 
+                    case PreProcessCommadType.ReplaceJourneyEndDateByOperatorAndServiceId:
                     case PreProcessCommadType.ReplaceJourneyEndDateByOperatorAndServiceIdWithinPeriod:
                         command = ReplaceJourneyEndDateByOperatorAndServiceId(step.Value);
                         break;
