@@ -54,6 +54,9 @@ namespace GARLELIO.Tests
             Assert.Equal(new[] { "490000001A", "490000002B", "490000003C" }, txc.StopPoints.AnnotatedStopPointRef.Select(s => s.StopPointRef));
             Assert.Equal(new[] { "outbound", "inbound" }, txc.Services[0].StandardServices[0].JourneyPatterns.Select(p => p.Direction));
             Assert.Equal(new[] { "08:00:00", "09:00:00" }, txc.VehicleJourneys.Select(v => v.DepartureTime));
+            // Passengers board at the origin (QO) and alight at the destination (QT); a QI keeps its own activity (B, S).
+            Assert.Equal(new[] { "pickUp pickUpAndSetDown pickUpAndSetDown setDown", "pickUp setDown setDown setDown" },
+                txc.JourneyPatternSections.Select(s => string.Join(" ", s.JourneyPatternTimingLinks.SelectMany(l => new[] { l.Froms[0].Activity, l.Tos[0].Activity }))));
 
             var cifFile = TempFile(".cif");
             (code, output) = Run("txc-to-cif", txcFile, cifFile);

@@ -271,9 +271,9 @@ namespace Privora.IO.Core.Importers
         public static void CalcRunTime(BaseQSStop privStop, BaseQSStop currStop)
         {
             currStop.PrivStopLocation = privStop.Location;
-            // A QO origin counts as set-down and any other non-QI stop as pick-up; a QI stop keeps
+            // A QO origin counts as pick-up and any other non-QI stop as set-down; a QI stop keeps
             // its own flag.
-            currStop.PrivStopActivityFlag = privStop is QILine ? (privStop as QILine).ActivityFlag : privStop is QOLine ? CIFActivity.S : CIFActivity.P;
+            currStop.PrivStopActivityFlag = privStop is QILine ? (privStop as QILine).ActivityFlag : privStop is QOLine ? CIFActivity.P : CIFActivity.S;
             currStop.PrivStopTimingPointIndicator = privStop.TimingPointIndicator;
             switch (privStop.Type)
             {

@@ -56,8 +56,8 @@ namespace Privora.IO.Core.Helper.CIFToTXC
                         TimingStatus = stop.TimingPointIndicator.ToTXCTimingPointIndicator().ToString(),
                         Activity = (stop as QILine)?.ActivityFlag.ToTXCActivity().ToString() ??
                                    (stop as QOLine is not null
-                                       ? CIFActivity.S.ToTXCActivity().ToString()
-                                       : CIFActivity.P.ToTXCActivity().ToString()),
+                                       ? CIFActivity.P.ToTXCActivity().ToString()
+                                       : CIFActivity.S.ToTXCActivity().ToString()),
                         WaitTime = stop.WaitTime == 0 ? null : $"PT{stop.WaitTime}M"
                     }
                 },
