@@ -33,7 +33,7 @@ namespace GARLELIO
                 ["txc-check"] = ("<txc.xml> [schema.xsd]: version, metadata, missed references and schema problems of a TransXChange file", TxcCheck),
                 ["gtfs-to-lite"] = ("<feed.zip|folder> <start yyyy-MM-dd> <end yyyy-MM-dd>: a GTFS feed as a Lite network: routes, trips, days and fares (v1 or v2)", GtfsToLite),
                 ["gtfs-metadata"] = ("<feed.zip>: service dates and route types of a GTFS zip", GtfsMetadata),
-                ["lite-to-gtfs"] = ("<network.cif|feed.zip|folder> <start yyyy-MM-dd> <end yyyy-MM-dd> <out.zip> [none|v1|v2]: a Lite network (read from CIF, or from GTFS over the dates) written as a GTFS zip with v1, v2 or no fares", LiteToGtfs),
+                ["lite-to-gtfs"] = ("<network.cif|txc.xml|feed.zip|folder> <start yyyy-MM-dd> <end yyyy-MM-dd> <out.zip> [none|v1|v2]: a Lite network (read from CIF, or from TXC or GTFS over the dates) written as a GTFS zip with v1, v2 or no fares", LiteToGtfs),
                 ["txc-downgrade"] = ("<txc.xml> <out.xml>: remove what TransXChange 2.1 lacks and write it as 2.1", TxcDowngrade),
                 ["table-list"] = ("<file.csv|dbf|xls|xlsx|mdb> [--header]: tables of a tabular file with their row counts and columns (OLE DB proxy)", TableList),
                 ["table-rows"] = ("<file> <n> [table] [--header]: the first n rows of a table, the first table when none is named (OLE DB proxy)", TableRows),

@@ -12,6 +12,7 @@ using Privora.IO.Contract.CIF.Lite;
 using Privora.IO.Core.Extensions;
 using Privora.IO.Core.Helper.GTFSToPTNetwork;
 using Privora.IO.Core.Helper.PTNetworkToGTFS;
+using Privora.IO.Core.Helper.TXC;
 using Privora.IO.Core.Importers;
 using Privora.IO.Core.Services;
 using Converter = Privora.IO.Core.Helper.GTFSToPTNetwork.Converter;
@@ -63,9 +64,12 @@ namespace GARLELIO
         {
             if (args.Length != 4 && args.Length != 5) return Usage("lite-to-gtfs");
             var fares = args.Length == 5 ? args[4].ToLowerInvariant() : "none";
-            var network = Path.GetExtension(args[0]).Equals(".cif", StringComparison.OrdinalIgnoreCase)
-                ? new LiteCIFImporter(args[0]).ImportSync()
-                : ReadGtfsNetwork(args[0], Date(args[1]), Date(args[2]));
+            var network = Path.GetExtension(args[0]).ToLowerInvariant() switch
+            {
+                ".cif" => new LiteCIFImporter(args[0]).ImportSync(),
+                ".xml" => new Privora.IO.Core.Helper.TXCToPT.Converter(new TxcReferencesChecker(), args[0], Date(args[1]), Date(args[2]), "").ConvertSync(),
+                _ => ReadGtfsNetwork(args[0], Date(args[1]), Date(args[2]))
+            };
             var routeTypes = Enum.GetValues<VehicleType>().Where(v => v != VehicleType.None).ToDictionary(v => v, v => v.ToRouteTypeDefault());
             var converter = fares switch
             {
