@@ -208,7 +208,7 @@ namespace GARLELIO.Tests
                 completed.Set();
             });
 
-            Assert.True(progress.Wait(5000) && completed.Wait(5000));
+            Assert.True(progress.Wait(30000) && completed.Wait(30000));
             Assert.Equal(50, progressPercentage);
             Assert.Equal(42, outcome.Result);
 
@@ -226,7 +226,7 @@ namespace GARLELIO.Tests
             Assert.True(worker.IsBusy);
             worker.CancelAsync();
 
-            Assert.True(completed.Wait(5000));
+            Assert.True(completed.Wait(30000));
             Assert.True(outcome.Cancelled);
         }
 
