@@ -97,6 +97,12 @@ namespace GARLELIO.Tests
 
             output = Run("raptor", Data("calc-network.cif"), Data("calc-od.csv"), Data("calc-od.csv"), "depart", "0755", "0").Output;
             Assert.Contains("1 -> 2: no journey", output);
+
+            // The same network as GTFS, read over a week, gives the same journeys.
+            var gtfs = TempFile(".zip");
+            Run("lite-to-gtfs", Data("calc-network.cif"), "2024-01-08", "2024-01-14", gtfs);
+            output = Run("raptor", gtfs, Data("calc-od.csv"), Data("calc-od.csv"), "depart", "0755", "-1", "--from", "2024-01-08", "--to", "2024-01-14").Output;
+            Assert.Contains("1 -> 2: depart 0758 arrive 0832, 33.01 min, 1 interchanges", output);
             Assert.Contains("1 -> 3: depart 0758 arrive 0822", output);
         }
 

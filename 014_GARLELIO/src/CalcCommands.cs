@@ -25,7 +25,7 @@ namespace GARLELIO
     /// Calculation jobs (C1 to C7): road and public-transport accessibility, RAPTOR journeys,
     /// Hansen, clusters, the travelling salesmen and walk times. Points come from a CSV file with
     /// the header Id,X,Y; road links from the road-network file (RoadNetworkFile); a public
-    /// transport network from an ATCO-CIF file read into the Lite network.
+    /// transport network from an ATCO-CIF, TransXChange or GTFS file read into the Lite network.
     /// </summary>
     public partial class Commands
     {
@@ -55,8 +55,9 @@ namespace GARLELIO
 
         private int PtAccess(string[] args)
         {
+            args = TakeDates(args, out var from, out var to);
             if (args.Length != 7 && args.Length != 8) return Usage("pt-access");
-            var cp = PtParams(args[0], args[1], args[2], args.Length == 8 ? args[7] : null);
+            var cp = PtParams(ReadLiteNetwork(args[0], from, to), args[1], args[2], args.Length == 8 ? args[7] : null);
             cp.DepartureTimeInSecond = Seconds(args[3]);
             cp.ArrivalTimeInSecond = Seconds(args[4]);
             cp.MaxNumberOfInterchanges = int.Parse(args[5], CultureInfo.InvariantCulture);
@@ -71,8 +72,9 @@ namespace GARLELIO
 
         private int Raptor(string[] args)
         {
+            args = TakeDates(args, out var from, out var to);
             if (args.Length != 6 && args.Length != 7) return Usage("raptor");
-            var cp = PtParams(args[0], args[1], args[2], args.Length == 7 ? args[6] : null);
+            var cp = PtParams(ReadLiteNetwork(args[0], from, to), args[1], args[2], args.Length == 7 ? args[6] : null);
             cp.MaxNumberOfInterchanges = int.Parse(args[5], CultureInfo.InvariantCulture);
             cp.CalculateEnhancedOutput = true;
             var adaptor = new RaptorAdaptor();
@@ -112,9 +114,10 @@ namespace GARLELIO
 
         private int Clusters(string[] args)
         {
+            args = TakeDates(args, out var from, out var to);
             if (args.Length != 3 && args.Length != 4) return Usage("clusters");
             var points = ReadPoints(args[0]);
-            var stops = new LiteCIFImporter(args[1]).ImportSync().Stops;
+            var stops = ReadLiteNetwork(args[1], from, to).Stops;
             var cutoff = Int(args[2]);
             var reachables = args.Length == 4
                 ? ReachabilityAnalysis.OnRoadAnalysis(ReadRoadNetwork(args[3]), points, stops, 1.33f, 1.2f, cutoff)
@@ -193,12 +196,12 @@ namespace GARLELIO
             return 0;
         }
 
-        private static PTCalculationParams PtParams(string network, string origins, string destinations, string roads)
+        private static PTCalculationParams PtParams(Privora.IO.Contract.CIF.Lite.PTNetwork network, string origins, string destinations, string roads)
         {
             var cp = new PTCalculationParams
             {
                 AccessibilityType = roads == null ? AccessibilityType.PublicTransport : AccessibilityType.PTRoad,
-                Network = new LiteCIFImporter(network).ImportSync(),
+                Network = network,
                 Origins = ReadPoints(origins),
                 Destinations = ReadPoints(destinations),
             };

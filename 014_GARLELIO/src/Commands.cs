@@ -20,13 +20,13 @@ namespace GARLELIO
             _commands = new Dictionary<string, (string, Func<string[], int>)>(StringComparer.OrdinalIgnoreCase)
             {
                 ["road-access"] = ("<roads.tsv> <origins.csv> <destinations.csv> <walk|cycle|car> <fastest|shortest|range> <out.csv> [catchment, minutes or metres for range]: road accessibility, times and distances to CSV", RoadAccess),
-                ["pt-access"] = ("<network.cif> <origins.csv> <destinations.csv> <from HHmm> <to HHmm> <interchanges, -1 any> <out.csv> [roads.tsv]: public-transport accessibility in a departure window, walking over the roads when given", PtAccess),
-                ["raptor"] = ("<network.cif> <origins.csv> <destinations.csv> <depart|arrive> <HHmm> <interchanges> [roads.tsv]: RAPTOR journeys leaving at or arriving by a time, with their legs", Raptor),
+                ["pt-access"] = ("<network.cif|txc.xml|gtfs> <origins.csv> <destinations.csv> <from HHmm> <to HHmm> <interchanges, -1 any> <out.csv> [roads.tsv] [--from yyyy-MM-dd --to yyyy-MM-dd]: public-transport accessibility in a departure window, walking over the roads when given", PtAccess),
+                ["raptor"] = ("<network.cif|txc.xml|gtfs> <origins.csv> <destinations.csv> <depart|arrive> <HHmm> <interchanges> [roads.tsv] [--from yyyy-MM-dd --to yyyy-MM-dd]: RAPTOR journeys leaving at or arriving by a time, with their legs", Raptor),
                 ["cif-check"] = ("<in.cif> <out.cif> [--from yyyy-MM-dd --to yyyy-MM-dd] [--steps pre-process.xml]: read, pre-process and clean an ATCO-CIF file, report its problems and master routes, write the cleaned CIF", CifCheck),
                 ["cif-lite"] = ("<in.cif>: read an ATCO-CIF file into the Lite network and list its stops, routes, trips and times", CifLite),
                 ["pelvotec-to-cif"] = ("<in.pelvotec> <out.cif>: convert a PELVOTEC rail timetable to ATCO-CIF", PelvotecToCif),
                 ["hansen"] = ("<costs.csv> <gravity.csv> <deterrence>: Hansen accessibility per origin, gravity of the destination over cost^deterrence; costs are OriginId,DestinationId,...,cost (a road-access or pt-access result), gravity Id,Gravity", Hansen),
-                ["clusters"] = ("<points.csv> <network.cif> <cutoff metres> [roads.tsv]: points that reach the same stops within the cutoff, crow-fly or on the roads", Clusters),
+                ["clusters"] = ("<points.csv> <network.cif|txc.xml|gtfs> <cutoff metres> [roads.tsv] [--from yyyy-MM-dd --to yyyy-MM-dd]: points that reach the same stops within the cutoff, crow-fly or on the roads", Clusters),
                 ["mtsp"] = ("<dropoffs.csv> <cars.csv> <tour.csv> [generations]: vehicle tours from the depot (first row of X,Y,Weight; drop-offs numbered from 1) for cars Id,LoadCapacity,Range", Mtsp),
                 ["drt-dropoff"] = ("<roads.tsv> <origins.csv> <drt-routes.tsv>: demand-responsive drop-off times from the origins in each route's pickup area to its stop", DrtDropOff),
                 ["walk-times"] = ("<origins.csv> <destinations.csv> <max metres> [roads.tsv]: walk times between points, crow-fly or on the roads", WalkTimes),

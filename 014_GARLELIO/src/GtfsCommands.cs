@@ -64,12 +64,7 @@ namespace GARLELIO
         {
             if (args.Length != 4 && args.Length != 5) return Usage("lite-to-gtfs");
             var fares = args.Length == 5 ? args[4].ToLowerInvariant() : "none";
-            var network = Path.GetExtension(args[0]).ToLowerInvariant() switch
-            {
-                ".cif" => new LiteCIFImporter(args[0]).ImportSync(),
-                ".xml" => new Privora.IO.Core.Helper.TXCToPT.Converter(new TxcReferencesChecker(), args[0], Date(args[1]), Date(args[2]), "").ConvertSync(),
-                _ => ReadGtfsNetwork(args[0], Date(args[1]), Date(args[2]))
-            };
+            var network = ReadLiteNetwork(args[0], Date(args[1]), Date(args[2]));
             var routeTypes = Enum.GetValues<VehicleType>().Where(v => v != VehicleType.None).ToDictionary(v => v, v => v.ToRouteTypeDefault());
             var converter = fares switch
             {
@@ -84,6 +79,24 @@ namespace GARLELIO
             _out.WriteLine($"Written {args[3]}: {feed.Routes.Count()} routes, {feed.Trips.Count()} trips, {feed.StopTimes.Count()} stop times, " +
                 $"{feed.FareAttributes.Count()} fare attributes, {feed.FareRules.Count()} fare rules, {feed.FareLegRules.Count()} fare leg rules, {feed.FareProducts.Count()} fare products");
             return 0;
+        }
+
+        /// <summary>A Lite network from ATCO-CIF (.cif), TransXChange (.xml) or GTFS (zip or folder), the last two over the dates given.</summary>
+        private static PTNetwork ReadLiteNetwork(string path, DateTime start, DateTime end) => Path.GetExtension(path).ToLowerInvariant() switch
+        {
+            ".cif" => new LiteCIFImporter(path).ImportSync(),
+            ".xml" => new Privora.IO.Core.Helper.TXCToPT.Converter(new TxcReferencesChecker(), path, start, end, "").ConvertSync(),
+            _ => ReadGtfsNetwork(path, start, end)
+        };
+
+        /// <summary>Takes "--from yyyy-MM-dd --to yyyy-MM-dd" off the end of args: the dates a TransXChange or GTFS network is read over.</summary>
+        private static string[] TakeDates(string[] args, out DateTime from, out DateTime to)
+        {
+            from = to = default;
+            if (args.Length < 4 || args[^4] != "--from" || args[^2] != "--to") return args;
+            from = Date(args[^3]);
+            to = Date(args[^1]);
+            return args[..^4];
         }
 
         /// <summary>A GTFS feed (zip or folder) as a Lite network; each route type maps to its default vehicle type.</summary>
