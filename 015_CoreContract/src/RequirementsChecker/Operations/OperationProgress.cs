@@ -77,6 +77,10 @@ namespace Core.Contract.RequirementsChecker.Operations
         public OperationProgress ReportProgress(double totalProgress, double currentProgress, string message,
                                                 Action<OperationProgress> callback)
         {
+            // A download's progress events are raised on the thread pool and can come after its
+            // completion: they no longer change a completed operation.
+            if (Completed)
+                return this;
             TotalProgress = totalProgress;
             CurrentProgress = currentProgress;
             return Report(OperationState.InProgress, message, callback);
