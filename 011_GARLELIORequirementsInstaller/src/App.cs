@@ -5,23 +5,15 @@ using System.Threading.Tasks;
 using System.Windows;
 using Autofac;
 using Core.Common;
-using Core.Contract;
 using Core.Contract.Data;
 using Core.Contract.Data.Engines;
-using Core.Contract.Data.IO;
-using Core.Contract.DependencyInjection;
 using Core.Contract.Interfaces.Mvvm;
-using Core.Contract.Mailing;
 using Core.Contract.RequirementsChecker;
 using Core.Contract.RequirementsChecker.Operations;
 using Core.Service;
 using Core.Service.Data;
-using Core.Service.Data.IO;
-using Core.Service.DependencyInjection;
-using Core.Service.Mailing;
 using Core.Service.Mvvm;
 using Core.Service.RequirementsChecker;
-using Core.Service.RequirementsChecker.Operations;
 using GARLELIO.Services.Data.ContextBase;
 
 namespace GARLELIO.RequirementsInstaller
@@ -49,18 +41,11 @@ namespace GARLELIO.RequirementsInstaller
         public static IContainer BuildContainer()
         {
             var builder = new ContainerBuilder();
-            builder.RegisterType<DependencyInjectionService>().As<IDependencyInjectionService>().SingleInstance();
-            builder.RegisterType<EnvironmentService>().As<IEnvironmentService>().SingleInstance();
-            builder.RegisterType<FileService>().As<IFileService>().SingleInstance();
-            builder.RegisterType<DirectoryService>().As<IDirectoryService>().SingleInstance();
+            builder.RegisterModule<CoreServicesModule>();
             builder.RegisterType<DisplayMessageService>().As<IDisplayMessageService>().SingleInstance();
-            builder.RegisterType<MailingService>().As<IMailingService>().SingleInstance();
             builder.RegisterType<SqlServerService>().As<ISqlServerService>().SingleInstance();
             builder.RegisterType<GeneralConfigurationService>().As<IGeneralConfigurationService>().SingleInstance();
-            // The operations and checkers keep the history of their last run, so each caller gets its own.
-            builder.RegisterType<ZipService>().As<IZipService>();
-            builder.RegisterType<DownloadFileService>().As<IDownloadFileService>();
-            builder.RegisterType<SetupInstallerService>().As<ISetupInstallerService>();
+            // The checkers keep the history of their last run, so each caller gets its own.
             builder.RegisterType<DotNetCheckerService>().As<IDotNetCheckerService>();
             builder.RegisterType<AccessConnectivityCheckerService>().As<IAccessConnectivityCheckerService>();
             builder.RegisterType<GeoCoderCheckerService>().As<IGeoCoderCheckerService>();

@@ -3,25 +3,16 @@ using System.Configuration;
 using System.Net.Http;
 using System.Runtime.CompilerServices;
 using Core.Contract.Data.Engines;
-using Core.Contract.Data.IO;
-using Core.Contract.DependencyInjection;
 using Core.Contract.Interfaces.Mvvm;
-using Core.Contract.Mailing;
 using Core.Contract.RequirementsChecker;
-using Core.Contract.RequirementsChecker.Operations;
 using Core.Service;
 using Core.Service.Data.Engines;
-using Core.Service.Data.IO;
-using Core.Service.DependencyInjection;
-using Core.Service.Mailing;
 using Core.Service.Mvvm;
 using Core.Service.RequirementsChecker;
-using Core.Service.RequirementsChecker.Operations;
 using Autofac;
 using Core.Common;
 using Core.Contract;
 using Core.Contract.Data;
-using Core.Contract.Data.Engines;
 using Core.Contract.Interfaces.Spitfire;
 using Core.Contract.LicenseCenter;
 using Core.Contract.LicenseCenter.ConcurrentLicense;
@@ -65,18 +56,10 @@ namespace GARLELIO
         {
             var builder = new ContainerBuilder();
             builder.RegisterInstance(new HttpClient());
-            builder.RegisterType<DependencyInjectionService>().As<IDependencyInjectionService>().SingleInstance();
-            builder.RegisterType<EnvironmentService>().As<IEnvironmentService>().SingleInstance();
+            builder.RegisterModule<CoreServicesModule>();
             builder.RegisterType<SettingsService>().As<ISettingsService>().SingleInstance();
-            builder.RegisterType<FileService>().As<IFileService>().SingleInstance();
-            builder.RegisterType<DirectoryService>().As<IDirectoryService>().SingleInstance();
-            // The operations keep the history of their last run, so each caller gets its own.
-            builder.RegisterType<Core.Service.RequirementsChecker.Operations.ZipService>().As<Core.Contract.RequirementsChecker.Operations.IZipService>();
-            builder.RegisterType<DownloadFileService>().As<IDownloadFileService>();
-            builder.RegisterType<SetupInstallerService>().As<ISetupInstallerService>();
             builder.RegisterType<SqlServerLocalDbCheckerService>().As<ISqlServerLocalDbCheckerService>();
             builder.RegisterType<SqlServerLocalDbService>().As<ISqlServerLocalDbService>().SingleInstance();
-            builder.RegisterType<MailingService>().As<IMailingService>().SingleInstance();
             builder.RegisterType<BackgroundWorkerService>().As<IBackgroundWorkerService>();
             builder.RegisterType<Core.Service.Styles.GeoStyleService>().As<Core.Contract.Styles.Interfaces.IGeoStyleService>().SingleInstance();
             if (Type.GetType("System.Windows.MessageBox, PresentationFramework") != null)
