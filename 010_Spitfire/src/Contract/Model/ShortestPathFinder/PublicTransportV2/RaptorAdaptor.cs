@@ -71,8 +71,7 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
             Dictionary<int, RaptorResult> result;
             Dictionary<int, HashSet<int>> odMatchedOriginsIndices = null;
 
-            // -1, the default, is no limit, as in the Dijkstra calculation: rounds stop when no stop improves.
-            var numberOfInterchanges = cp.MaxNumberOfInterchanges == -1 ? int.MaxValue - 1 : cp.MaxNumberOfInterchanges;
+            var numberOfInterchanges = NumberOfInterchanges(cp);
 
             try
             {
@@ -117,6 +116,12 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
             return raptorOutput;
         }
         
+        /// <summary>
+        /// -1, the default, is no limit, as in the Dijkstra calculation: rounds stop when no stop improves.
+        /// </summary>
+        private static int NumberOfInterchanges(PTCalculationParams cp) =>
+            cp.MaxNumberOfInterchanges == -1 ? int.MaxValue - 1 : cp.MaxNumberOfInterchanges;
+
         private void FilterByMaxODDistance(IDictionary<(int, int), ExtendedODPathItem> report,
             PTCalculationParams cp,
             CancellationToken cancellationToken = new CancellationToken())
@@ -180,8 +185,7 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
             Dictionary<int, RaptorResult> result;
             Dictionary<int, HashSet<int>> odMatchedOriginsIndices = null;
 
-            // -1, the default, is no limit, as in the Dijkstra calculation: rounds stop when no stop improves.
-            var numberOfInterchanges = cp.MaxNumberOfInterchanges == -1 ? int.MaxValue - 1 : cp.MaxNumberOfInterchanges;
+            var numberOfInterchanges = NumberOfInterchanges(cp);
 
             try
             {
