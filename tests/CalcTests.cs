@@ -4,6 +4,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using Xunit;
+using static GARLELIO.Tests.Cli;
 
 namespace GARLELIO.Tests
 {
@@ -19,16 +20,7 @@ namespace GARLELIO.Tests
     /// </summary>
     public class CalcTests
     {
-        private static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
-
         private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
-
-        private static (int Code, string Output) Run(params string[] args)
-        {
-            var output = new StringWriter();
-            var code = new Commands(output).Run(args);
-            return (code, output.ToString());
-        }
 
         /// <summary>Result rows keyed "origin-destination", the other columns as numbers.</summary>
         private static Dictionary<string, double[]> ReadResults(string path) =>

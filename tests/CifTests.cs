@@ -5,13 +5,12 @@ using System.Linq;
 using Privora.IO.Contract;
 using Privora.IO.Core.Importers;
 using Xunit;
+using static GARLELIO.Tests.Cli;
 
 namespace GARLELIO.Tests
 {
     public class CifTests
     {
-        private static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
-
         private static readonly string Sample = Data("cif-two-journeys.cif");
 
         private static string TempFile(string text = null)
@@ -19,13 +18,6 @@ namespace GARLELIO.Tests
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cif");
             if (text != null) File.WriteAllText(path, text);
             return path;
-        }
-
-        private static (int Code, string Output) Run(params string[] args)
-        {
-            var output = new StringWriter();
-            var code = new Commands(output).Run(args);
-            return (code, output.ToString());
         }
 
         /// <summary>The sample with each of the '|'-separated texts replaced by its counterpart.</summary>

@@ -8,13 +8,12 @@ using Privora.IO.Contract;
 using Privora.IO.Contract.Model.TXC_PTI;
 using Privora.IO.Core.Importers;
 using Xunit;
+using static GARLELIO.Tests.Cli;
 
 namespace GARLELIO.Tests
 {
     public class ConvertTests
     {
-        private static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
-
         private static readonly string CifSample = Data("cif-two-journeys.cif");
         private static readonly string TxcSample = Data("txc-two-services.xml");
 
@@ -23,13 +22,6 @@ namespace GARLELIO.Tests
             var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
             if (text != null) File.WriteAllText(path, text);
             return path;
-        }
-
-        private static (int Code, string Output) Run(params string[] args)
-        {
-            var output = new StringWriter();
-            var code = new Commands(output).Run(args);
-            return (code, output.ToString());
         }
 
         private static List<QsVehicleJourney> Journeys(string cif) => new CIFImporter(cif, new List<Command>()).Import().Journeys;

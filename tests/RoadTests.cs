@@ -6,13 +6,12 @@ using Privora.IO.Contract.GMLRoad;
 using Privora.IO.Contract.Model.GMLRoad;
 using Privora.IO.Core.Importers;
 using Xunit;
+using static GARLELIO.Tests.Cli;
 
 namespace GARLELIO.Tests
 {
     public class RoadTests
     {
-        private static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
-
         private static string TempPath(string extension = "") => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
 
         private static (string Output, Dictionary<string, string[]> Links) Run(params string[] args)

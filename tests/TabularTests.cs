@@ -3,14 +3,13 @@ using System.IO;
 using Privora.IO.Contract;
 using Privora.IO.Core.Importers.Tabular;
 using Xunit;
+using static GARLELIO.Tests.Cli;
 
 namespace GARLELIO.Tests
 {
     /// <summary>Tabular import through ProxyOLEDDataReader and the OLE DB proxy stand-in (tests/Data/make-tabular.py writes the DBF and xlsx).</summary>
     public class TabularTests
     {
-        private static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
-
         private static string Run(params string[] args)
         {
             var output = new StringWriter();
