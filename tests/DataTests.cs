@@ -306,13 +306,7 @@ namespace GARLELIO.Tests
             var builder = new ContainerBuilder();
             builder.RegisterInstance<ITRACCDbContextFactory>(new MemoryContextFactory(db));
             builder.RegisterInstance<ITRACCDbConnectionFactory>(new GARLELIODbConnectionFactory(new DbConnectionService(new Workstation())));
-            builder.RegisterType<PTNetworkService>().As<IPTNetworkService>();
-            builder.RegisterType<ResultHeaderService>().As<IResultHeaderService>();
-            builder.RegisterType<OriginHeaderService>().As<IOriginHeaderService>();
-            builder.RegisterType<DestinationHeaderService>().As<IDestinationHeaderService>();
-            builder.RegisterType<PTALDatabaseService>().As<IPTALDatabaseService>();
-            builder.RegisterType<ResultService>().As<IResultService>();
-            builder.RegisterType<TripTimeService>().As<ITripTimeService>();
+            builder.RegisterModule<SpitfireServicesModule>();
             return AutofacDependencyInjector.Container = builder.Build();
         }
 

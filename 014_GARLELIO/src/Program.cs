@@ -13,7 +13,6 @@ using Autofac;
 using Core.Common;
 using Core.Contract;
 using Core.Contract.Data;
-using Core.Contract.Interfaces.Spitfire;
 using Core.Contract.LicenseCenter;
 using Core.Contract.LicenseCenter.ConcurrentLicense;
 using Core.Contract.LicenseCenter.ConcurrentLicense.Authorization;
@@ -84,13 +83,7 @@ namespace GARLELIO
             builder.RegisterType<DbEngineConnectivityService>().As<IDbEngineConnectivityService>().SingleInstance();
             builder.RegisterType<SqlManagementObjectFactory>().As<ISqlManagementObjectFactory>().SingleInstance();
             builder.RegisterType<TRACCDbContextFactory>().As<ITRACCDbContextFactory>().SingleInstance();
-            builder.RegisterType<PTNetworkService>().As<IPTNetworkService>();
-            builder.RegisterType<ResultHeaderService>().As<IResultHeaderService>();
-            builder.RegisterType<OriginHeaderService>().As<IOriginHeaderService>();
-            builder.RegisterType<DestinationHeaderService>().As<IDestinationHeaderService>();
-            builder.RegisterType<PTALDatabaseService>().As<IPTALDatabaseService>();
-            builder.RegisterType<ResultService>().As<IResultService>();
-            builder.RegisterType<TripTimeService>().As<ITripTimeService>();
+            builder.RegisterModule<SpitfireServicesModule>();
             return builder.Build();
         }
 
