@@ -99,6 +99,18 @@ namespace GARLELIO.Tests
         }
 
         [Fact]
+        public void PtAccessOverGtfsGivesTheTimeRaptorGives()
+        {
+            var gtfs = TempFile(".zip");
+            Run("lite-to-gtfs", Data("calc-network.cif"), "2024-01-08", "2024-01-14", gtfs);
+            var target = TempFile(".csv");
+            var (code, _) = Run("pt-access", gtfs, Data("calc-od.csv"), Data("calc-od.csv"), "0755", "0900", "-1", target, "--from", "2024-01-08", "--to", "2024-01-08");
+            Assert.Equal(0, code);
+            // Walk 1.5, X1 08:00 to 08:10, wait 5, Y2 08:15 to 08:30, walk 1.5.
+            Assert.Equal(33.01, ReadResults(target)["1-2"][0]);
+        }
+
+        [Fact]
         public void HansenSumsGravityOverCostToTheDeterrence()
         {
             var (code, output) = Run("hansen", Data("calc-costs.csv"), Data("calc-gravity.csv"), "2");

@@ -84,8 +84,8 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
             {
                 tripTime.ArrivalTime = GetTime(tripTime.ArrivalTime, subtract);
                 tripTime.DepartureTime = GetTime(tripTime.DepartureTime, subtract);
-                // The next stop's times move with the copy; -1 marks the last stop, which has none.
-                if (tripTime.NextStopId != -1)
+                // The next stop's times move with the copy; 0 marks the last stop, which has none.
+                if (tripTime.NextStopId != 0)
                 {
                     tripTime.NextStopArrivalTime = GetTime(tripTime.NextStopArrivalTime, subtract);
                     tripTime.NextStopDepartureTime = GetTime(tripTime.NextStopDepartureTime, subtract);

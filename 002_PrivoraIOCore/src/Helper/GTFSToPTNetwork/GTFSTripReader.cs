@@ -22,7 +22,8 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
         private static int _tripHeaderPk;
         private const string StringTrue = "1";
         private const string StringFalse = "0";
-        private const int MissingStopId = -1;
+        // A trip's last stop has next stop 0 and next times 0, as the CIF reader and the calculations mark it.
+        private const int MissingStopId = 0;
         private const int MissingStopTime = 0;
         private readonly GTFSFrequencyReader _gtfsFrequencyReader;
         /// <summary>
