@@ -51,6 +51,10 @@ namespace GARLELIO.Tests
             WriteFile("run/a.txt", "first");
             WriteFile("run/sub/b.txt", "second");
             var zipFile = Path.Combine(_folder, "run.zip");
+            // A larger zip already there is replaced, not overwritten from the start.
+            using (var old = System.IO.Compression.ZipFile.Open(zipFile, System.IO.Compression.ZipArchiveMode.Create))
+            using (var entry = new StreamWriter(old.CreateEntry("old.txt", System.IO.Compression.CompressionLevel.NoCompression).Open()))
+                entry.Write(new string('x', 10000));
 
             var zipped = Run("zip-protect", Path.Combine(_folder, "run"), zipFile, "secret");
 
@@ -64,11 +68,23 @@ namespace GARLELIO.Tests
             Assert.Equal(0, unzipped.ExitCode);
             Assert.Contains("'b.txt' unzipped.", unzipped.Output);
             Assert.Equal("second", File.ReadAllText(Path.Combine(output, "run", "sub", "b.txt")));
+            Assert.Equal(new[] { "a.txt", "b.txt" }, Directory.GetFiles(output, "*", SearchOption.AllDirectories).Select(Path.GetFileName).OrderBy(n => n));
+            Assert.DoesNotContain("old.txt", Run("zip-list", zipFile).Output);
 
             var refused = Run("unzip-protected", zipFile, Path.Combine(_folder, "wrong"), "other");
 
             Assert.Equal(1, refused.ExitCode);
             Assert.Contains("password", refused.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Last(), StringComparison.OrdinalIgnoreCase);
+        }
+
+        [Fact]
+        public void WriteAllTextMakesTheFolderFirst()
+        {
+            var path = Path.Combine(_folder, "Spitfire", "GeocoderDatabaseFilePath.txt");
+
+            Resolve<Core.Contract.Data.IO.IFileService>().WriteAllText(path, "geo.db");
+
+            Assert.Equal("geo.db", File.ReadAllText(path));
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace Core.Service.Data.IO
     {
         public Stream OpenRead(string path) => File.OpenRead(path);
 
-        public Stream OpenWrite(string path) => File.OpenWrite(path);
+        public Stream OpenWrite(string path) => File.Create(path);
 
         public FileStream Create(string path) => File.Create(path);
 
@@ -17,6 +17,10 @@ namespace Core.Service.Data.IO
 
         public void Move(string sourceFileName, string destFileName) => File.Move(sourceFileName, destFileName);
 
-        public void WriteAllText(string path, string contents) => File.WriteAllText(path, contents);
+        public void WriteAllText(string path, string contents)
+        {
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+            File.WriteAllText(path, contents);
+        }
     }
 }
