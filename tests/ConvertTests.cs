@@ -77,8 +77,14 @@ namespace GARLELIO.Tests
             var (code, output) = Run("txc-to-lite", TxcSample, "2024-01-08", "2024-01-14");
             Assert.Equal(0, code);
             Assert.Contains("Stops: 3, services: 2, routes: 2, trips: 2, times: 6", output);
-            Assert.Contains("Trip VJ1 Bus days 1111100 2024-01-08 to 2024-01-13: 0100BRA001@0730/0730 0100BRA002@0734/0734 0100BRA003@0740/0740", output);
-            Assert.Contains("Trip VJ2 Bus days 0000010 2024-01-08 to 2024-01-13: 0100BRA001@0800/0800 0100BRA002@0804/0804 0100BRA003@0810/0810", output);
+            Assert.Contains("Trip VJ1 Bus days 1111100 2024-01-08 to 2024-01-14: 0100BRA001@0730/0730 0100BRA002@0734/0734 0100BRA003@0740/0740", output);
+            Assert.Contains("Trip VJ2 Bus days 0000010 2024-01-08 to 2024-01-14: 0100BRA001@0800/0800 0100BRA002@0804/0804 0100BRA003@0810/0810", output);
+
+            // VJ2 on Sundays, the last day asked, and its service a coach service mapped to Coach.
+            var text = File.ReadAllText(TxcSample).Replace("<Saturday />", "<Sunday />");
+            var coach = TempFile(".xml", text.Remove(text.LastIndexOf("<Mode>bus</Mode>"), 16).Insert(text.LastIndexOf("<Mode>bus</Mode>"), "<Mode>coach</Mode>"));
+            output = Run("txc-to-lite", coach, "2024-01-08", "2024-01-14", "--types", "coach=Coach").Output;
+            Assert.Contains("Trip VJ2 Coach days 0000001 2024-01-08 to 2024-01-14:", output);
 
             // Before the operating period every service is left out.
             (code, output) = Run("txc-to-lite", TxcSample, "2023-01-02", "2023-01-08");

@@ -84,11 +84,13 @@ namespace GARLELIO.Tests
         [Theory]
         [InlineData("cif-two-journeys.cif", "Stops: 3, services: 1, route headers: 2, trips: 2, trip times: 6",
             "Route 000101 Outbound \"\": 490000001A 490000002B 490000003C\n  Trip 1 days 1111100: 490000001A@0800 490000002B@0811 490000003C@0825\n",
-            "Route 000102 Inbound \"\": 490000003C 490000002B 490000001A\n  Trip 2 days 0000011: 490000003C@0900 490000002B@0914 490000001A@0930\n")]
+            "Route 000102 Inbound \"\": 490000003C 490000002B 490000001A\n  Trip 2 days 0000011: 490000003C@0900 490000002B@0914 490000001A@0930\n",
+            "20240630")]
         [InlineData("txc-two-services.xml", "Stops: 3, services: 2, route headers: 2, trips: 2, trip times: 6",
             "Route 1 Outbound \"\": 0100BRA001 0100BRA002 0100BRA003\n  Trip 1 days 1111100: 0100BRA001@0730 0100BRA002@0734 0100BRA003@0740\n",
-            "Route 2 Outbound \"\": 0100BRA001 0100BRA002 0100BRA003\n  Trip 2 days 0000010: 0100BRA001@0800 0100BRA002@0804 0100BRA003@0810\n")]
-        public void CifOrTxcNetworkWrittenToGtfs(string network, string counts, string firstRoute, string secondRoute)
+            "Route 2 Outbound \"\": 0100BRA001 0100BRA002 0100BRA003\n  Trip 2 days 0000010: 0100BRA001@0800 0100BRA002@0804 0100BRA003@0810\n",
+            "20240114")]
+        public void CifOrTxcNetworkWrittenToGtfs(string network, string counts, string firstRoute, string secondRoute, string calendarEnd)
         {
             var zip = TempPath(".zip");
             Run("lite-to-gtfs", Path.Combine(AppContext.BaseDirectory, "Data", network), "2024-01-08", "2024-01-14", zip);
@@ -97,6 +99,10 @@ namespace GARLELIO.Tests
             Assert.Contains(counts, output);
             Assert.Contains(firstRoute, output);
             Assert.Contains(secondRoute, output);
+            // The CIF file's own end date; TransXChange read to the last day asked.
+            using var archive = ZipFile.OpenRead(zip);
+            using var calendar = new StreamReader(archive.GetEntry("calendar.txt").Open());
+            Assert.All(calendar.ReadToEnd().Split('\n', StringSplitOptions.RemoveEmptyEntries).Skip(1), l => Assert.EndsWith("," + calendarEnd, l.TrimEnd()));
         }
 
         /// <summary>

@@ -48,7 +48,7 @@ namespace GARLELIO
                 ["cif-to-txc"] = ("<in.cif> <out.xml>: convert an ATCO-CIF file to TransXChange, its QL/QB records as the stops", CifToTxc),
                 ["cif-to-txc-pti"] = ("<in.cif> <out.xml> [--licences NOC=licence,...] [--if145 file.csv] [--if156 file.csv]: convert an ATCO-CIF file to the TransXChange PTI profile, with accessibility from the IF145/IF156 files when given (direct OLE DB, Windows only)", CifToTxcPti),
                 ["txc-to-cif"] = ("<txc.xml> <out.cif> | --by-vehicle-type <folder> [--types code=type,...] <txc.xml>...: convert TransXChange to ATCO-CIF, one file, or several into one CIF file per vehicle type and a stop file", TxcToCif),
-                ["txc-to-lite"] = ("<txc.xml> <start yyyy-MM-dd> <end yyyy-MM-dd> [schema.xsd]: TransXChange services running in the dates as a Lite network: stops, routes, trips, times, log", TxcToLite),
+                ["txc-to-lite"] = ("<txc.xml> <start yyyy-MM-dd> <end yyyy-MM-dd> [schema.xsd] [--types mode=VehicleType,...]: TransXChange services running in the dates as a Lite network, each mode as the vehicle type given (Bus otherwise): stops, routes, trips, times, log", TxcToLite),
                 ["zip-extract"] = ("<in.zip> <folder> [name]...: extract a zip, or only the entries ending with the names given", ZipExtract),
                 ["zip-protect"] = ("<folder> <out.zip> <password>: zip a folder with a password, the folder's name first in each entry, reporting progress", ZipProtect),
                 ["unzip-protected"] = ("<in.zip> <folder> <password>: unzip a password-protected zip, refusing entries that point outside the folder", UnzipProtected),

@@ -87,9 +87,10 @@ namespace GARLELIO
 
         private int TxcToLite(string[] args)
         {
+            var types = args.Length >= 5 && args[^2] == "--types" ? Pairs(args[^1]) : null;
+            if (types != null) args = args[..^2];
             if (args.Length != 3 && args.Length != 4) return Usage("txc-to-lite");
-            var network = new Privora.IO.Core.Helper.TXCToPT.Converter(new TxcReferencesChecker(), args[0], Date(args[1]), Date(args[2]),
-                args.Length == 4 ? args[3] : "").ConvertSync();
+            var network = ReadTxcNetwork(args[0], Date(args[1]), Date(args[2]), args.Length == 4 ? args[3] : "", types);
             _out.WriteLine($"Stops: {network.Stops.Count}, services: {network.Services.Count}, routes: {network.RouteHeaders.Count}, trips: {network.TripHeaders.Count}, times: {network.TripTimes.Count}");
             var stops = network.Stops.ToDictionary(s => s.StopId, s => s.Code);
             foreach (var route in network.RouteHeaders)

@@ -85,9 +85,13 @@ namespace GARLELIO
         private static PTNetwork ReadLiteNetwork(string path, DateTime start, DateTime end) => Path.GetExtension(path).ToLowerInvariant() switch
         {
             ".cif" => new LiteCIFImporter(path).ImportSync(),
-            ".xml" => new Privora.IO.Core.Helper.TXCToPT.Converter(new TxcReferencesChecker(), path, start, end, "").ConvertSync(),
+            ".xml" => ReadTxcNetwork(path, start, end),
             _ => ReadGtfsNetwork(path, start, end)
         };
+
+        /// <summary>TransXChange as a Lite network for the days start to end; the converter takes the day after the last.</summary>
+        private static PTNetwork ReadTxcNetwork(string path, DateTime start, DateTime end, string schema = "", Dictionary<string, string> vehicleMapping = null) =>
+            new Privora.IO.Core.Helper.TXCToPT.Converter(new TxcReferencesChecker(), path, start, end.AddDays(1), schema, vehicleMapping: vehicleMapping).ConvertSync();
 
         /// <summary>Takes "--from yyyy-MM-dd --to yyyy-MM-dd" off the end of args: the dates a TransXChange or GTFS network is read over.</summary>
         private static string[] TakeDates(string[] args, out DateTime from, out DateTime to)
