@@ -101,8 +101,7 @@ namespace GARLELIO
         private int Hansen(string[] args)
         {
             if (args.Length != 3) return Usage("hansen");
-            var gravity = File.ReadLines(args[1]).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split(','))
-                .ToDictionary(g => Int(g[0]), g => Double(g[1]));
+            var gravity = Rows(args[1]).ToDictionary(g => Int(g[0]), g => Double(g[1]));
             var costs = File.ReadLines(args[0]).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Replace("\"", "").Split(','))
                 .ToDictionary(c => (Int(c[0]), Int(c[1])), c => (float)Double(c[c.Length - 1]));
             var hansen = new HansenCalc().CalculateHansen(gravity, costs, (float)Double(args[2]));
@@ -132,14 +131,12 @@ namespace GARLELIO
         private int Mtsp(string[] args)
         {
             if (args.Length != 3 && args.Length != 4) return Usage("mtsp");
-            var dropOffs = File.ReadLines(args[0]).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split(','))
-                .Select((d, i) => new DropOff(i, Double(d[0]), Double(d[1]), Double(d[2]))).ToDictionary(d => d.Id);
+            var dropOffs = Rows(args[0]).Select((d, i) => new DropOff(i, Double(d[0]), Double(d[1]), Double(d[2]))).ToDictionary(d => d.Id);
             var parameters = new Parameters
             {
                 DropOffs = dropOffs,
                 Depot = dropOffs[0],
-                Cars = File.ReadLines(args[1]).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split(','))
-                    .Select(c => new Car { Id = Int(c[0]), LoadCapacity = Int(c[1]), ListedRange = Int(c[2]) }).ToList(),
+                Cars = Rows(args[1]).Select(c => new Car { Id = Int(c[0]), LoadCapacity = Int(c[1]), ListedRange = Int(c[2]) }).ToList(),
                 OriginDestinationCost = dropOffs.Values.ToDictionary(a => a.Id, a => dropOffs.Values.ToDictionary(b => b.Id, b => a.Distance(b))),
                 NumberOfPopulation = 100,
                 NumberOfGenerations = args.Length == 4 ? Int(args[3]) : 500,
@@ -161,7 +158,7 @@ namespace GARLELIO
             if (args.Length != 3) return Usage("drt-dropoff");
             var features = ReadRoadNetwork(args[0]);
             var origins = ReadPoints(args[1]);
-            var routes = File.ReadLines(args[2]).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split('\t')).Select(r => new DRTRoute
+            var routes = Rows(args[2], '\t').Select(r => new DRTRoute
             {
                 RouteId = Int(r[0]), StopId = r[1].Length == 0 ? (int?)null : Int(r[1]),
                 PickupAreaLocationString = r[2], DropOffPointLocationString = r[3],
@@ -244,8 +241,11 @@ namespace GARLELIO
 
         /// <summary>Reads a CSV file of points with the header Id,X,Y.</summary>
         private static List<PrivoraPoint> ReadPoints(string path) =>
-            File.ReadLines(path).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split(','))
-                .Select(p => new PrivoraPoint(Double(p[1]), Double(p[2])) { Id = Int(p[0]) }).ToList();
+            Rows(path).Select(p => new PrivoraPoint(Double(p[1]), Double(p[2])) { Id = Int(p[0]) }).ToList();
+
+        /// <summary>The rows of a delimited file after its header line, blank lines left out.</summary>
+        private static IEnumerable<string[]> Rows(string path, char separator = ',') =>
+            File.ReadLines(path).Skip(1).Where(l => l.Trim().Length > 0).Select(l => l.Split(separator));
 
         private static T Parse<T>(string value, params (string Name, T Value)[] choices) =>
             choices.FirstOrDefault(c => c.Name.Equals(value, StringComparison.OrdinalIgnoreCase)) is var c && c.Name != null
