@@ -20,8 +20,6 @@ namespace GARLELIO.Tests
     /// </summary>
     public class CalcTests
     {
-        private static string TempFile(string extension) => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
-
         /// <summary>Result rows keyed "origin-destination", the other columns as numbers.</summary>
         private static Dictionary<string, double[]> ReadResults(string path) =>
             File.ReadLines(path).Skip(1).Select(l => l.Replace("\"", "").Split(','))
@@ -30,7 +28,7 @@ namespace GARLELIO.Tests
         [Fact]
         public void RoadAccessKeepsOneWaysAndTurnBansForCarsOnly()
         {
-            var target = TempFile(".csv");
+            var target = TempPath(".csv");
             var (code, output) = Run("road-access", Data("calc-roads.tsv"), Data("calc-points.csv"), Data("calc-points.csv"), "car", "fastest", target);
             Assert.Equal(0, code);
             Assert.Contains("(4 origin-destination pairs, 7 road links)", output);
@@ -55,7 +53,7 @@ namespace GARLELIO.Tests
         [Fact]
         public void PtAccessFindsTheInterchangeOnlyWhenInterchangesAreAllowed()
         {
-            var target = TempFile(".csv");
+            var target = TempPath(".csv");
             var (code, output) = Run("pt-access", Data("calc-network.cif"), Data("calc-od.csv"), Data("calc-od.csv"), "0755", "0900", "-1", target);
             Assert.Equal(0, code);
             Assert.Contains("(9 origin-destination pairs, 4 stops, 3 trips)", output);
@@ -91,7 +89,7 @@ namespace GARLELIO.Tests
             Assert.Contains("1 -> 2: no journey", output);
 
             // The same network as GTFS, read over a week, gives the same journeys.
-            var gtfs = TempFile(".zip");
+            var gtfs = TempPath(".zip");
             Run("lite-to-gtfs", Data("calc-network.cif"), "2024-01-08", "2024-01-14", gtfs);
             output = Run("raptor", gtfs, Data("calc-od.csv"), Data("calc-od.csv"), "depart", "0755", "-1", "--from", "2024-01-08", "--to", "2024-01-14").Output;
             Assert.Contains("1 -> 2: depart 0758 arrive 0832, 33.01 min, 1 interchanges", output);
@@ -101,9 +99,9 @@ namespace GARLELIO.Tests
         [Fact]
         public void PtAccessOverGtfsGivesTheTimeRaptorGives()
         {
-            var gtfs = TempFile(".zip");
+            var gtfs = TempPath(".zip");
             Run("lite-to-gtfs", Data("calc-network.cif"), "2024-01-08", "2024-01-14", gtfs);
-            var target = TempFile(".csv");
+            var target = TempPath(".csv");
             var (code, _) = Run("pt-access", gtfs, Data("calc-od.csv"), Data("calc-od.csv"), "0755", "0900", "-1", target, "--from", "2024-01-08", "--to", "2024-01-08");
             Assert.Equal(0, code);
             // Walk 1.5, X1 08:00 to 08:10, wait 5, Y2 08:15 to 08:30, walk 1.5.
@@ -133,7 +131,7 @@ namespace GARLELIO.Tests
         [Fact]
         public void MtspGivesEachCarOneGroupOfDropOffsFromTheDepot()
         {
-            var target = TempFile(".csv");
+            var target = TempPath(".csv");
             var (code, output) = Run("mtsp", Data("calc-dropoffs.csv"), Data("calc-cars.csv"), target, "200");
             Assert.Equal(0, code);
             // Two drop-offs 1 km east and two 1 km west of the depot, two cars carrying two each.

@@ -13,13 +13,6 @@ namespace GARLELIO.Tests
     {
         private static readonly string Sample = Data("cif-two-journeys.cif");
 
-        private static string TempFile(string text = null)
-        {
-            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".cif");
-            if (text != null) File.WriteAllText(path, text);
-            return path;
-        }
-
         /// <summary>The sample with each of the '|'-separated texts replaced by its counterpart.</summary>
         private static string Planted(string present, string replacement)
         {
@@ -29,13 +22,13 @@ namespace GARLELIO.Tests
                 Assert.Contains(from, text);
                 text = text.Replace(from, to);
             }
-            return TempFile(text);
+            return TempPath(".cif", text);
         }
 
         [Fact]
         public void CheckCommandCleansAndWritesTheCifWithGeneratedRecords()
         {
-            var target = TempFile();
+            var target = TempPath(".cif");
             var (code, output) = Run("cif-check", Sample, target);
 
             Assert.Equal(0, code);
@@ -98,7 +91,7 @@ namespace GARLELIO.Tests
         [InlineData("QT490000003C  0825   T1F0\n", "", "Import problems: 1\n  QS without QT before: QSNBRB 000102")]
         public void CheckReportsEachPlantedFault(string present, string replacement, string report)
         {
-            var (code, output) = Run("cif-check", Planted(present, replacement), TempFile());
+            var (code, output) = Run("cif-check", Planted(present, replacement), TempPath(".cif"));
 
             Assert.Equal(0, code);
             Assert.Contains(report, output.Replace("\r\n", "\n"));
@@ -112,7 +105,7 @@ namespace GARLELIO.Tests
             var found = Assert.Single(raw.FindInconsistencyBetweenWeekdaysAndDaysofWorking());
             Assert.Equal(("1", new DateTime(2024, 1, 9)), (found.Id, found.End));
 
-            var target = TempFile();
+            var target = TempPath(".cif");
             Assert.Contains("Week days outside the operating period: 0", Run("cif-check", path, target).Output);
             Assert.Equal("1100000", File.ReadAllLines(target).Single(l => l.StartsWith("QSNBRB 000102")).Substring(29, 7));
         }
@@ -120,7 +113,7 @@ namespace GARLELIO.Tests
         [Fact]
         public void CheckAppliesPreProcessStepsAndTheDateRange()
         {
-            var target = TempFile();
+            var target = TempPath(".cif");
             var (_, output) = Run("cif-check", Sample, target, "--steps", Data("cif-steps.xml"));
 
             Assert.Contains("Journeys: 2, stops: 3, pre-process steps: 4", output);
@@ -129,9 +122,9 @@ namespace GARLELIO.Tests
             Assert.All(written.Where(l => l.StartsWith("QS")), l => Assert.Equal("Coach   ", l.Substring(48, 8)));
             Assert.All(written.Where(l => l.StartsWith("QS")), l => Assert.Equal("20240620", l.Substring(21, 8)));
 
-            Assert.Contains("Journeys: 0", Run("cif-check", Sample, TempFile(), "--from", "2024-07-01", "--to", "2024-12-31").Output);
-            Assert.Contains("Journeys: 2", Run("cif-check", Sample, TempFile(), "--from", "2024-06-30", "--to", "2024-12-31").Output);
-            Assert.Equal(2, Run("cif-check", Sample, TempFile(), "--from", "2024-06-30").Code);
+            Assert.Contains("Journeys: 0", Run("cif-check", Sample, TempPath(".cif"), "--from", "2024-07-01", "--to", "2024-12-31").Output);
+            Assert.Contains("Journeys: 2", Run("cif-check", Sample, TempPath(".cif"), "--from", "2024-06-30", "--to", "2024-12-31").Output);
+            Assert.Equal(2, Run("cif-check", Sample, TempPath(".cif"), "--from", "2024-06-30").Code);
         }
 
         [Fact]
@@ -176,7 +169,7 @@ namespace GARLELIO.Tests
         [Fact]
         public void PelvotecCommandWritesCifForKeptSchedules()
         {
-            var target = TempFile();
+            var target = TempPath(".cif");
             var (code, output) = Run("pelvotec-to-cif", Data("pelvotec-sample.txt"), target);
 
             Assert.Equal(0, code);

@@ -8,6 +8,14 @@ namespace GARLELIO.Tests
     {
         public static string Data(string name) => Path.Combine(AppContext.BaseDirectory, "Data", name);
 
+        /// <summary>A new path in the temp folder, holding the text when one is given.</summary>
+        public static string TempPath(string extension = "", string text = null)
+        {
+            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
+            if (text != null) File.WriteAllText(path, text);
+            return path;
+        }
+
         public static (int Code, string Output) Run(params string[] args)
         {
             var output = new StringWriter();

@@ -17,13 +17,6 @@ namespace GARLELIO.Tests
         private static readonly string CifSample = Data("cif-two-journeys.cif");
         private static readonly string TxcSample = Data("txc-two-services.xml");
 
-        private static string TempFile(string extension, string text = null)
-        {
-            var path = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
-            if (text != null) File.WriteAllText(path, text);
-            return path;
-        }
-
         private static List<QsVehicleJourney> Journeys(string cif) => new CIFImporter(cif, new List<Command>()).Import().Journeys;
 
         /// <summary>What a journey must keep through TransXChange: stops, times, days, dates, exceptions, direction.</summary>
@@ -37,7 +30,7 @@ namespace GARLELIO.Tests
         [Fact]
         public void CifGoesToTxcAndBackWithTheSameJourneys()
         {
-            var txcFile = TempFile(".xml");
+            var txcFile = TempPath(".xml");
             var (code, output) = Run("cif-to-txc", CifSample, txcFile);
             Assert.Equal(0, code);
             Assert.Contains("1 services, 2 journey pattern sections, 2 vehicle journeys, 3 stops", output);
@@ -50,7 +43,7 @@ namespace GARLELIO.Tests
             Assert.Equal(new[] { "pickUp pickUpAndSetDown pickUpAndSetDown setDown", "pickUp setDown setDown setDown" },
                 txc.JourneyPatternSections.Select(s => string.Join(" ", s.JourneyPatternTimingLinks.SelectMany(l => new[] { l.Froms[0].Activity, l.Tos[0].Activity }))));
 
-            var cifFile = TempFile(".cif");
+            var cifFile = TempPath(".cif");
             (code, output) = Run("txc-to-cif", txcFile, cifFile);
             Assert.Equal(0, code);
             Assert.Contains("2 journeys", output);
@@ -82,7 +75,8 @@ namespace GARLELIO.Tests
 
             // VJ2 on Sundays, the last day asked, and its service a coach service mapped to Coach.
             var text = File.ReadAllText(TxcSample).Replace("<Saturday />", "<Sunday />");
-            var coach = TempFile(".xml", text.Remove(text.LastIndexOf("<Mode>bus</Mode>"), 16).Insert(text.LastIndexOf("<Mode>bus</Mode>"), "<Mode>coach</Mode>"));
+            var mode = text.LastIndexOf("<Mode>bus</Mode>");
+            var coach = TempPath(".xml", text.Remove(mode, 16).Insert(mode, "<Mode>coach</Mode>"));
             output = Run("txc-to-lite", coach, "2024-01-08", "2024-01-14", "--types", "coach=Coach").Output;
             Assert.Contains("Trip VJ2 Coach days 0000001 2024-01-08 to 2024-01-14:", output);
 
@@ -95,15 +89,15 @@ namespace GARLELIO.Tests
         [Fact]
         public void ConvertersRefuseInputWithoutJourneys()
         {
-            var stopsOnly = TempFile(".cif", string.Join("\n", File.ReadLines(CifSample).Where(l => !l.StartsWith("Q") || l.StartsWith("QL") || l.StartsWith("QB"))));
-            var (code, output) = Run("cif-to-txc", stopsOnly, TempFile(".xml"));
+            var stopsOnly = TempPath(".cif", string.Join("\n", File.ReadLines(CifSample).Where(l => !l.StartsWith("Q") || l.StartsWith("QL") || l.StartsWith("QB"))));
+            var (code, output) = Run("cif-to-txc", stopsOnly, TempPath(".xml"));
             Assert.Equal(1, code);
             Assert.Contains("has no journeys to convert", output);
             var network = new CIFImporter(stopsOnly, new List<Command>()).Import();
             Assert.Throws<PTNetworkWithNoJournyException>(() => new Privora.IO.Core.Helper.CIFToTXC.Converter(network, new Dictionary<string, NaPTANStop>()).Convert());
 
-            var noSections = TempFile(".xml", Regex.Replace(File.ReadAllText(TxcSample), "<JourneyPatternSections>.*</JourneyPatternSections>", "<JourneyPatternSections />", RegexOptions.Singleline));
-            (code, output) = Run("txc-to-cif", noSections, TempFile(".cif"));
+            var noSections = TempPath(".xml", Regex.Replace(File.ReadAllText(TxcSample), "<JourneyPatternSections>.*</JourneyPatternSections>", "<JourneyPatternSections />", RegexOptions.Singleline));
+            (code, output) = Run("txc-to-cif", noSections, TempPath(".cif"));
             Assert.Equal(1, code);
             Assert.Contains("has no journeys to convert", output);
         }
@@ -111,7 +105,7 @@ namespace GARLELIO.Tests
         [Fact]
         public void CifGoesToTxcPtiWithItsPtiElements()
         {
-            var file = TempFile(".xml");
+            var file = TempPath(".xml");
             var (code, output) = Run("cif-to-txc-pti", CifSample, file, "--licences", "BRB=PB0001234");
             Assert.Equal(0, code);
             Assert.Contains("1 services, 2 routes, 2 route sections, 2 vehicle journeys", output);

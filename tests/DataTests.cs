@@ -49,11 +49,10 @@ namespace GARLELIO.Tests
         public void DbConnectionCommandClassesTheEngineAndReachesItOnMaster()
         {
             AutofacDependencyInjector.Container = Program.BuildContainer();
-            var output = new System.IO.StringWriter();
+            var (code, output) = Cli.Run("db-connection", @"Data Source=localhost\Projects;Initial Catalog=Bristol;AttachDBFilename=C:\Db\Bristol.mdf");
 
-            Assert.Equal(0, new Commands(output).Run(new[] { "db-connection", @"Data Source=localhost\Projects;Initial Catalog=Bristol;AttachDBFilename=C:\Db\Bristol.mdf" }));
-
-            Assert.Equal(new[] { "SqlEmbedded", @"Data Source=localhost\Projects;Initial Catalog=master;Connect Timeout=9" }, output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
+            Assert.Equal(0, code);
+            Assert.Equal(new[] { "SqlEmbedded", @"Data Source=localhost\Projects;Initial Catalog=master;Connect Timeout=9" }, output.Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries));
         }
 
         [Fact]
@@ -155,12 +154,12 @@ namespace GARLELIO.Tests
             db.Stops.Add(new Stop { StopId = 50, PTNetworkId = 3, Code = "0100BRP90312" });
             db.ResultHeaders.Add(new ResultHeader { ResultHeaderId = 7, Name = "Schools", PTNetworkId = 3, AccessibilityType = "CrowFlies", SpeedColumn = "Walk" });
             Services(db);
-            var output = new System.IO.StringWriter();
+            var network = Cli.Run("pt-network", "3");
+            var job = Cli.Run("job-info", "7");
 
-            Assert.Equal(0, new Commands(output).Run(new[] { "pt-network", "3" }));
-            Assert.Equal(0, new Commands(output).Run(new[] { "job-info", "7" }));
-
-            var lines = output.ToString().Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
+            Assert.Equal(0, network.Code);
+            Assert.Equal(0, job.Code);
+            var lines = (network.Output + job.Output).Split(Environment.NewLine, StringSplitOptions.RemoveEmptyEntries);
             Assert.Equal("Bristol 2024: 0 services, 0 trips, 0 trip times, 0 route stops, 1 stops", lines[0]);
             Assert.Contains("PTNetwork Name: Bristol 2024", lines);
             Assert.Contains("Speed Column: Walk", lines);

@@ -10,15 +10,14 @@ using Privora.IO.Core.Helper.PTNetworkToGTFS;
 using Privora.IO.Core.Helper.TicketMachine;
 using Privora.IO.Core.Services;
 using Xunit;
+using static GARLELIO.Tests.Cli;
 
 namespace GARLELIO.Tests
 {
     public class GtfsTests
     {
-        private static readonly string Feed = Path.Combine(AppContext.BaseDirectory, "Data", "gtfs-feed");
+        private static readonly string Feed = Data("gtfs-feed");
         private static readonly string[] FaresV1 = { "fare_attributes.txt", "fare_rules.txt" };
-
-        private static string TempPath(string extension = "") => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
 
         /// <summary>The feed folder copied without the given files.</summary>
         private static string CopyFeed(params string[] without)
@@ -32,9 +31,9 @@ namespace GARLELIO.Tests
 
         private static string Run(params string[] args)
         {
-            var output = new StringWriter();
-            Assert.Equal(0, new Commands(output).Run(args));
-            return output.ToString();
+            var (code, output) = Cli.Run(args);
+            Assert.Equal(0, code);
+            return output;
         }
 
         [Fact]
@@ -93,7 +92,7 @@ namespace GARLELIO.Tests
         public void CifOrTxcNetworkWrittenToGtfs(string network, string counts, string firstRoute, string secondRoute, string calendarEnd)
         {
             var zip = TempPath(".zip");
-            Run("lite-to-gtfs", Path.Combine(AppContext.BaseDirectory, "Data", network), "2024-01-08", "2024-01-14", zip);
+            Run("lite-to-gtfs", Data(network), "2024-01-08", "2024-01-14", zip);
 
             var output = Run("gtfs-to-lite", zip, "2024-01-08", "2024-01-14").Replace("\r\n", "\n");
             Assert.Contains(counts, output);

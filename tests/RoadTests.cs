@@ -12,15 +12,13 @@ namespace GARLELIO.Tests
 {
     public class RoadTests
     {
-        private static string TempPath(string extension = "") => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + extension);
-
         private static (string Output, Dictionary<string, string[]> Links) Run(params string[] args)
         {
-            var output = new StringWriter();
-            Assert.Equal(0, new Commands(output).Run(args));
+            var (code, output) = Cli.Run(args);
+            Assert.Equal(0, code);
             var lines = File.ReadAllLines(args[2]);
             Assert.Equal(RoadNetworkFile.Header, lines[0]);
-            return (output.ToString(), lines.Skip(1).Select(l => l.Split('\t')).ToDictionary(f => f[0]));
+            return (output, lines.Skip(1).Select(l => l.Split('\t')).ToDictionary(f => f[0]));
         }
 
         private class Recorder : IExportLink

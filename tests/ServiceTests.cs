@@ -13,6 +13,7 @@ using Core.Contract.Interfaces.Mvvm;
 using Core.Contract.RequirementsChecker;
 using Core.Contract.RequirementsChecker.Operations;
 using Xunit;
+using static GARLELIO.Tests.Cli;
 
 namespace GARLELIO.Tests
 {
@@ -39,12 +40,6 @@ namespace GARLELIO.Tests
             return path;
         }
 
-        private (int ExitCode, string Output) Run(params string[] args)
-        {
-            var output = new StringWriter();
-            return (new Commands(output).Run(args), output.ToString());
-        }
-
         [Fact]
         public void ZipWithPasswordUnzipsWithItWithProgressAndRefusesAnother()
         {
@@ -58,14 +53,14 @@ namespace GARLELIO.Tests
 
             var zipped = Run("zip-protect", Path.Combine(_folder, "run"), zipFile, "secret");
 
-            Assert.Equal(0, zipped.ExitCode);
+            Assert.Equal(0, zipped.Code);
             Assert.Contains("[50%] Zipping '/run/", zipped.Output);
             Assert.EndsWith("[100%] Zipping completed.", zipped.Output.Trim());
 
             var output = Path.Combine(_folder, "out");
             var unzipped = Run("unzip-protected", zipFile, output, "secret");
 
-            Assert.Equal(0, unzipped.ExitCode);
+            Assert.Equal(0, unzipped.Code);
             Assert.Contains("'b.txt' unzipped.", unzipped.Output);
             Assert.Equal("second", File.ReadAllText(Path.Combine(output, "run", "sub", "b.txt")));
             Assert.Equal(new[] { "a.txt", "b.txt" }, Directory.GetFiles(output, "*", SearchOption.AllDirectories).Select(Path.GetFileName).OrderBy(n => n));
@@ -73,7 +68,7 @@ namespace GARLELIO.Tests
 
             var refused = Run("unzip-protected", zipFile, Path.Combine(_folder, "wrong"), "other");
 
-            Assert.Equal(1, refused.ExitCode);
+            Assert.Equal(1, refused.Code);
             Assert.Contains("password", refused.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Last(), StringComparison.OrdinalIgnoreCase);
         }
 
@@ -133,13 +128,13 @@ namespace GARLELIO.Tests
 
             var downloaded = Run("download", $"http://localhost:{port}/setup.zip", target);
 
-            Assert.Equal(0, downloaded.ExitCode);
+            Assert.Equal(0, downloaded.Code);
             Assert.Contains("Download completed successfully", downloaded.Output);
             Assert.Equal("setup bytes", File.ReadAllText(target));
 
             var missing = Run("download", $"http://localhost:{port}/missing.zip", Path.Combine(_folder, "missing.zip"));
 
-            Assert.Equal(1, missing.ExitCode);
+            Assert.Equal(1, missing.Code);
             Assert.Contains("404", missing.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Last());
             await serving;
         }
@@ -177,7 +172,7 @@ namespace GARLELIO.Tests
                 var logs = WriteFile("logs.zip", "log content");
                 var mailFile = Path.Combine(_folder, "MailFile.eml");
 
-                Assert.Equal(0, Run("support-mail", "user@example.org", "It stops.", mailFile, logs).ExitCode);
+                Assert.Equal(0, Run("support-mail", "user@example.org", "It stops.", mailFile, logs).Code);
 
                 Assert.StartsWith("X-Unsent: 1", File.ReadAllText(mailFile));
                 var mail = MimeKit.MimeMessage.Load(mailFile);

@@ -12,9 +12,9 @@ namespace GARLELIO.Tests
     {
         private static string Run(params string[] args)
         {
-            var output = new StringWriter();
-            Assert.Equal(0, new Commands(output).Run(args));
-            return output.ToString().Replace("\r\n", "\n");
+            var (code, output) = Cli.Run(args);
+            Assert.Equal(0, code);
+            return output.Replace("\r\n", "\n");
         }
 
         [Theory]

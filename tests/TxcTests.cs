@@ -6,29 +6,27 @@ using Privora.IO.Core.Exporters;
 using Privora.IO.Core.Helper.TXC;
 using Privora.IO.Core.Importers;
 using Xunit;
+using static GARLELIO.Tests.Cli;
 
 namespace GARLELIO.Tests
 {
     public class TxcTests
     {
-        private static readonly string Sample = Path.Combine(AppContext.BaseDirectory, "Data", "txc-two-services.xml");
+        private static readonly string Sample = Data("txc-two-services.xml");
 
         private static TransXChange Read(string path) => new TransXChangeImporter(path).Import();
-
-        private static string TempFile() => Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xml");
 
         [Fact]
         public void CheckAndDowngradeCommandsRunOnATxcFile()
         {
-            var output = new StringWriter();
-            var commands = new Commands(output);
-            Assert.Equal(0, commands.Run(new[] { "txc-check", Sample }));
-            Assert.Contains("Schema version: 2.4", output.ToString());
-            Assert.Contains("Operating period: 2024-01-08 to 2024-06-30", output.ToString());
-            Assert.Contains("Removed: 0 routes, 0 journey patterns, 0 vehicle journeys", output.ToString());
+            var (code, output) = Run("txc-check", Sample);
+            Assert.Equal(0, code);
+            Assert.Contains("Schema version: 2.4", output);
+            Assert.Contains("Operating period: 2024-01-08 to 2024-06-30", output);
+            Assert.Contains("Removed: 0 routes, 0 journey patterns, 0 vehicle journeys", output);
 
-            var target = TempFile();
-            Assert.Equal(0, commands.Run(new[] { "txc-downgrade", Sample, target }));
+            var target = TempPath(".xml");
+            Assert.Equal(0, Run("txc-downgrade", Sample, target).Code);
             var txc = Read(target);
             Assert.Equal("2.1", txc.SchemaVersion);
             Assert.Equal("Brandon Community Buses ", txc.Operators.Operators[0].OperatorShortName);
@@ -46,8 +44,8 @@ namespace GARLELIO.Tests
         [Fact]
         public void WrittenTxcReadsBackWithTheSameContent()
         {
-            var first = TempFile();
-            var second = TempFile();
+            var first = TempPath(".xml");
+            var second = TempPath(".xml");
             var txc = Read(Sample);
             new TransXChangeExporter().Export(txc, first);
             var again = Read(first);
@@ -69,20 +67,19 @@ namespace GARLELIO.Tests
         [Fact]
         public void ImporterReportsSchemaProblemsAndRefusesOtherFiles()
         {
-            var schema = Path.Combine(AppContext.BaseDirectory, "Data", "txc-root.xsd");
-            var output = new StringWriter();
-            Assert.Equal(0, new Commands(output).Run(new[] { "txc-check", Sample, schema }));
-            Assert.Contains("Schema problems: 0", output.ToString());
+            var schema = Data("txc-root.xsd");
+            var (code, output) = Run("txc-check", Sample, schema);
+            Assert.Equal(0, code);
+            Assert.Contains("Schema problems: 0", output);
 
-            var bad = TempFile();
-            File.WriteAllText(bad, File.ReadAllText(Sample).Replace("SchemaVersion=\"2.4\"", "SchemaVersion=\"two\""));
+            var bad = TempPath(".xml", File.ReadAllText(Sample).Replace("SchemaVersion=\"2.4\"", "SchemaVersion=\"two\""));
             var importer = new TransXChangeImporter(bad);
             importer.SchemaChecker(schema);
             var problem = Assert.Single(importer.Exceptions);
             Assert.Contains("SchemaVersion", problem.Message);
             Assert.Contains("(Line 2)", problem.Message);
 
-            var other = TempFile();
+            var other = TempPath(".xml");
             File.WriteAllText(other, "<NaPTAN xmlns=\"http://www.naptan.org.uk/\"/>");
             Assert.Equal("File header is not right.", Assert.Throws<Exception>(() => new TransXChangeImporter(other).Import()).Message);
         }
@@ -94,7 +91,7 @@ namespace GARLELIO.Tests
             "<JourneyPatternSectionRefs>JPS9</JourneyPatternSectionRefs></JourneyPattern>\n      </StandardService>\n    </Service>\n  </Services>", "journey pattern sections JPS9", 0, 1, 1)]
         public void ReferenceCheckerRemovesWhatDependsOnAMissingReference(string present, string missing, string found, int routes, int patterns, int journeys)
         {
-            var path = TempFile();
+            var path = TempPath(".xml");
             var text = File.ReadAllText(Sample).Replace("\r\n", "\n");
             Assert.Contains(present, text);
             File.WriteAllText(path, text.Replace(present, missing));
