@@ -22,8 +22,8 @@ namespace Privora.IO.Contract.CIF.Lite
         private readonly Dictionary<string, RouteHeader> _routeHeadersSearchHelper;
         private readonly Dictionary<string, Service> _serviesSearchHelper;
         /// <summary>
-        /// Last StopId handed out by AddStop. The other stop adders use the lookup count + 1
-        /// instead, so the two schemes only agree while the lookup holds IDs 1..n.
+        /// Last StopId handed out by AddStop and AddStopWithoutStopQLGroupe. AddStopPoints uses the
+        /// lookup count + 1 instead, so the two schemes only agree while the lookup holds IDs 1..n.
         /// </summary>
         private int _stopId;
         public List<Log> Logs;
@@ -166,7 +166,7 @@ namespace Privora.IO.Contract.CIF.Lite
         /// </summary>
         public void AddStopWithoutStopQLGroupe(string stopCode)
         {
-            var stop = new Stop(PTNetworkId, _stopsSearchHelper.Count + 1, stopCode)
+            var stop = new Stop(PTNetworkId, ++_stopId, stopCode)
             {
                 Suspend = true
             };
