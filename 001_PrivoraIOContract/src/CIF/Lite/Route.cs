@@ -187,7 +187,7 @@ namespace Privora.IO.Contract.CIF.Lite
         /// </summary>
         public void AddIntoMasterOnTheRightPlace(Route r, int index)
         {
-            if (r.StopIdCounter(r.GetStopsId(index)) < StopIdInMasterCounter(r.GetStopsId(index)))
+            if (r.StopIdCounter(r.GetStopsId(index)) <= StopIdInMasterCounter(r.GetStopsId(index)))
             {
                 return;
             }
