@@ -3,6 +3,7 @@ namespace Privora.IO.Contract.ITN
     using PointMap.Geometry;
     using System;
     using System.Collections.Generic;
+    using System.Globalization;
     using System.IO;
     using System.IO.Compression;
     using System.Linq;
@@ -64,8 +65,8 @@ namespace Privora.IO.Contract.ITN
             // parts throw.
             var coordinates = point.Split(',');
 
-            return new PrivoraPoint(Convert.ToDouble(value: coordinates[0]),
-                Convert.ToDouble(value: coordinates[1]));
+            return new PrivoraPoint(Convert.ToDouble(value: coordinates[0], provider: CultureInfo.InvariantCulture),
+                Convert.ToDouble(value: coordinates[1], provider: CultureInfo.InvariantCulture));
         }
 
         /// <summary>
