@@ -158,8 +158,8 @@ namespace Privora.IO.Contract.ITN
                             // type or use element exists.
                             roadRouteInformation.VehicleQualifiers = roadRouteInformation.VehicleQualifiers ?? new List<VehicleQualifier>();
 
-                            // When a type element has no exceptFor attribute, the result is the
-                            // default tuple: false and a null description.
+                            // When a type element has no exceptFor attribute, the result is
+                            // false with the cleaned element text as the description.
                             var (item1, item2) = GetTypeAndUse(type);
                             roadRouteInformation.VehicleQualifiers.Add(
                                 new VehicleQualifierType(item2) { ExceptionFor = item1, });
@@ -305,7 +305,7 @@ namespace Privora.IO.Contract.ITN
         private static (bool, string) GetTypeAndUse(XElement element)
         {
             var type = ITNHelper.RemoveSpaceAndExtraCharacters(element.Value);
-            (bool, string) exceptionForRes = default;
+            (bool, string) exceptionForRes = (false, type);
 
             foreach (var attribute in element.DescendantsAndSelf().Attributes().Select(att => att)
                 .Where(att => att.Name.LocalName.Equals("exceptFor")))
