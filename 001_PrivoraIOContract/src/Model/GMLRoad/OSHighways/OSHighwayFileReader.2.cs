@@ -120,7 +120,8 @@ namespace Privora.IO.Contract.Model.GMLRoad.OSHighways
             {
                 // A cancelled token is raised as OperationCanceledException to the caller. Any
                 // other task fault is rethrown unchanged.
-                if (ex.InnerExceptions.Any(x => x.InnerException != null
+                if (ex.InnerExceptions.Any(x => x is OperationCanceledException) ||
+                    ex.InnerExceptions.Any(x => x.InnerException != null
                                                 && x.InnerException.GetType().Name == "TaskCanceledException"))
                     cancellationToken.ThrowIfCancellationRequested();
                 else
@@ -176,15 +177,15 @@ namespace Privora.IO.Contract.Model.GMLRoad.OSHighways
                     // after the file queue has been fully drained.
                     _finishDeserialize = true;
                     // An async lambda returning Task.FromResult wraps a Task inside a Task, so the
-                    // outer task completes when this body ends, even when the result is a
-                    // cancelled task.
+                    // outer task is unwrapped to take on the inner task's result, including
+                    // cancellation.
                     return Task.FromResult(0);
                 }
                 catch (OperationCanceledException)
                 {
                     return Task.FromCanceled<int>(cancellationToken);
                 }
-            });
+            }).Unwrap();
         }
 
         private void InitPostProcessing(CancellationToken cancellationToken)
@@ -226,7 +227,7 @@ namespace Privora.IO.Contract.Model.GMLRoad.OSHighways
                 {
                     return Task.FromCanceled<int>(cancellationToken);
                 }
-            });
+            }).Unwrap();
         }
 
         private T ReadFeatureCollection(byte[] bytes, string filename)
