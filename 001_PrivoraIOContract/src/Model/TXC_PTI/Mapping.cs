@@ -14,7 +14,7 @@ namespace Privora.IO.Contract.Model.TXC_PTI
     [XmlType(AnonymousType = true, Namespace = "http://www.transxchange.org.uk/")]
     public class Mapping
     {
-        [XmlArrayItem("Location", typeof(TrackLocation), IsNullable = false)]
+        [XmlElement("Location", typeof(TrackLocation), IsNullable = false)]
         public List<TrackLocation> Location { get; set; }
     }
 }
