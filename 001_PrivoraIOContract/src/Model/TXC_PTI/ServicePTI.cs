@@ -83,7 +83,7 @@ namespace Privora.IO.Contract.Model.TXC_PTI
         {
             if (OperatingPeriods == null || OperatingPeriods.Any() == false) return true;
             if (string.IsNullOrEmpty(OperatingPeriods.First().EndDate)) return false;
-            return DateTime.Parse(OperatingPeriods.First().EndDate) <= DateTime.Now;
+            return DateTime.Parse(OperatingPeriods.First().EndDate).Date < DateTime.Today;
         }
     }
 }
