@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using Privora.IO.Contract.GMLRoad;
 using Privora.IO.Contract.ITN;
@@ -22,10 +23,10 @@ namespace Privora.IO.Contract.OSHighways
             {
                 PrivoraPoint point = null;
                 if (srcDimension == 2)
-                    point = new PrivoraPoint(Convert.ToDouble(points[i]), Convert.ToDouble(points[i + 1]));
+                    point = new PrivoraPoint(Convert.ToDouble(points[i], CultureInfo.InvariantCulture), Convert.ToDouble(points[i + 1], CultureInfo.InvariantCulture));
                 if (srcDimension == 3)
-                    point = new PrivoraPoint(Convert.ToDouble(points[i]), Convert.ToDouble(points[i + 1]),
-                        Convert.ToDouble(points[i + 2]));
+                    point = new PrivoraPoint(Convert.ToDouble(points[i], CultureInfo.InvariantCulture), Convert.ToDouble(points[i + 1], CultureInfo.InvariantCulture),
+                        Convert.ToDouble(points[i + 2], CultureInfo.InvariantCulture));
 
                 if (point != null)
                     pointList.Add(point);
