@@ -134,7 +134,10 @@ namespace Privora.IO.Contract
             }
             if (second.ServicedOrganisationDayType == null)
                 return;
-            ServicedOrganisationDayType.Merge(second.ServicedOrganisationDayType);
+            if (ServicedOrganisationDayType == null)
+                ServicedOrganisationDayType = second.ServicedOrganisationDayType;
+            else
+                ServicedOrganisationDayType.Merge(second.ServicedOrganisationDayType);
         }
 
         public void CleanUp()
