@@ -1,6 +1,7 @@
 namespace Privora.IO.Contract
 {
     using System;
+    using System.Globalization;
 
     /// <summary>
     /// This class describes the CIF QB record.
@@ -181,10 +182,10 @@ namespace Privora.IO.Contract
             this.Type = CIFLineType.QB;
             this.TransactionType = transactionType;
             this.Location = location;
-            // double.ToString uses the current culture, and longer text is cut to 8 characters.
+            // double.ToString uses the invariant culture, and longer text is cut to 8 characters.
             // For example, 412345.75 is written as "412345.7".
-            this.Easting = easting.ToString();
-            this.Northing = northing.ToString();
+            this.Easting = easting.ToString(CultureInfo.InvariantCulture);
+            this.Northing = northing.ToString(CultureInfo.InvariantCulture);
             // A null or empty name keeps what the blank line already holds, which is spaces.
             this.DistrictName = string.IsNullOrEmpty(districtName) ? this.DistrictName : districtName;
             this.TownName = string.IsNullOrEmpty(townName) ? this.TownName : townName;
