@@ -63,9 +63,8 @@ namespace Privora.IO.Contract
 
             set
             {
-                // The value is padded to 72 characters but not cut. Longer text makes the line
-                // longer than 79 characters.
-                this.ChangeLineByIndex(7, $"{value,-72}", 72);
+                // The value is padded or cut to 72 characters, so the line stays 79 characters.
+                this.ChangeLineByIndex(7, $"{value,-72}".Substring(0, 72), 72);
             }
         }
 
