@@ -163,8 +163,8 @@ namespace Privora.IO.Contract
             Header.EndDateOfOperation = Header.EndDateOfOperation > secondJourney.Header.EndDateOfOperation
                 ? Header.EndDateOfOperation
                 : secondJourney.Header.EndDateOfOperation;
-            // The header's own bank holiday value is passed in; the second journey's is not.
-            Header.MergeBankHoldays(Header.BankHoliday);
+            // The second journey's bank holiday value is passed in and merged into the header's.
+            Header.MergeBankHoldays(secondJourney.Header.BankHoliday);
 
             #endregion
 
