@@ -51,20 +51,20 @@ namespace Privora.IO.Contract
 
             var weekDays = journey.OperatingProfiles.First().RegularDayTypes.First().DaysOfWeek.First();
 
-            vjMo = string.IsNullOrEmpty(weekDays.Monday) || string.IsNullOrEmpty(weekDays.MondayToFriday)
-                    || string.IsNullOrEmpty(weekDays.MondayToSaturday) || string.IsNullOrEmpty(weekDays.MondayToSunday);
-            vjTu = string.IsNullOrEmpty(weekDays.Tuesday) || string.IsNullOrEmpty(weekDays.MondayToFriday)
-                   || string.IsNullOrEmpty(weekDays.MondayToSaturday) || string.IsNullOrEmpty(weekDays.MondayToSunday);
-            vjWe = string.IsNullOrEmpty(weekDays.Wednesday) || string.IsNullOrEmpty(weekDays.MondayToFriday)
-                   || string.IsNullOrEmpty(weekDays.MondayToSaturday) || string.IsNullOrEmpty(weekDays.MondayToSunday);
-            vjTh = string.IsNullOrEmpty(weekDays.Thursday) || string.IsNullOrEmpty(weekDays.MondayToFriday)
-                   || string.IsNullOrEmpty(weekDays.MondayToSaturday) || string.IsNullOrEmpty(weekDays.MondayToSunday);
-            vjFr = string.IsNullOrEmpty(weekDays.Friday) || string.IsNullOrEmpty(weekDays.MondayToFriday)
-                   || string.IsNullOrEmpty(weekDays.MondayToSaturday) || string.IsNullOrEmpty(weekDays.MondayToSunday);
-            vjSa = string.IsNullOrEmpty(weekDays.Saturday) || string.IsNullOrEmpty(weekDays.MondayToSaturday)
-                   || string.IsNullOrEmpty(weekDays.Weekend);
-            vjSu = string.IsNullOrEmpty(weekDays.Sunday) || string.IsNullOrEmpty(weekDays.MondayToSunday)
-                   || string.IsNullOrEmpty(weekDays.Weekend);
+            vjMo = weekDays.Monday != null || weekDays.MondayToFriday != null
+                    || weekDays.MondayToSaturday != null || weekDays.MondayToSunday != null;
+            vjTu = weekDays.Tuesday != null || weekDays.MondayToFriday != null
+                   || weekDays.MondayToSaturday != null || weekDays.MondayToSunday != null;
+            vjWe = weekDays.Wednesday != null || weekDays.MondayToFriday != null
+                   || weekDays.MondayToSaturday != null || weekDays.MondayToSunday != null;
+            vjTh = weekDays.Thursday != null || weekDays.MondayToFriday != null
+                   || weekDays.MondayToSaturday != null || weekDays.MondayToSunday != null;
+            vjFr = weekDays.Friday != null || weekDays.MondayToFriday != null
+                   || weekDays.MondayToSaturday != null || weekDays.MondayToSunday != null;
+            vjSa = weekDays.Saturday != null || weekDays.MondayToSaturday != null
+                   || weekDays.MondayToSunday != null || weekDays.Weekend != null;
+            vjSu = weekDays.Sunday != null || weekDays.MondayToSunday != null
+                   || weekDays.Weekend != null;
         }
     }
 }
