@@ -59,13 +59,18 @@ namespace Privora.IO.Core.Helper.CIFToTXC
                             NoNewStopsRequired = string.Empty
                         }
                     },
-                    OperatingPeriods = new List<DateRange> { new DateRange(_tXCServiceOptions.Journeys.Where(qs => qs.Header.RouteNumberId == journey.Header.RouteNumberId).Select(qs => qs.Header.StartDateOfOperation).Min(), _tXCServiceOptions.Journeys.Where(qs => qs.Header.RouteNumberId == journey.Header.RouteNumberId).Select(qs => qs.Header.EndDateOfOperation).Max()) },
+                    OperatingPeriods = new List<DateRange> { new DateRange(_tXCServiceOptions.Journeys.Where(qs => qs.Header.RouteNumberId == journey.Header.RouteNumberId && qs.Header.Operator == journey.Header.Operator).Select(qs => qs.Header.StartDateOfOperation).Min(), _tXCServiceOptions.Journeys.Where(qs => qs.Header.RouteNumberId == journey.Header.RouteNumberId && qs.Header.Operator == journey.Header.Operator).Select(qs => qs.Header.EndDateOfOperation).Max()) },
                     StandardServices = SetStandardServices(journey, stops),
-                    JourneyPatternInterchange = SetJourneyPatternInterchange(),
                     Mode = SetMode(modeMapper, journey.Header.VehicleType.ToLower()),
                     Description = CreateServiceDescription(journey, stops)
                 };
                 result.Add(service);
+            }
+
+            // Interchanges are built once every journey pattern reference has been assigned.
+            foreach (Service service in result)
+            {
+                service.JourneyPatternInterchange = SetJourneyPatternInterchange();
             }
 
             return result;
