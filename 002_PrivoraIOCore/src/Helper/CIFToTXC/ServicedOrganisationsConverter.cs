@@ -19,7 +19,7 @@ namespace Privora.IO.Core.Helper.CIFToTXC
                 result.Add(new ServicedOrganisation
                 {
                     OrganisationCode = zt.TermCode,
-                    Name = zt.Items.First(l => !string.IsNullOrEmpty(l.Description)).Description,
+                    Name = zt.Items.FirstOrDefault(l => !string.IsNullOrEmpty(l.Description))?.Description,
                     WorkingDays = new List<DateRange>()
                 });
 
