@@ -171,7 +171,12 @@ namespace Privora.IO.Core.Helper.CIFToTXC
                 // hold that format.
                 for (int i = (days.DateRanges.First().StartDate == serviceStartDate.ToString("yyyy-MM-dd") ? 1 : 0); i < days.DateRanges.Count; i++)
                 {
-                    doDays.DateRanges.Add(new DateRange(i == 0 ? serviceStartDate : DateTime.Parse(days.DateRanges[i - 1].EndDate).AddDays(1), DateTime.Parse(days.DateRanges[i].StartDate).AddDays(-1)));
+                    var gapStart = i == 0 ? serviceStartDate : DateTime.Parse(days.DateRanges[i - 1].EndDate).AddDays(1);
+                    var gapEnd = DateTime.Parse(days.DateRanges[i].StartDate).AddDays(-1);
+                    if (gapStart <= gapEnd)
+                    {
+                        doDays.DateRanges.Add(new DateRange(gapStart, gapEnd));
+                    }
                 }
 
                 if (serviceEndDate.HasValue)
@@ -179,7 +184,7 @@ namespace Privora.IO.Core.Helper.CIFToTXC
                     var lastDateRange = DateTime.Parse(days.DateRanges.Last().EndDate);
                     // A trailing gap is added only when the service has an end date and the last
                     // run stops before it.
-                    if (lastDateRange != serviceEndDate)
+                    if (lastDateRange < serviceEndDate)
                     {
                         doDays.DateRanges.Add(new DateRange(DateTime.Parse(days.DateRanges.Last().EndDate).AddDays(1), DateTime.Parse(!string.IsNullOrEmpty(serviceEndDate?.ToString("yyyy-MM-dd")) ? serviceEndDate?.ToString("yyyy-MM-dd") : string.Empty)));
                     }
