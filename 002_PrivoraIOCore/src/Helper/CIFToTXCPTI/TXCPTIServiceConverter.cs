@@ -262,7 +262,7 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
             // Dates are taken across every journey with this route number, whatever the operator,
             // so services sharing a route number share an operating period.
             var availableToDateMax = _tXCServiceOptions.Journeys.Where(qs => qs.Header.RouteNumberId == journey.Header.RouteNumberId).Max(qs => qs.Header.EndDateOfOperation);
-            var availableToDateTime = availableToDateMax <= availableToDateMax.AddYears(1) ? null : (DateTime?)availableToDateMax;
+            var availableToDateTime = availableToDateMax >= DateTime.Today.AddYears(1) ? null : (DateTime?)availableToDateMax;
             // The start is the earliest start date with the time dropped.
             var availableFromDateTime = _tXCServiceOptions.Journeys.Where(qs => qs.Header.RouteNumberId == journey.Header.RouteNumberId).Min(qs => qs.Header.StartDateOfOperation).Date;
             // Dates are written as yyyy-MM-dd, and a null end date is passed as null.
