@@ -135,7 +135,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
         {
             // When the rules of one fare leave origin and destination empty, every stop pair on
             // the route qualifies and null signals no zone filter.
-            if (fareRulesOfSameFareId.Any(f => string.IsNullOrEmpty(f.OriginId)) && fareRulesOfSameFareId.Any(f => string.IsNullOrEmpty(f.DestinationId)))
+            if (fareRulesOfSameFareId.Any(f => string.IsNullOrEmpty(f.OriginId) && string.IsNullOrEmpty(f.DestinationId)))
             {
                 return null;
             }
@@ -185,9 +185,9 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
             var fareNameSplitted = fareName.Split(new[] { "@&" }, StringSplitOptions.None);
             var grouping = fareNameSplitted.Length > 1 ? fareNameSplitted[1] : string.Empty;
             fareName = string.IsNullOrEmpty(grouping) ? fareName : grouping;
-            // Only grouped fares reach this branch, since ungrouped tickets are never registered;
-            // a second grouped fare on the same route merges into the existing ticket.
-            if (_routeTicketNameDictionary.TryGetValue((routeHeader.RouteHeaderId, grouping), out var fareTicket))
+            // A second fare of the same group, or the same fare again, on the same route merges
+            // into the existing ticket.
+            if (_routeTicketNameDictionary.TryGetValue((routeHeader.RouteHeaderId, fareName), out var fareTicket))
             {
                 destinationCombinations.ForEach(c =>
                 {
@@ -229,12 +229,9 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                     _destinationCombinationsDictionary.Add((routeHeader.RouteHeaderId, fareName, c.OriginStop.StopId, c.DestinationStop.StopId), c);
                 });
                 routeHeader.UserTickets.Add(fareTicket);
-                if (!string.IsNullOrEmpty(grouping))
-                {
-                    // Registered only after the first ticket is built, so later fares with the
-                    // same group merge into it.
-                    _routeTicketNameDictionary.Add((routeHeader.RouteHeaderId, grouping), fareTicket);
-                }
+                // Registered only after the first ticket is built, so later fares with the same
+                // group or id merge into it.
+                _routeTicketNameDictionary.Add((routeHeader.RouteHeaderId, fareName), fareTicket);
             }
                 
         }
