@@ -519,7 +519,7 @@ public class GTFSFareV2Reader : GTFSReaderBase, IGTFSFareReader
             case DistanceUnitEnum.Meter:
                 return distance;
             case DistanceUnitEnum.Kilometer:
-                return distance / KmToMeterConversion;
+                return distance * KmToMeterConversion;
             case DistanceUnitEnum.Mile:
                 return distance / MileToMeterConversion;
         }
