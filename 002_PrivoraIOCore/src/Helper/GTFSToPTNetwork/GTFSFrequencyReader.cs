@@ -56,9 +56,9 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                 {
                     var firstTimeInSchedule = GetTimeSpanFromPtTime(tripTimes.First().DepartureTime);
                     var timeToSubtract = TimeSpan.FromSeconds(time).Subtract(firstTimeInSchedule);
-                    // Offsets under one second, and every negative offset, are skipped, so no copy
-                    // falls at or before the template's first departure.
-                    if (timeToSubtract.TotalSeconds < 1)
+                    // Offsets under one second either way are skipped, so no copy
+                    // falls at the template's first departure.
+                    if (Math.Abs(timeToSubtract.TotalSeconds) < 1)
                         continue;
                     var tripHeader = new TripHeader();
                     tripHeaders.Add(tripHeader);
