@@ -45,12 +45,12 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
         }
 
         /// <summary>
-        /// Only the Hours part is used, so days are dropped: 25:10 becomes 110, and a negative span
+        /// Whole hours including days are used, so 25:10 becomes 2510, and a negative span
         /// gives a negative value.
         /// </summary>
         public int GetPtTimeFromTimeSpan(System.TimeSpan time)
         {
-            return time.Hours * 100 + time.Minutes;
+            return (int)time.TotalHours * 100 + time.Minutes;
         }
     }
 }
