@@ -33,9 +33,9 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
         public Dictionary<string, int> StopIds;
         public Dictionary<string, HashSet<int>> StopZoneIds;
         /// <summary>
-        /// Static, so each new instance replaces the trips seen by all others.
+        /// Trips of this instance's feed, keyed by trip id.
         /// </summary>
-        public static Dictionary<string, Trip> Trips;
+        public Dictionary<string, Trip> Trips;
         public Dictionary<string, Dictionary<uint, StopTime>> StopTimesSequence { get; private set; } = new Dictionary<string, Dictionary<uint, StopTime>>();
         public Dictionary<(string routeId, DirectionType? directionType, string gtfsRouteId), RouteHeader>
             RouteIdDirectionIdRouteIndex { get; set; } = new Dictionary<(string routeId, DirectionType? directionType, string gtfsRouteId), RouteHeader>();
