@@ -37,7 +37,7 @@ namespace Privora.IO.Core.Helper.PTNetworkToGTFS
                     {
                         Id = x.OperatorId,
                         Name = x.OperatorLegalName,
-                        URL = string.Format("{0}{1}", "https://www.google.com/search?q=", x.OperatorLegalName),
+                        URL = string.Format("{0}{1}", "https://www.google.com/search?q=", System.Uri.EscapeDataString(x.OperatorLegalName ?? string.Empty)),
                     })
                 .ToList();
         }
