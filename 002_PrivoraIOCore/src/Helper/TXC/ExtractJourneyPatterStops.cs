@@ -45,14 +45,15 @@ namespace Privora.IO.Core.Helper.TXC
                     foreach (var jp in jps.Skip(1))
                     {
                     var patternFinder = new ListPatternFinder();
-                    // Each kept entry is mapped to the candidate's stops, not to its own stops.
-                    var keyValues = result.ToDictionary(e => index++, e => jp.Value);
+                    // Each kept entry of this direction is mapped to its own stops.
+                    var kept = result.Where(e => e.Key.Value == direction).ToList();
+                    var keyValues = kept.ToDictionary(e => index++, e => e.Value);
                     keyValues.Add(index++, jp.Value);
                     var patterns = patternFinder.Find(
                         lists: keyValues, type: TypeOfPatternFinder.UseMembersAsPattern);
-                    // A result of more than one pattern is taken to mean the candidate differs
-                    // from what is kept, so it is added.
-                    if (patterns.Patterns.Count > 1)
+                    // A result of more patterns than are kept is taken to mean the candidate
+                    // differs from what is kept, so it is added.
+                    if (patterns.Patterns.Count > kept.Count)
                     {
                         result.Add(jp.Key, jp.Value);
                     }
