@@ -88,9 +88,9 @@ namespace Privora.IO.Core.Helper.TXC
 
         private static void ApplyOperationalToVehicleJourneys(List<VehicleJourney> allVehicleJourneys, Dictionary<string, OperatingDays> specialDayOperationDaysOfOperationForVehicleJourneys, OperatingDays specialDayOperationDaysOfNonOperationForAllVehicleJourneys, Dictionary<string, OperatingDays> bankHolidayOperationsDaysOfOperationForVehicleJourneys, OperatingDays bankHolidayOperationsDaysOfNonOperationForVehicleJourneys)
         {
-            // Only the first operating profile of each journey is updated. First() throws on a
-            // journey whose OperatingProfiles list is empty.
-            foreach (var vj in allVehicleJourneys.Where(vj => vj.OperatingProfiles.First() != null))
+            // Only the first operating profile of each journey is updated. A journey whose
+            // OperatingProfiles list is empty is skipped.
+            foreach (var vj in allVehicleJourneys.Where(vj => vj.OperatingProfiles.FirstOrDefault() != null))
             {
                 var vehicleReference = vj.VehicleJourneyCode;
                 var operatingProfile = vj.OperatingProfiles.First();
@@ -106,11 +106,12 @@ namespace Privora.IO.Core.Helper.TXC
         {
             var bankHolidayOperations = operatingProfile.BankHolidayOperations;
 
-            // A missing list is replaced by a new one holding one empty entry. That list is only
-            // stored if the profile is given it elsewhere; this method never writes it back.
+            // A missing list is replaced by a new one holding one empty entry, which is stored on
+            // the profile.
             if (!bankHolidayOperations.IsNotNullOrEmpty())
             {
                 bankHolidayOperations = new List<SpecialDayOperation> { new SpecialDayOperation() };
+                operatingProfile.BankHolidayOperations = bankHolidayOperations;
             }
 
             if (bankHolidayOperationsDaysOfOperationForVehicleJourneys.ContainsKey(vehicleReference))
