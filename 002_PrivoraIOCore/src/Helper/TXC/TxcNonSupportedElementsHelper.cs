@@ -238,13 +238,14 @@ namespace Privora.IO.Core.Helper.TXC
                 // remove the original one
                 operatingDays.Jan2ndScotlandHoliday = null;
 
-                // if the original holiday falls on a Friday or Saturday, move this to the following Monday so it's supported
+                // if New Year's Day falls on a Friday or Saturday, move this to the next free weekday so it's supported
                 if (newYearsDay.DayOfWeek == DayOfWeek.Friday || newYearsDay.DayOfWeek == DayOfWeek.Saturday)
                 {
-                    // Saturday plus 2 days and Friday plus 3 days both land on Monday. For
-                    // example, Saturday 2022-01-01 gives 2022-01-03.
+                    // Friday plus 3 days lands on Monday; Saturday plus 3 days lands on Tuesday,
+                    // after the New Year's substitute on Monday. For example, Saturday 2022-01-01
+                    // gives 2022-01-04.
                     var newHolidayDate = newYearsDay.DayOfWeek == DayOfWeek.Saturday
-                        ? newYearsDay.AddDays(2)
+                        ? newYearsDay.AddDays(3)
                         : newYearsDay.AddDays(3);
 
                     operatingDays.OtherPublicHolidays.Add(new OtherPublicHoliday
