@@ -65,7 +65,7 @@ namespace Privora.IO.Core.Helper.TXCToCIF
             _bankHolydays = new Dictionary<string, string>
             {
                 {"NewYearsDayHoliday", new DateTime(DateTime.Now.Year, 1, 2).ToString("dd/MM/yy")},
-                {"NewYearsDay", new DateTime(DateTime.Now.Year, 1, 2).ToString("dd/MM/yy")},
+                {"NewYearsDay", new DateTime(DateTime.Now.Year, 1, 1).ToString("dd/MM/yy")},
                 {"MayDay", DateTimeHelper.GetFirstMondayInMonth(DateTime.Now.Year, 5).ToString("dd/MM/yy")},
                 {"SpringBank", DateTimeHelper.GetLastMondayInMonth(DateTime.Now.Year, 5).ToString("dd/MM/yy")},
                 {
@@ -78,11 +78,11 @@ namespace Privora.IO.Core.Helper.TXCToCIF
                 },
                 {"ChristmasDay", new DateTime(DateTime.Now.Year, 12, 25).ToString("dd/MM/yy")},
                 {"BoxingDay", new DateTime(DateTime.Now.Year, 12, 26).ToString("dd/MM/yy")},
-                {"GoodFriday", new DateTime(DateTime.Now.Year, 04, 06).ToString("dd/MM/yy")},
-                {"EasterMonday", new DateTime(DateTime.Now.Year, 04, 09).ToString("dd/MM/yy")}
+                {"GoodFriday", DateTimeHelper.EasterSunday(DateTime.Now.Year).AddDays(-2).ToString("dd/MM/yy")},
+                {"EasterMonday", DateTimeHelper.EasterSunday(DateTime.Now.Year).AddDays(1).ToString("dd/MM/yy")}
             };
-            // Only years present in the Easter table replace the fixed 6 and 9 April defaults. For
-            // any other year those defaults stay in place.
+            // Only years present in the Easter table replace the computed defaults. For any other
+            // year those defaults stay in place.
             if (_easterkHolydaysPerYear.Keys.Contains(DateTime.Now.Year))
             {
                 _bankHolydays["GoodFriday"] = _easterkHolydaysPerYear[DateTime.Now.Year]["GoodFriday"].ToString("dd/MM/yy");
@@ -286,10 +286,11 @@ namespace Privora.IO.Core.Helper.TXCToCIF
             {
                 var journeyRegularDayType =
                     journey.OperatingProfiles.First().RegularDayTypes.FirstOrDefault();
+                weekDays = null;
                 if (journeyRegularDayType != null)
                 {
-                    // If the journey profile has no regular day type, weekDays still holds the
-                    // service value and is applied again below.
+                    // If the journey profile has no regular day type, the profile's own days of
+                    // week are used below.
                     weekDays = journeyRegularDayType.DaysOfWeek?.FirstOrDefault();
                 }
 
