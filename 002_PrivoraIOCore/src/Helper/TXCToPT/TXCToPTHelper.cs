@@ -52,7 +52,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
             var copyHolidays = new Dictionary<string, DateTime>();
             foreach (var holiday in BankHolidays)
                 if (holiday.Value.DayOfYear < startDate.DayOfYear)
-                    copyHolidays.Add(holiday.Key, holiday.Value.AddYears(1));
+                    copyHolidays.Add(holiday.Key, GetNextYearHoliday(holiday.Key, holiday.Value));
                 else
                     copyHolidays.Add(holiday.Key, holiday.Value);
 
@@ -91,6 +91,22 @@ namespace Privora.IO.Core.Helper.TXCToPT
             };
         }
 
+
+        private static DateTime GetNextYearHoliday(string key, DateTime date)
+        {
+            var year = date.Year + 1;
+            switch (key)
+            {
+                case "GoodFriday": return DateTimeHelper.EasterSunday(year).AddDays(-2);
+                case "EasterMonday": return DateTimeHelper.EasterSunday(year).AddDays(1);
+                case "MayDay": return DateTimeHelper.GetFirstMondayInMonth(year, 5);
+                case "SpringBank":
+                    return year == 2022 ? new DateTime(2022, 6, 2) : DateTimeHelper.GetLastMondayInMonth(year, 5);
+                case "LateSummerBankHolidayNotScotland": return DateTimeHelper.GetLastMondayInMonth(year, 8);
+                case "AugustBankHolidayScotland": return DateTimeHelper.GetFirstMondayInMonth(year, 8);
+                default: return date.AddYears(1);
+            }
+        }
 
         public static bool CheckForCircularDirection(List<string> stopsAndTimingLinks)
         {
@@ -176,8 +192,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
                     });
                 });
 
-                // Non-operation includes startDate itself, while operation below excludes it. A
-                // bank holiday on startDate can be cleared here but not set back.
+                // Non-operation and operation below both include startDate itself.
                 daysOfNonOp.ForEach(d =>
                 {
                     if (startDate <= d && endDate > d)
@@ -192,7 +207,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
                 // operating.
                 daysOfOp.ForEach(d =>
                 {
-                    if (startDate < d && endDate > d)
+                    if (startDate <= d && endDate > d)
                     {
                         var day = (DaysOfWeek)(1 << (int)d.DayOfWeek);
                         operatingDays |= day;
