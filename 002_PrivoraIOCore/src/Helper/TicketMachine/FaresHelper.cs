@@ -23,7 +23,7 @@ namespace Privora.IO.Core.Helper.TicketMachine
             return Directory.GetFiles(activeFolder,"*.*",SearchOption.TopDirectoryOnly)
                 .Where(f =>
                 {
-                    var extension = Path.GetExtension(f);
+                    var extension = Path.GetExtension(f)?.ToLower();
                     // The "xlsx" test is made on the whole path, not the extension, but any
                     // ".xlsx" file already matches "xls".
                     return extension != null && (extension.Contains("xls") || f.Contains("xlsx"));
