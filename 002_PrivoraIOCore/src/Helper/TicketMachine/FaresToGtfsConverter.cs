@@ -161,6 +161,11 @@ namespace Privora.IO.Core.Helper.TicketMachine
 
         private  void CreateFareAttributes(Service service)
         {
+            if (service.Fares == null)
+            {
+                return;
+            }
+
             var productseachwithfares = GetAllFaresForEachProduct(service);
 
             var fareattributesforservice = productseachwithfares.SelectMany(productfares=> productfares.Value,(productfares, fare) => new FareAttribute()
@@ -182,6 +187,11 @@ namespace Privora.IO.Core.Helper.TicketMachine
 
         private void CreateFareRules(Service service)
         {
+            if (service.Fares == null)
+            {
+                return;
+            }
+
             foreach (var product in service.Fares)
             {
                 foreach (var stopfare in product.Value)
