@@ -16,10 +16,31 @@ namespace Privora.IO.Core.Importers
         /// </summary>
         private bool _isTokenCalculation;
         /// <summary>
-        /// The temp folder is static, so all builders share it, and each one deletes it when it
-        /// finishes.
+        /// The temp folder is static, so all builders share it, and the last one running deletes it
+        /// when it finishes.
         /// </summary>
         protected static string TempFolder;
+        private static readonly object TempFolderLock = new object();
+        private static int _activeBuilds;
+
+        private static void BeginTempFolderUse()
+        {
+            lock (TempFolderLock)
+            {
+                _activeBuilds++;
+            }
+        }
+
+        private static void EndTempFolderUse()
+        {
+            lock (TempFolderLock)
+            {
+                if (--_activeBuilds == 0 && Directory.Exists(TempFolder))
+                {
+                    Directory.Delete(TempFolder, true);
+                }
+            }
+        }
 
         public event EventHandler<RoadImporterCompletedArgs> Completed;
         public event EventHandler ProgressChanged;
@@ -40,6 +61,7 @@ namespace Privora.IO.Core.Importers
         public void Build()
         {
             _isTokenCalculation = false;
+            BeginTempFolderUse();
             Worker.RunWorkerAsync();
         }
 
@@ -48,11 +70,15 @@ namespace Privora.IO.Core.Importers
             _isTokenCalculation = true;
             // This overload runs on the calling thread and never raises Completed; it only reports
             // progress to 100 when there is a subscriber.
-            var result = ReadNetwork(cancellationToken);
-
-            if (Directory.Exists(TempFolder))
+            BeginTempFolderUse();
+            RoadImporterCompletedArgs result;
+            try
             {
-                Directory.Delete(TempFolder, true);
+                result = ReadNetwork(cancellationToken);
+            }
+            finally
+            {
+                EndTempFolderUse();
             }
 
             if (result != null && Completed != null)
@@ -73,10 +99,7 @@ namespace Privora.IO.Core.Importers
         {
             try
             {
-                if (Directory.Exists(TempFolder))
-                {
-                    Directory.Delete(TempFolder, true);
-                }
+                EndTempFolderUse();
             }
             catch (Exception)
             {
