@@ -13,11 +13,10 @@ namespace Privora.IO.Core.Importers
     public class ITNBuilder : GmlRoaduilder
     {
         /// <summary>
-        /// These folders are static, so a newly constructed builder changes them for every
-        /// instance.
+        /// These folders belong to each builder instance.
         /// </summary>
-        private static string _itnRoadSourceFolder;
-        private static string _itnPathSourceFolder;
+        private string _itnRoadSourceFolder;
+        private string _itnPathSourceFolder;
         private readonly IVirtualLinkProvider _virtualLinkProvider;
 
         public ITNBuilder(string itnRoadSourceFolder, string itnPathSourceFolder, IVirtualLinkProvider virtualLinkProvider)
