@@ -40,14 +40,14 @@ namespace Privora.IO.Core.Importers.Tabular
             try
             {
                 OledbConnection.Open();
-                // The tables are taken from the table constraints, so a table with no constraint
-                // is not listed. Names containing "MSys" are left out as system tables.
-                var schemaTables = OledbConnection.GetOleDbSchemaTable(OleDbSchemaGuid.Table_Constraints, null);
+                // The tables are taken from the tables schema, restricted to the TABLE type.
+                // Names containing "MSys" are left out as system tables.
+                var schemaTables = OledbConnection.GetOleDbSchemaTable(OleDbSchemaGuid.Tables, new object[] { null, null, null, "TABLE" });
                 if (schemaTables != null)
                 {
                     var tableRows = schemaTables.Select(" TABLE_NAME not like '%MSys%'").ToList();
-                    // Views are added with no filter. The same table can appear once for each
-                    // constraint, so names are de-duplicated below.
+                    // Views are added with no filter. The same name can appear more than
+                    // once, so names are de-duplicated below.
                     tableRows.AddRange(OledbConnection.GetOleDbSchemaTable(OleDbSchemaGuid.Views, null).Select().ToList());
 
                     var retVal = new List<string>(tableRows.Count());
