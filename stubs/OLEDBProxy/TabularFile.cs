@@ -41,9 +41,9 @@ namespace OLEDBProxy
             {
                 case ".csv":
                 case ".txt":
-                    // Delimited(x) names the delimiter; TextImporter writes plain Delimited for tab.
-                    var fmt = Regex.Match(connectionString, @"FMT\s*=\s*Delimited(\((?<d>[^)])\))?", RegexOptions.IgnoreCase);
-                    var delimiter = !fmt.Success ? ',' : fmt.Groups["d"].Success ? fmt.Groups["d"].Value[0] : '\t';
+                    // Delimited(x) names the delimiter, TabDelimited a tab; plain Delimited is a comma.
+                    var fmt = Regex.Match(connectionString, @"FMT\s*=\s*(?<tab>Tab)?Delimited(\((?<d>[^)])\))?", RegexOptions.IgnoreCase);
+                    var delimiter = fmt.Groups["tab"].Success ? '\t' : fmt.Groups["d"].Success ? fmt.Groups["d"].Value[0] : ',';
                     using (var stream = File.OpenRead(path))
                     using (var reader = ExcelReaderFactory.CreateCsvReader(stream, new ExcelReaderConfiguration
                            { AutodetectSeparators = new[] { delimiter }, FallbackEncoding = Encoding.UTF8 }))

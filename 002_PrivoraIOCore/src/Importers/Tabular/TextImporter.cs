@@ -12,9 +12,9 @@ namespace Privora.IO.Core.Importers.Tabular
         {
             string extendedProperties;
 
-            // The Text driver takes the delimiter as Delimited(x). Tab uses plain "Delimited".
+            // The Text driver takes the delimiter as Delimited(x). Tab uses "TabDelimited".
             extendedProperties = $"FMT = Delimited({delimiter})";
-            extendedProperties = delimiter != '\t' ? extendedProperties : "FMT = Delimited";
+            extendedProperties = delimiter != '\t' ? extendedProperties : "FMT = TabDelimited";
 
             // Example: a header and ';' give "text;HDR=Yes;FMT = Delimited(;);".
             extendedProperties = hasHeader ? "text;HDR=Yes;" + extendedProperties+";" : "text;HDR=No;" + extendedProperties+";";
