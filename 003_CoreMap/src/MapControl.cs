@@ -108,6 +108,9 @@ namespace Core.Map
 
         private bool _showPopup;
 
+        [ThreadStatic]
+        private static bool _isRetryingSelect;
+
         #endregion
 
         #region Constructors
@@ -715,17 +718,18 @@ namespace Core.Map
         public void ActivateDrawingMode()
         {
             var newShape = SelectedFeatures.ToArray();
+            var selectedFeatures = SelectedFeatures;
+            InteractionMode = InteractionMode.Draw;
+            DrawShape = DrawShape.Polyline;
             // DrawnFeatures takes over the selection instance. ClearSelection then gives
             // SelectedFeatures a new collection instead of clearing this one.
-            DrawnFeatures = SelectedFeatures;
+            DrawnFeatures = selectedFeatures;
             ClearSelection();
             EditOverlay.EditShapesLayer.InternalFeatures.Clear();
             foreach (var feature in newShape)
             {
                 EditOverlay.EditShapesLayer.InternalFeatures.Add(feature);
             }
-            InteractionMode = InteractionMode.Draw;
-            DrawShape = DrawShape.Polyline;
             Refresh(EditOverlay);
             Refresh();
         }
@@ -1204,10 +1208,18 @@ namespace Core.Map
             catch (Exception ex)
             {
                 // When the innermost error is the overlapping-edges geometry error, the whole
-                // query runs again. Any other error is wrapped.
-                if (IsSqlTypeGeometryException(ex))
+                // query runs again once. Any other error is wrapped.
+                if (IsSqlTypeGeometryException(ex) && !_isRetryingSelect)
                 {
-                    return Select(position);
+                    _isRetryingSelect = true;
+                    try
+                    {
+                        return Select(position);
+                    }
+                    finally
+                    {
+                        _isRetryingSelect = false;
+                    }
                 }
 
                 throw new CoreGenericException(ex.Message, Edition.Standard, ex, false);
@@ -1298,9 +1310,17 @@ namespace Core.Map
                 }
                 catch (Exception ex)
                 {
-                    if (IsSqlTypeGeometryException(ex))
+                    if (IsSqlTypeGeometryException(ex) && !_isRetryingSelect)
                     {
-                        return Select(shapeFeatures);
+                        _isRetryingSelect = true;
+                        try
+                        {
+                            return Select(shapeFeatures);
+                        }
+                        finally
+                        {
+                            _isRetryingSelect = false;
+                        }
                     }
 
                     throw new CoreGenericException(ex.Message, Edition.Standard, ex, false);
@@ -1350,9 +1370,17 @@ namespace Core.Map
             }
             catch (Exception ex)
             {
-                if (IsSqlTypeGeometryException(ex))
+                if (IsSqlTypeGeometryException(ex) && !_isRetryingSelect)
                 {
-                    return Select(position, boundaryLayer);
+                    _isRetryingSelect = true;
+                    try
+                    {
+                        return Select(position, boundaryLayer);
+                    }
+                    finally
+                    {
+                        _isRetryingSelect = false;
+                    }
                 }
 
                 throw new CoreGenericException(ex.Message, Edition.Standard, ex, false);
@@ -2210,9 +2238,15 @@ namespace Core.Map
 
                         IsManipulationEnabled = false;
                         Mouse.OverrideCursor = Cursors.Wait;
-                        await SelectFeatures(features);
-                        Mouse.OverrideCursor = null;
-                        IsManipulationEnabled = true;
+                        try
+                        {
+                            await SelectFeatures(features);
+                        }
+                        finally
+                        {
+                            Mouse.OverrideCursor = null;
+                            IsManipulationEnabled = true;
+                        }
                         break;
                     case InteractionMode.Draw:
                         // A fresh edit overlay starts each new drawing. Its Drawing event keeps
@@ -2791,6 +2825,11 @@ namespace Core.Map
                 // The first area source in collection order becomes the layer used for boundary
                 // selection.
                 TopMostAreaLayer = polygonSources.First().FeatureLayer;
+            }
+            else
+            {
+                HasAreaLayer = false;
+                TopMostAreaLayer = null;
             }
         }
 
