@@ -47,7 +47,7 @@ namespace Core.Map
     }
 
     /// <summary>
-    /// Area amounts are shown in m², km² or ft. Distance amounts are shown in m, km, ft or mi.
+    /// Area amounts are shown in m², km², ft² or mi². Distance amounts are shown in m, km, ft or mi.
     /// </summary>
     public enum MeasurementType
     {
