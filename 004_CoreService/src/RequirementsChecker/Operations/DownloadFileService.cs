@@ -55,7 +55,7 @@ namespace Core.Service.RequirementsChecker.Operations
                 }
                 catch (Exception ex)
                 {
-                    result.Progress = ReportException(ex);
+                    result.Progress = token.IsCancellationRequested ? ReportCancellationRequested() : ReportException(ex);
                 }
             }
             else
