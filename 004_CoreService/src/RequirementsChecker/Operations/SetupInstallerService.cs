@@ -41,9 +41,9 @@ namespace Core.Service.RequirementsChecker.Operations
                         // The raw code is kept in the message alongside its text, for example
                         // "failed with exit code 1603 (Fatal error during installation.)".
                         var exitCode = ParseProcessExitCode(process.ExitCode);
-                        // Codes 3010 and 1641 are non-zero, so they are reported with "failed"
-                        // wording even though their text describes a reboot rather than an error.
-                        result.Progress = ReportCompleted(process.ExitCode == 0 ?
+                        // Codes 3010 and 1641 are non-zero, but they are reported with "completed"
+                        // wording because their text describes a reboot rather than an error.
+                        result.Progress = ReportCompleted(process.ExitCode == 0 || process.ExitCode == 3010 || process.ExitCode == 1641 ?
                             $"{input.Category} installation completed with exit code {process.ExitCode} ({exitCode})" :
                             $"{input.Category} installation failed with exit code {process.ExitCode} ({exitCode})");
                         return result;
