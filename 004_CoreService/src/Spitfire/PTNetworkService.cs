@@ -250,7 +250,7 @@ namespace Core.Service.Spitfire
 
             network.Routes = network.Routes
                 .OfType<DRTRoute>()
-                .Where(x => x.StopId == null)
+                .Where(x => x.StopId != null)
                 .Cast<BaseRoute>()
                 .ToList();
 
