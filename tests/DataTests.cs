@@ -239,7 +239,7 @@ namespace GARLELIO.Tests
             jobs[1].VehicleDistanceCatchment = new Dictionary<string, double> { ["Bus"] = 640, ["Rail"] = 960 };
             var info = service.GetPTALOtherInfoes(jobs[1]);
             Assert.Equal(("Tuesday", "2", "100", "Bus:640,  Rail:960", ""), (info["WeekDay"], info["NumberOfItems"], info["GridSize"], info["VehicleDistanceCatchment"], info["VehicleTimeReliability"]));
-            Assert.Equal(new DateTime(2024, 5, 7, 9, 0, 0).ToShortTimeString(), info["StartTime"]);
+            Assert.Equal(new DateTime(2024, 5, 7, 7, 0, 0).ToShortTimeString(), info["StartTime"]);
 
             service.DeletePTAL(5);
             Assert.Equal(new[] { 4 }, db.PTALResultHeaders.Select(h => h.PTALResultHeaderId));

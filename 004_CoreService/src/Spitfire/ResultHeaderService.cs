@@ -355,8 +355,8 @@ namespace Core.Service.Spitfire
             // "Bus:640,  Rail:960". ToShortTimeString follows the current culture.
             return new Dictionary<string, string>
                                 { 
-                                    { "StartTime", ((ResultHeaderContract)ptalResultHeaderContract).WorkingPeriodArrivalTime.ToShortTimeString() },
-                                    { "EndTime", ((ResultHeaderContract)ptalResultHeaderContract).WorkingPeriodDepartureTime.ToShortTimeString() },
+                                    { "StartTime", ((ResultHeaderContract)ptalResultHeaderContract).WorkingPeriodDepartureTime.ToShortTimeString() },
+                                    { "EndTime", ((ResultHeaderContract)ptalResultHeaderContract).WorkingPeriodArrivalTime.ToShortTimeString() },
                                     { "WeekDay", ((ResultHeaderContract)ptalResultHeaderContract).WorkingPeriodWeekDay },
                                     { "NumberOfItems", ((ResultHeaderContract)ptalResultHeaderContract).NumberOfItems.ToString() },
                                     { "GridSize", ptalResultHeaderContract.GridSize.ToString() },
