@@ -26,7 +26,7 @@ namespace PointMap.Geometry
 		/// Z is written only when Is3D is true. For example, (1.5, 2, 3) in 3D gives "Point(1.5 2
 		/// 3)".
 		/// </summary>
-		public string LocationWKT => Is3D ? $"Point({XCoord} {YCoord} {Z})" : $"Point({XCoord} {YCoord})";
+		public string LocationWKT => Is3D ? FormattableString.Invariant($"Point({XCoord} {YCoord} {Z})") : FormattableString.Invariant($"Point({XCoord} {YCoord})");
 
 		public PrivoraPoint()
 		{
@@ -58,6 +58,8 @@ namespace PointMap.Geometry
             XCoord = privoraPoint.XCoord;
             YCoord = privoraPoint.YCoord;
             Z = privoraPoint.Z;
+            Is3D = privoraPoint.Is3D;
+            MatchId = privoraPoint.MatchId;
         }
 
 		/// <summary>
