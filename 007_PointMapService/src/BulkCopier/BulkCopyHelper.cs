@@ -130,7 +130,7 @@ namespace PointMap.Service.BulkCopier
                     {
                         // On timeout the rows are retried in chunks of a tenth; e.g. 100 rows
                         // gives chunkSize 10 and eleven passes with upper bounds 0 through 100.
-                        DataTable dt2 = new DataTable();
+                        DataTable dt2 = dt.Clone();
 
                         int totalRows = (int)(dt.Rows.Count);
                         int intUpperbound = 0;
@@ -141,21 +141,26 @@ namespace PointMap.Service.BulkCopier
                         while (intUpperbound <= totalRows)
                         {
                             int a = 0;
+                            dt2.Rows.Clear();
 
                             foreach (DataRow row in dt.Rows)
                             {
                                 a++;
-                                if (a >= intUpperbound + chunkSize)
+                                if (a <= intUpperbound)
+                                    continue;
+                                if (a > intUpperbound + chunkSize)
                                     break;
 
                                 dt2.Rows.Add(row.ItemArray);
                             }
 
-                            // dt2 is never cleared between passes and starts with no columns, so
-                            // each pass resends everything added so far.
+                            // dt2 shares dt's columns and is emptied at the start of each pass, so
+                            // each pass sends only its own chunk.
                             SaveToDataBase(dt2, withDataTableClearing);
                             intUpperbound = intUpperbound + chunkSize;
                         }
+                        if (withDataTableClearing)
+                            dt.Rows.Clear();
                     }
                     catch (Exception)
                     {
