@@ -107,7 +107,10 @@ public class AnimatedListBox : ListBox
         {
             return;
         }
-        itemsPresenter.Width = ActualWidth;
+        if(HorizontalContentAlignment == HorizontalAlignment.Stretch)
+        {
+            itemsPresenter.Width = ActualWidth;
+        }
 
         // Assumes all items share one height. Example: 200 / 5 items = 40.
         var itemHeight = itemsPresenter.DesiredSize.Height / Items.Count;
@@ -171,7 +174,7 @@ public class AnimatedListBox : ListBox
 
     private void SetNavigationPanelHeight()
     {
-        if(navigationPanelElement is null)
+        if(navigationPanelElement is null || itemsPresenter is null)
         {
             return;
         }
@@ -181,7 +184,7 @@ public class AnimatedListBox : ListBox
             return;
         }
         // Sizes the panel to one item's height.
-        navigationPanelElement.Height = itemsPresenter!.ActualHeight / Items.Count;
+        navigationPanelElement.Height = itemsPresenter.ActualHeight / Items.Count;
     }
     private void this_OnSizeChanged(object sender, SizeChangedEventArgs e)
     {
