@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Specialized;
+using System.Runtime.CompilerServices;
 using System.Windows;
 using System.Windows.Controls;
 
@@ -20,6 +21,9 @@ namespace PointMap.Wpf.Behaviors
                                                 typeof(bool),
                                                 typeof(ListBoxAutoScrollBehavior),
                                                 new UIPropertyMetadata(false, OnAutoScrollPropertyChanged));
+
+        private static readonly ConditionalWeakTable<ListBox, Tuple<NotifyCollectionChangedEventHandler, RoutedEventHandler>> Handlers =
+            new ConditionalWeakTable<ListBox, Tuple<NotifyCollectionChangedEventHandler, RoutedEventHandler>>();
 
         /// <summary>
         /// Subscribes to the SourceCollection present when AutoScroll changes, and only if it
@@ -48,7 +52,7 @@ namespace PointMap.Wpf.Behaviors
                                 }
                                 break;
                             case NotifyCollectionChangedAction.Remove:
-                                if (listBox.Items.Count < args.OldStartingIndex)
+                                if (args.OldStartingIndex > 0 && args.OldStartingIndex <= listBox.Items.Count)
                                 {
                                     lastItem = listBox.Items[args.OldStartingIndex - 1];
                                 }
@@ -82,13 +86,17 @@ namespace PointMap.Wpf.Behaviors
 
                     if (enabled)
                     {
-                        collection.CollectionChanged += CollectionOnCollectionChanged;
-                        listBox.Loaded += ListBoxOnUnloaded;
+                        var added = Tuple.Create<NotifyCollectionChangedEventHandler, RoutedEventHandler>(CollectionOnCollectionChanged, ListBoxOnUnloaded);
+                        Handlers.Remove(listBox);
+                        Handlers.Add(listBox, added);
+                        collection.CollectionChanged += added.Item1;
+                        listBox.Loaded += added.Item2;
                     }
-                    else
+                    else if (Handlers.TryGetValue(listBox, out var stored))
                     {
-                        collection.CollectionChanged -= CollectionOnCollectionChanged;
-                        listBox.Loaded -= ListBoxOnUnloaded;
+                        collection.CollectionChanged -= stored.Item1;
+                        listBox.Loaded -= stored.Item2;
+                        Handlers.Remove(listBox);
                     }
                 }
             }
