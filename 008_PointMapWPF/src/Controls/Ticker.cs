@@ -18,6 +18,7 @@ namespace PointMap.Wpf.Controls
         private Canvas _canvas;
         private int _counter;
         private bool _isStarted;
+        private bool _pendingAnimate;
 
         public static readonly DependencyProperty DisplayDurationProperty = DependencyProperty.Register("DisplayDuration", typeof(TimeSpan), typeof(Ticker), new UIPropertyMetadata(TimeSpan.FromSeconds(1)));
         public TimeSpan DisplayDuration
@@ -78,6 +79,12 @@ namespace PointMap.Wpf.Controls
             if (ItemContainerGenerator.Status == System.Windows.Controls.Primitives.GeneratorStatus.ContainersGenerated)
             {
                 PositionElements();
+
+                if (_pendingAnimate)
+                {
+                    _pendingAnimate = false;
+                    Animate(_counter);
+                }
             }
         }
 
@@ -177,7 +184,7 @@ namespace PointMap.Wpf.Controls
         /// </summary>
         public void Next()
         {
-            Stop();
+            _sb.Stop();
             AnimationCompleted(null, null);
         }
 
@@ -186,9 +193,9 @@ namespace PointMap.Wpf.Controls
         /// </summary>
         public void Previous()
         {
-            Stop();
+            _sb.Stop();
 
-            if (_counter <= 0)
+            if (_counter <= 0 || _counter > Items.Count)
             {
                 _counter = Items.Count - 1;
             }
@@ -210,11 +217,20 @@ namespace PointMap.Wpf.Controls
         private void Animate(int index)
         {
             // With no items nothing is animated, so the completion chain stops here.
-            if (Items.Count == 0) return;
+            if (Items.Count == 0)
+            {
+                _isStarted = false;
+                return;
+            }
 
             // The container for this index must already be generated, because its ActualHeight is
-            // read below.
+            // read below. If it is not, the StatusChanged handler animates once generation ends.
             var item = (FrameworkElement)ItemContainerGenerator.ContainerFromItem(Items[index]);
+            if (item == null)
+            {
+                _pendingAnimate = true;
+                return;
+            }
             var top = _canvas.ActualHeight;
             var center = (_canvas.ActualHeight - item.ActualHeight) / 2;
             // A negative height moves the item fully above the top edge before the next one
