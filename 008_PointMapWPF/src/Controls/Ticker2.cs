@@ -111,7 +111,6 @@ namespace PointMap.Wpf.Controls
         public void Stop()
         {
             _sb.Stop();
-            _canvas.Children.Clear();
         }
         public void Pause()
         {
@@ -134,7 +133,7 @@ namespace PointMap.Wpf.Controls
         {
             Stop();
 
-            if (_counter <= 0)
+            if (_counter <= 0 || _counter > Items.Count)
             {
                 _counter = Items.Count - 1;
             }
