@@ -238,7 +238,7 @@ namespace PointMap.Wpf.Controls
         private void Finish()
         {
             // No page switch happens on finish, so the current page is closed explicitly here.
-            CurrentPage.OnClose();
+            CurrentPage?.OnClose();
             OnRequestClose();
         }
         private void MoveNext()
