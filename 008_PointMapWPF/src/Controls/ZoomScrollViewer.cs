@@ -269,11 +269,13 @@ namespace PointMap.Wpf.Controls
                 case ZoomPreset.FitAll:
                     // ActualWidth/ActualHeight ignore the LayoutTransform, so this rect is in the
                     // same unscaled units as ContentViewportWidth/Height.
+                    if (this.content == null) break;
                     this.ZoomTo(new Rect(0, 0, this.content.ActualWidth, this.content.ActualHeight));
                     break;
                 case ZoomPreset.FitWidth:
                     // Height 1.0 makes the height ratio equal to ContentViewportHeight, normally
                     // far larger than the width ratio, so the width decides the scale.
+                    if (this.content == null) break;
                     this.ZoomTo(new Rect(0, 0, this.content.ActualWidth, 1.0));
                     break;
             }
@@ -287,15 +289,20 @@ namespace PointMap.Wpf.Controls
         }
         public ZoomScrollViewer()
         {
-            // Runs after OnApplyTemplate, so content is already set; it must be a FrameworkElement
-            // here.
+            // Runs after OnApplyTemplate, so content is already set when it is a FrameworkElement.
             this.Loaded += (s, e) =>
             {
-                this.content.SizeChanged += this.OnContentSizeChanged;
+                if (this.content != null)
+                {
+                    this.content.SizeChanged += this.OnContentSizeChanged;
+                }
                 // Must come before the default zoom, because ZoomTo divides by
                 // ContentViewportWidth/Height, which are stale until recomputed here.
                 this.UpdateContentViewportSize();
-                this.Zoom(this.DefaultZoom);
+                if (this.content != null)
+                {
+                    this.Zoom(this.DefaultZoom);
+                }
             };
         }
 
@@ -365,6 +372,34 @@ namespace PointMap.Wpf.Controls
             this.ContentViewportHeight = this.ViewportHeight / this.ContentScale;
         }
 
+        protected override void OnScrollChanged(ScrollChangedEventArgs e)
+        {
+            base.OnScrollChanged(e);
+            if (e.ViewportWidthChange != 0 || e.ViewportHeightChange != 0)
+            {
+                this.UpdateContentViewportSize();
+            }
+        }
+
+        protected override void OnContentChanged(object oldContent, object newContent)
+        {
+            base.OnContentChanged(oldContent, newContent);
+            if (this.content != null)
+            {
+                this.content.SizeChanged -= this.OnContentSizeChanged;
+            }
+            this.content = newContent as FrameworkElement;
+            if (this.content != null)
+            {
+                this._scaleTransform = new ScaleTransform(this.ContentScale, this.ContentScale);
+                this.content.LayoutTransform = this._scaleTransform;
+                if (this.IsLoaded)
+                {
+                    this.content.SizeChanged += this.OnContentSizeChanged;
+                }
+            }
+        }
+
         /// <summary>
         /// Attaches the scale transform to the content.
         /// </summary>
@@ -372,8 +407,7 @@ namespace PointMap.Wpf.Controls
         {
             base.OnApplyTemplate();
 
-            // Only a FrameworkElement is scaled; the Loaded handler and the presets use this field
-            // without checking for null.
+            // Only a FrameworkElement is scaled; the presets leave other content as it is.
             this.content = this.Content as FrameworkElement;
 
             if (this.content != null)
