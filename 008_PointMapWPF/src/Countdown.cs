@@ -27,6 +27,7 @@ namespace PointMap.Wpf
             _timer.Tick += (s, e) =>
             {
                 _timer.Stop();
+                _timerWatcher.Stop();
                 OnElapsed();
             };
 
