@@ -130,7 +130,7 @@ namespace PointMap.Wpf.Palette
         public void ChangeOpacity(double opacity)
         {
             // Byte conversion rounds and throws OverflowException for results outside 0 to 255.
-            var opacityByte = Convert.ToByte((1.0/255) * opacity);
+            var opacityByte = Convert.ToByte(255.0 * opacity);
 
             this.Color = Color.FromArgb(opacityByte, this.Color.R, this.Color.G, this.Color.B);
         }
