@@ -43,25 +43,26 @@ namespace PointMap.Wpf.Panels
             var controlsPerLastRow = (this.Children.Count - RowLayout.Sum()) / RowLayout.Last();
 
             int index = 0;
-            foreach (var rowName in RowLayout)
+            double y = 0;
+            foreach (var rowName in RowLayout.Concat(Enumerable.Repeat(RowLayout.Last(), Math.Max(0, controlsPerLastRow) + 1)))
             {
-                var uniformGrid = new UniformGrid();
-                uniformGrid.Columns = rowName;
+                var columnWidth = rowName > 0 ? finalSize.Width / rowName : 0;
+                double rowHeight = 0;
 
-                // Takes each row's count from Children in order; fewer children than
-                // RowLayout.Sum() throws ArgumentOutOfRangeException.
-                for (int n = 0; n < rowName; n++)
+                // Takes each row's count from Children in order, stopping when the children run out.
+                for (int n = 0; n < rowName && index < this.Children.Count; n++)
                 {
-                    // Each element is still a child of this panel, so adding it to a second parent
-                    // throws InvalidOperationException.
-                    uniformGrid.Children.Add(this.Children[index]);
+                    // Each element stays a child of this panel and is arranged in its cell of the row.
+                    var child = this.Children[index];
+                    child.Arrange(new Rect(new Point(n * columnWidth, y), new Size(columnWidth, child.DesiredSize.Height)));
+                    rowHeight = Math.Max(rowHeight, child.DesiredSize.Height);
                     index++;
                 }
 
-                uniformGrid.Arrange(new Rect(new Point(0, 0), uniformGrid.DesiredSize));
+                y += rowHeight;
             }
 
-            return base.ArrangeOverride(finalSize);
+            return finalSize;
         }
 
         protected override Size MeasureOverride(Size availableSize)
