@@ -237,6 +237,7 @@ namespace PointMap.Wpf
             media.Play();
 
             //When the media ends figure out what to do next
+            media.MediaEnded -= MediaEnded;
             media.MediaEnded += MediaEnded;
         }
 
@@ -321,11 +322,14 @@ namespace PointMap.Wpf
         /// </summary>
         public void First()
         {
+            var position = Items.CurrentPosition;
+
             //Move to the first item in the collection
             Items.MoveCurrentToFirst();
 
-            //Show the first element
-            ShowElement();
+            //Show the first element when the move raised no CurrentChanged to show it
+            if (Items.CurrentPosition == position)
+                ShowElement();
         }
 
         /// <summary>
