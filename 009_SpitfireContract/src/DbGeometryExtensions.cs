@@ -9,8 +9,8 @@ namespace Spitfire.Contract
         public static DbGeometry MakeValid(this DbGeometry geom)
         {
             // Invalid geometry is round-tripped through WKT into SqlGeometry.MakeValid; the
-            // repaired result gets SRID 0.
-            return geom.IsValid ? geom : (DbGeometry.FromText(SqlGeometry.STGeomFromText(new SqlChars((SqlString)geom.AsText()), 0).MakeValid().STAsText().ToSqlString().ToString(), 0));
+            // repaired result keeps the original SRID.
+            return geom.IsValid ? geom : (DbGeometry.FromText(SqlGeometry.STGeomFromText(new SqlChars((SqlString)geom.AsText()), geom.CoordinateSystemId).MakeValid().STAsText().ToSqlString().ToString(), geom.CoordinateSystemId));
         }
     }
 }
