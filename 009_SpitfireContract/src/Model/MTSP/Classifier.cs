@@ -61,10 +61,9 @@ namespace Spitfire.Contract.Model.MTSP
             CarIdForCluster = new List<int>();
             for (int i = 0; i < param.NumberOfSalesmen; i++)
             {
-                // Holds the position of cluster i in the weight order at which the cluster id
-                // equals the i-th smallest car index, matching lightest clusters to smallest cars
-                // by rank.
-                CarIdForCluster.Add(sortedWList.FindIndex(x => x == sortedCarCapacity[i]));
+                // Holds the car whose rank in capacity order equals the rank of cluster i in the
+                // weight order, matching lightest clusters to smallest cars by rank.
+                CarIdForCluster.Add(sortedCarCapacity[sortedWList.FindIndex(x => x == i)]);
             }
 
             // Seeds are replaced by medoids of the initial assignment before any moves are scored.
@@ -150,9 +149,9 @@ namespace Spitfire.Contract.Model.MTSP
                             }
                         }
                 }
-                // Stops once the best move makes things worse, or when the same node would move
+                // Stops once the best move brings no improvement, or when the same node would move
                 // twice in a row, which prevents it bouncing between two clusters forever.
-                if (ScoreCompare(bestScore, new KeyValuePair<double,double>(0,0)) < 0 || bestIndex == lastMovedNode)
+                if (ScoreCompare(bestScore, new KeyValuePair<double,double>(0,0)) <= 0 || bestIndex == lastMovedNode)
                     break;
                 lastMovedNode = bestIndex;
                 MoveNode(bestIndex,bestCluster);
