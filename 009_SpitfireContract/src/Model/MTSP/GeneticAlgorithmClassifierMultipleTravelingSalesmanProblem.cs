@@ -97,7 +97,7 @@ namespace Spitfire.Contract.Model.MTSP
 
                 }
 
-                List<int> bests = _rouletteWheel.Select((key, idx) => new KeyValuePair<double, int>(key, idx)).OrderBy(x => x.Key).Select(x => x.Value).ToList();
+                List<int> bests = _rouletteWheel.Select((key, idx) => new KeyValuePair<double, int>(key, idx)).OrderByDescending(x => x.Key).Select(x => x.Value).ToList();
 
                 for (var i = 0; i < remove; i++)
                 {
