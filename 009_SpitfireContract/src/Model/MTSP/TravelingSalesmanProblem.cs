@@ -199,7 +199,7 @@ namespace Spitfire.Contract.Model.MTSP
 
             int loopIndex = zeroIndex;
             int loopCounter = 0;
-            while (loopCounter <= solution.Count)
+            while (loopCounter < solution.Count)
             {
                 if (solution[loopIndex] <= 0 && loopIndex != zeroIndex)
                 {
