@@ -45,9 +45,8 @@ namespace Spitfire.Contract
             }
             catch (Exception ex)
             {
-                // Retries with a fresh random name each pass and stops at the first write that
-                // succeeds; if every attempt throws, the loop keeps going, because the new
-                // exception replaces ex and is never null.
+                // Tries a fresh random name and stops when that write succeeds; if it also
+                // throws, both exceptions are raised together.
                 while (ex != null)
                 {
                     try
@@ -61,7 +60,7 @@ namespace Spitfire.Contract
                     }
                     catch (Exception ex2)
                     {
-                        ex = ex2;
+                        throw new AggregateException(ex, ex2);
                     }
                 }
             }
