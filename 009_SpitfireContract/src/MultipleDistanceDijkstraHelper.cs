@@ -325,8 +325,8 @@ namespace Spitfire.Contract
                 var point = item.Point;
                 string description = item.Description;
                 // X and Y are truncated to whole units in the CSV.
-                int xcoord = (int)point.XCoord;
-                int ycoord = (int)point.YCoord;
+                int? xcoord = (int?)point?.XCoord;
+                int? ycoord = (int?)point?.YCoord;
                 double speed = item.Speed;
                 double cost = item.Cost;
                 double distance = 0;
