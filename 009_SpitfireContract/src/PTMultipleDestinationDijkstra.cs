@@ -183,13 +183,13 @@ namespace Spitfire.Contract
                         .SelectMany(n => n.Bus.SelectMany(c => c))
                         .Where(b => b.ParentId == nodeId && b.EntryNo == busId &&
                                     b.ParentAvailableInterchanges == busAvailableInterchanges).ToList();
-                    // An entry with no children is unlinked. The return leaves the whole method,
-                    // so any remaining keys in this round are not processed.
+                    // An entry with no children is unlinked and skipped, so the remaining keys in
+                    // this round are still processed.
                     if (!potentialParents.Any())
                     {
                         currentEntry.ParentId = -1;
                         currentEntry.CostToNearestDestination = double.MaxValue;
-                        return;
+                        continue;
                     }
 
                     bool isTryBus = potentialParents.Count > 1;
@@ -202,9 +202,8 @@ namespace Spitfire.Contract
                         PTPathFindingEntry entry = currentEntry;
                         PTEdge parentEdge;
                         // With several children the entry is cloned into a new bus row per
-                        // interchange slot. Each child's EntryNo points at the last existing row,
-                        // computed before the Add on line 214, so it refers to the row preceding
-                        // the new clone.
+                        // interchange slot. Each child's EntryNo points at the index the new row
+                        // takes once it is added, so it refers to the new clone.
                         if (isTryBus)
                         {
                             var tmp = new PTPathFindingEntry[graph.CalculationParams.BusItemsPerBus];
@@ -229,7 +228,7 @@ namespace Spitfire.Contract
                                     ParentAvailableInterchanges = currentEntry.AvailableInterchanges
                                 };
                                 tmp[i] = entry;
-                                parent.EntryNo = currentNode.Bus.Count - 1;
+                                parent.EntryNo = currentNode.Bus.Count;
                             }
 
                             currentNode.Bus.Add(tmp);
