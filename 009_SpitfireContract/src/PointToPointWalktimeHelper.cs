@@ -415,22 +415,22 @@ namespace Spitfire.Contract
                                                                                            cancellationToken);
             // A snapshot of road speeds is taken because each drop-off time calculation changes
             // the feature speeds. It is used to restore them after every route. The numbered car
-            // fields are all filled from CarSpeed.
+            // fields are copied from their own values.
             var featuresSpeeds = features.ToDictionary(f => f.Key, f => new RoadTypeSpeed()
                                                                                    {
                                                                                        CarSpeed = f.Value.CarSpeed,
                                                                                        ReverseCarSpeed =
                                                                                            f.Value.ReverseCarSpeed,
 
-                                                                                       Car2 = f.Value.CarSpeed,
+                                                                                       Car2 = f.Value.Car2,
                                                                                        RevCar2 = f.Value.RevCar2,
-                                                                                       Car3 = f.Value.CarSpeed,
+                                                                                       Car3 = f.Value.Car3,
                                                                                        RevCar3 = f.Value.RevCar3,
-                                                                                       Car4 = f.Value.CarSpeed,
+                                                                                       Car4 = f.Value.Car4,
                                                                                        RevCar4 = f.Value.RevCar4,
-                                                                                       Car5 = f.Value.CarSpeed,
+                                                                                       Car5 = f.Value.Car5,
                                                                                        RevCar5 = f.Value.RevCar5,
-                                                                                       Car6 = f.Value.CarSpeed,
+                                                                                       Car6 = f.Value.Car6,
                                                                                        RevCar6 = f.Value.RevCar6
                                                                                    });
 
