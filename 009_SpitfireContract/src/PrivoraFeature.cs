@@ -9,6 +9,7 @@ using System.Data.Entity.Spatial;
 using Privora.IO.Contract.GMLRoad;
 using PointMap.Geometry;
 using System;
+using System.Globalization;
 using PointMap.Extensions;
 
 #endregion
@@ -142,7 +143,7 @@ namespace Spitfire.Contract
             // For a multilinestring only the first line is used. Location must not be null here or
             // ToLower throws.
             if (Location.ToLower().Contains("multilinestring"))
-                locStr = DbGeometry.FromText(Location).ElementAt(0).WellKnownValue.WellKnownText;
+                locStr = DbGeometry.FromText(Location).ElementAt(1).WellKnownValue.WellKnownText;
             else if (Location.ToLower().Contains("linestring"))
                 locStr = Location;
 
@@ -162,10 +163,10 @@ namespace Spitfire.Contract
                 if (aPoint.Count() < 3 || bPoint.Count() < 3)
                     return;
 
-                // double.Parse uses the current culture, so the decimal separator depends on the
-                // thread culture.
-                PrivoraPoint a = new PrivoraPoint(double.Parse(aPoint[0]), double.Parse(aPoint[1]), double.Parse(aPoint[2]));
-                PrivoraPoint b = new PrivoraPoint(double.Parse(bPoint[0]), double.Parse(bPoint[1]), double.Parse(bPoint[2]));
+                // double.Parse uses the invariant culture, so the decimal separator is always a
+                // dot.
+                PrivoraPoint a = new PrivoraPoint(double.Parse(aPoint[0], CultureInfo.InvariantCulture), double.Parse(aPoint[1], CultureInfo.InvariantCulture), double.Parse(aPoint[2], CultureInfo.InvariantCulture));
+                PrivoraPoint b = new PrivoraPoint(double.Parse(bPoint[0], CultureInfo.InvariantCulture), double.Parse(bPoint[1], CultureInfo.InvariantCulture), double.Parse(bPoint[2], CultureInfo.InvariantCulture));
 
                 double slope = Math.Round(a.Angle3D(b), 4);
                 double velocity = Math.Round(CarSpeed, 4);
