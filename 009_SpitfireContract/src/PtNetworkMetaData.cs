@@ -34,19 +34,20 @@ namespace Spitfire.Contract
                 // their own dictionary.
                 if (_stopPositionToStop == null)
                 {
-                    _stopPositionToStop = new Dictionary<KeyValuePair<double, double>, Stop>();
+                    var stopPositionToStop = new Dictionary<KeyValuePair<double, double>, Stop>();
                     foreach (var stop in _ptNetwork.Stops)
                     {
                         lock (AddLock)
                         {
                             // Stops that share a position keep only the first one met in
                             // _ptNetwork.Stops.
-                            if (!_stopPositionToStop.ContainsKey(stop.ToKVP()))
+                            if (!stopPositionToStop.ContainsKey(stop.ToKVP()))
                             {
-                                _stopPositionToStop.Add(stop.ToKVP(), stop);
+                                stopPositionToStop.Add(stop.ToKVP(), stop);
                             }
                         }
                     }
+                    _stopPositionToStop = stopPositionToStop;
                 }
 
                 return _stopPositionToStop;
