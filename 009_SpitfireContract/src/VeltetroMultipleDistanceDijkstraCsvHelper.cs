@@ -340,6 +340,8 @@ namespace Spitfire.Contract
 
             foreach (var k in firstStopIdByJourneyType)
             {
+                frqncyDscrp = string.Empty;
+                frqncy = string.Empty;
                 // All three lookups must succeed before the service entry is read: the stop, the
                 // trip's route header, and that route header at that stop.
                 if (stopServiceInfo.ContainsKey(k.Key) && tripHeaderToRouteHeader.ContainsKey(k.Value) && stopServiceInfo[k.Key].ContainsKey(tripHeaderToRouteHeader[k.Value]))
