@@ -259,9 +259,9 @@ namespace Spitfire.Engine.PublicTransportV2.Raptor
 							var newDepartureTime = TimeUtils.AbsDifferenceInMinutes(previousBest, GetDepartureTime(bestTrip));
 
 							// If waiting time restriction is defined, check it
-							if (result.CurrentRound == 1 && newDepartureTime > maxWaitingTime)
+							if (newDepartureTime > maxWaitingTime)
 							{
-								// The waiting limit is applied only in round 1, and a null
+								// The waiting limit is applied in every round, and a null
 								// maxWaitingTime makes the comparison false, so no limit is
 								// applied then.
 								continue;
