@@ -122,6 +122,8 @@ namespace GARLELIO.RequirementsInstaller
                         else
                         {
                             CheckerProgress = ReportInternalFailureOccurred($"Installation failed, could not unzip the downloaded setup file. {CheckerProgress.RawMessage}");
+                            result = false;
+                            break;
                         }
                     }
                 }
