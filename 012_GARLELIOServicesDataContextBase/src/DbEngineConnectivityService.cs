@@ -201,29 +201,29 @@ namespace GARLELIO.Services.Data.ContextBase
                         dr.Read();
                         var sqlVersionPrefix = dr.GetString(0);
 
-                        // Matches the release year in the @@VERSION text in ascending order and
-                        // returns the first year found. A release not listed gives 0.
-                        if (sqlVersionPrefix.Contains("2012"))
+                        // Matches the product name with its release year in the @@VERSION text in
+                        // ascending order and returns the first year found. A release not listed gives 0.
+                        if (sqlVersionPrefix.Contains("SQL Server 2012"))
                         {
                             return 2012;
                         }
 
-                        if (sqlVersionPrefix.Contains("2014"))
+                        if (sqlVersionPrefix.Contains("SQL Server 2014"))
                         {
                             return 2014;
                         }
 
-                        if (sqlVersionPrefix.Contains("2016"))
+                        if (sqlVersionPrefix.Contains("SQL Server 2016"))
                         {
                             return 2016;
                         }
 
-                        if (sqlVersionPrefix.Contains("2017"))
+                        if (sqlVersionPrefix.Contains("SQL Server 2017"))
                         {
                             return 2017;
                         }
 
-                        if (sqlVersionPrefix.Contains("2019"))
+                        if (sqlVersionPrefix.Contains("SQL Server 2019"))
                         {
                             return 2019;
                         }
