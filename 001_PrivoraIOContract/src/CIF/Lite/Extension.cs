@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 
 namespace Privora.IO.Contract.CIF.Lite
@@ -69,8 +70,8 @@ namespace Privora.IO.Contract.CIF.Lite
         /// </summary>
         public static double QBStopXcoord(this string s)
         {
-            double.TryParse(s.Substring(15, 8), out var ret);
-            if (!double.TryParse(s.Substring(15, 8), out ret))
+            double.TryParse(s.Substring(15, 8), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var ret);
+            if (!double.TryParse(s.Substring(15, 8), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ret))
                 return -1;
             return ret;
         }
@@ -81,8 +82,8 @@ namespace Privora.IO.Contract.CIF.Lite
             // Reads at most 8 characters from index 23, so a 24-character line reads one
             // character.
             int takelength = Math.Min(8, s.Length - 23);
-            double.TryParse(s.Substring(23, takelength), out ret);
-            if (!double.TryParse(s.Substring(23, takelength), out ret))
+            double.TryParse(s.Substring(23, takelength), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ret);
+            if (!double.TryParse(s.Substring(23, takelength), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out ret))
                 return -1;
             return ret;
         }
