@@ -51,7 +51,7 @@ namespace Core.Service.RequirementsChecker.Operations
                 }
                 catch (Exception e)
                 {
-                    result.Progress = ReportException(e);
+                    result.Progress = token.IsCancellationRequested ? ReportCancellationRequested() : ReportException(e);
                     return result;
                 }
             }

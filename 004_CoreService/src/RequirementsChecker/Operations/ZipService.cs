@@ -141,7 +141,7 @@ namespace Core.Service.RequirementsChecker.Operations
             }
             catch (Exception ex)
             {
-                result.Progress = ReportException(ex);
+                result.Progress = token.IsCancellationRequested ? ReportCancellationRequested() : ReportException(ex);
             }
 
             return result;
@@ -226,7 +226,7 @@ namespace Core.Service.RequirementsChecker.Operations
             }
             catch (Exception ex)
             {
-                result.Progress = ReportException(ex);
+                result.Progress = token.IsCancellationRequested ? ReportCancellationRequested() : ReportException(ex);
             }
 
             return result;
