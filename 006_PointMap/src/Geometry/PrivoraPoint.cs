@@ -186,7 +186,7 @@ namespace PointMap.Geometry
 
             // Dot product of the unit vectors. For example, (1,0,0) and (0,1,0) give acos(0) = 90
             // degrees.
-            var angle = Math.Acos(unitA.XCoord * unitB.XCoord + unitA.YCoord * unitB.YCoord + unitA.Z * unitB.Z);
+            var angle = Math.Acos(Math.Max(-1.0, Math.Min(1.0, unitA.XCoord * unitB.XCoord + unitA.YCoord * unitB.YCoord + unitA.Z * unitB.Z)));
 
             if (!inDegree)
                 return angle;
