@@ -49,7 +49,6 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
                     OperatingPeriods = new List<DateRange> { GetOperatingDates(journey) },
                     PublicUse = true,
                     StandardServices = SetStandardServices(journey, stops, _tXCServiceOptions.TxcRouteReferences, true),
-                    JourneyPatternInterchange = SetJourneyPatternInterchange(),
                     Mode = SetMode(modeMapper, journey.Header.VehicleType.ToLower())
                 };
 
@@ -60,6 +59,12 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
                 // read from its journey patterns and their destination displays.
                 UpdateLineElements(service, journey);
                 services.Add(service);
+            }
+
+            // Interchanges are built once every journey pattern reference has been assigned.
+            foreach (ServicePTI service in services)
+            {
+                service.JourneyPatternInterchange = SetJourneyPatternInterchange();
             }
             return services;
         }
@@ -259,12 +264,12 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI
 
         private DateRange GetOperatingDates(QsVehicleJourney journey)
         {
-            // Dates are taken across every journey with this route number, whatever the operator,
-            // so services sharing a route number share an operating period.
-            var availableToDateMax = _tXCServiceOptions.Journeys.Where(qs => qs.Header.RouteNumberId == journey.Header.RouteNumberId).Max(qs => qs.Header.EndDateOfOperation);
+            // Dates are taken across every journey with this route number and operator, the same
+            // key used to group services.
+            var availableToDateMax = _tXCServiceOptions.Journeys.Where(qs => qs.Header.RouteNumberId == journey.Header.RouteNumberId && qs.Header.Operator == journey.Header.Operator).Max(qs => qs.Header.EndDateOfOperation);
             var availableToDateTime = availableToDateMax >= DateTime.Today.AddYears(1) ? null : (DateTime?)availableToDateMax;
             // The start is the earliest start date with the time dropped.
-            var availableFromDateTime = _tXCServiceOptions.Journeys.Where(qs => qs.Header.RouteNumberId == journey.Header.RouteNumberId).Min(qs => qs.Header.StartDateOfOperation).Date;
+            var availableFromDateTime = _tXCServiceOptions.Journeys.Where(qs => qs.Header.RouteNumberId == journey.Header.RouteNumberId && qs.Header.Operator == journey.Header.Operator).Min(qs => qs.Header.StartDateOfOperation).Date;
             // Dates are written as yyyy-MM-dd, and a null end date is passed as null.
             return new DateRange(availableFromDateTime.ToString("yyyy-MM-dd"), availableToDateTime.HasValue ? availableToDateTime.Value.Date.ToString("yyyy-MM-dd") : null);
         }
