@@ -63,6 +63,24 @@ namespace GARLELIO.Tests
             Assert.Contains("Trip T3 days 0000011: S1@1000 S4@1015\n  Ticket Short (GBP): S1-S4 1\n", output);
         }
 
+        [Fact]
+        public void RepeatedFareRulesAndFrequenciesBeforeTheTripOrPastMidnightAreRead()
+        {
+            var feed = CopyFeed();
+            // F1 on every route as well as on R1; F3 on R1 into Z2 or out of Z1; T3 also every half
+            // hour before its own 10:00, T1 again at 23:50.
+            File.AppendAllText(Path.Combine(feed, "fare_attributes.txt"), "F3,3.00,GBP,0,0,AG1\n");
+            File.AppendAllText(Path.Combine(feed, "fare_rules.txt"), "F1,,Z1,Z1,\nF3,R1,,Z2,\nF3,R1,Z1,,\n");
+            File.AppendAllText(Path.Combine(feed, "frequencies.txt"), "T3,09:00:00,10:00:00,1800\nT1,23:40:00,23:59:00,600\n");
+
+            var output = Run("gtfs-to-lite", feed, "2024-01-01", "2024-01-07").Replace("\r\n", "\n");
+
+            Assert.Contains("tickets: 6,", output);
+            Assert.Contains("  Ticket F1 (GBP): S2-S1 1.5\n  Ticket F3 (GBP): S2-S1 3\n", output);
+            Assert.Contains("  Trip T1 days 0111100: S1@2350 S2@2400 S3@2415\n", output);
+            Assert.Contains("  Trip T3 days 0000011: S1@0900 S4@0915\n  Trip T3 days 0000011: S1@0930 S4@0945\n", output);
+        }
+
         [Theory]
         [InlineData("v1")]
         [InlineData("v2")]
