@@ -80,6 +80,12 @@ namespace GARLELIO.Tests
             output = Run("txc-to-lite", coach, "2024-01-08", "2024-01-14", "--types", "coach=Coach").Output;
             Assert.Contains("Trip VJ2 Coach days 0000001 2024-01-08 to 2024-01-14:", output);
 
+            // VJ2 also on Easter Monday, the first day asked.
+            var easter = TempPath(".xml", File.ReadAllText(TxcSample).Replace("<Saturday /></DaysOfWeek></RegularDayType>",
+                "<Saturday /></DaysOfWeek></RegularDayType><BankHolidayOperation><DaysOfOperation><EasterMonday /></DaysOfOperation></BankHolidayOperation>"));
+            output = Run("txc-to-lite", easter, "2024-04-01", "2024-04-07").Output;
+            Assert.Contains("Trip VJ2 Bus days 1000010 2024-04-01 to 2024-04-07:", output);
+
             // Before the operating period every service is left out.
             (code, output) = Run("txc-to-lite", TxcSample, "2023-01-02", "2023-01-08");
             Assert.Contains("Stops: 0, services: 0, routes: 0, trips: 0", output);
@@ -117,6 +123,7 @@ namespace GARLELIO.Tests
             Assert.Equal("PB0001234:1", pti.Operators.Operators[0].LicenceNumber);
             var service = pti.Services[0];
             Assert.Equal(("PB0001234:1", "1", "bus"), (service.ServiceCode, service.PrivateCode, service.Mode));
+            Assert.Equal(("2024-01-08", "2024-06-30"), (service.OperatingPeriods[0].StartDate, service.OperatingPeriods[0].EndDate));
             Assert.Equal(new[] { "R1 RS1", "R2 RS2" }, pti.Routes.Select(r => $"{r.Id} {string.Join(" ", r.RouteSectionRefs.Select(s => s.Value))}"));
             // Each route link joins two stops of the section, its distance from their eastings and northings.
             Assert.Equal(new[] { "490000001A>490000002B 1118", "490000002B>490000003C 1118", "490000003C>490000002B 1118", "490000002B>490000001A 1118" },
