@@ -152,6 +152,19 @@ namespace GARLELIO.Tests
             Assert.Equal(0, code);
             // Point 1 to (200,0): 300 m at half of 35 km/h is 61.7 s, and 2 min of waiting.
             Assert.Equal("1: stop 7 3.03 min" + Environment.NewLine, output);
+
+            // Where decimals are written with a comma, a point between the grid's nodes is still placed.
+            var culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                output = Run("drt-dropoff", Data("calc-roads.tsv"), TempPath(".csv", "Id,X,Y\n1,-100.5,0\n2,100,200\n"), Data("calc-drt-routes.tsv")).Output;
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
+            Assert.Equal("1: stop 7 3.04 min" + Environment.NewLine, output);
         }
 
         [Fact]
