@@ -97,18 +97,18 @@ namespace Spitfire.Contract
         /// <returns>true if there is no conflict with the input line segment</returns>
         public bool IsSafe(PrivoraPoint lineSegmentStart, PrivoraPoint lineSegmentEnd)
         {
-            var sWrad = lineSegmentStart.ToKVP();
+            var pointKey = lineSegmentStart.ToKVP();
             // The double negation is an Any: the edge is unsafe as soon as one segment indexed at
             // the start key crosses it. A key with no entry means there are no candidates, not a
             // conflict.
-            if (_conflictRoads.ContainsKey(sWrad) && !_conflictRoads[sWrad].All(c => !MultipleDistanceDijkstraHelper.LineSegmentsAreCrossing(lineSegmentStart, lineSegmentEnd, c.Key, c.Value)))
+            if (_conflictRoads.ContainsKey(pointKey) && !_conflictRoads[pointKey].All(c => !MultipleDistanceDijkstraHelper.LineSegmentsAreCrossing(lineSegmentStart, lineSegmentEnd, c.Key, c.Value)))
             {
                 return false;
             }
             // A segment stored under both keys may be tested twice; this changes only the work
             // done, not the result.
-            sWrad = lineSegmentEnd.ToKVP();
-            return !_conflictRoads.ContainsKey(sWrad) || _conflictRoads[sWrad].All(c => !MultipleDistanceDijkstraHelper.LineSegmentsAreCrossing(lineSegmentStart, lineSegmentEnd, c.Key, c.Value));
+            pointKey = lineSegmentEnd.ToKVP();
+            return !_conflictRoads.ContainsKey(pointKey) || _conflictRoads[pointKey].All(c => !MultipleDistanceDijkstraHelper.LineSegmentsAreCrossing(lineSegmentStart, lineSegmentEnd, c.Key, c.Value));
         }
 
         #endregion

@@ -134,7 +134,7 @@ namespace Spitfire.Contract
 
                     // An empty string when no trip has more than one stop. No stop id is compared
                     // against it in that case, because the array is empty.
-                    var lastContitalStop = dd.Any() ? dd.Last() : string.Empty;
+                    var lastAlightingStop = dd.Any() ? dd.Last() : string.Empty;
                     // The sum starts from the walk time, so the loop bound below covers walking
                     // plus riding.
                     var spendTime = res.WalkTime;
@@ -154,7 +154,7 @@ namespace Spitfire.Contract
                             // final alighting stop of the route, or its own time is longer than
                             // the next item's walk time.
                             if (dd.Contains(route.StopId) &&
-                                 !((rr.JourneyType == JourneyType.Walk || route.StopId != rr.StopId) && (route.StopId == lastContitalStop || interStopTime > rr.WalkTime)))
+                                 !((rr.JourneyType == JourneyType.Walk || route.StopId != rr.StopId) && (route.StopId == lastAlightingStop || interStopTime > rr.WalkTime)))
                                 continue;
 
                             // Walk items never reach this switch. A journey type not listed here

@@ -100,8 +100,8 @@ namespace PointMap.Service.BulkCopier
             Dictionary<string, object> propertiesValue = _lookAtPropertiesOrder.ToDictionary(p => p.Name, p => t.GetType().GetProperty(p.Name).GetValue(t, null));
             // This ordering must match the one in InitiateDataTable, because Rows.Add maps values
             // to columns by position.
-            List<object> foo = _propertiesOrder.OrderBy(c => c.Value).ThenBy(c => c.Key).Select(prop => propertiesValue[prop.Key]).ToList();
-            _dataTable.Rows.Add(foo.ToArray());
+            List<object> rowValues = _propertiesOrder.OrderBy(c => c.Value).ThenBy(c => c.Key).Select(prop => propertiesValue[prop.Key]).ToList();
+            _dataTable.Rows.Add(rowValues.ToArray());
         }
 
         #endregion Api

@@ -128,12 +128,12 @@ namespace Privora.IO.Core.Helper
                     {
                         if (naptanStops != null && naptanStops.Any())
                         {
-                            var stopsOfJern = journeyList.SelectMany(j => j.Stops.Select(s => s.Location)).Distinct().ToList();
+                            var journeyStops = journeyList.SelectMany(j => j.Stops.Select(s => s.Location)).Distinct().ToList();
                             var qlGenerator = new QLGenerator();
                             var stopsInCif = new Dictionary<string, NaPTANStop>();
                             // ATCO codes missing from naptanStops still get a stop record, named
                             // "Stop Not Found", so every location the journeys use has one.
-                            stopsOfJern.ForEach( x =>
+                            journeyStops.ForEach( x =>
                             {
                                 stopsInCif.Add(x, naptanStops.ContainsKey(x) ? naptanStops[x] : new NaPTANStop() { ATCOCode = x, CommonName = "Stop Not Found" });
                             });

@@ -299,21 +299,21 @@ namespace Privora.IO.Core.Helper.CIFToTXC
 
             x = 0;
 
-            var refreRenamedJPS = new List<Tuple<string, string>>();
+            var renamedJps = new List<Tuple<string, string>>();
 
             // Kept sections are renumbered from 1 in list order. For example, with survivors A, C,
             // D, they become JPSection-1, JPSection-2 and JPSection-3.
             foreach (var jps in _txc.JourneyPatternSections)
             {
                 x++;
-                refreRenamedJPS.Add(new Tuple<string, string>(jps.Id, $"JPSection-{x}"));
+                renamedJps.Add(new Tuple<string, string>(jps.Id, $"JPSection-{x}"));
                 jps.Id = $"JPSection-{x}";
             }
 
             // Each rename is applied to the refs in order. A new name can equal an old Id that is
             // renamed later, such as JPSection-2 becoming JPSection-1 while another ref is still
             // JPSection-1, so a ref can be moved more than once.
-            foreach (var item in refreRenamedJPS)
+            foreach (var item in renamedJps)
             {
                 foreach (var journeyPatternSectionRef in
                     refs.Where(journeyPatternSectionRef => journeyPatternSectionRef.Value.Equals(item.Item1)))

@@ -181,7 +181,7 @@ namespace Spitfire.Contract.Model.MTSP
         /// </summary>
         public KeyValuePair<int, int> BestQueueToRemove(List<int> solution, double maxDistance, double maxLoad, int maxDrop = 5)
         {
-            var keyouttt = -1;
+            var bestStart = -1;
             var max = -1;
             var result = WeightDistanceAfterRemove(solution, 0, 0);
             var weight = result.Key;
@@ -228,7 +228,7 @@ namespace Spitfire.Contract.Model.MTSP
                     }
                     // The accepted run becomes the new reference for later candidates.
                     max = cnt;
-                    keyouttt = i;
+                    bestStart = i;
                     distance = result.Value;
                     weight = result.Key;
                     initializedLoad = loadExceed;
@@ -238,7 +238,7 @@ namespace Spitfire.Contract.Model.MTSP
                 i = (i + 1) % solution.Count;
             }
 
-            return new KeyValuePair<int, int>(keyouttt, max);
+            return new KeyValuePair<int, int>(bestStart, max);
         }
         /// <summary>
         /// One child follows predecessors, the other follows successors.

@@ -31,8 +31,8 @@ namespace Privora.IO.Core.Helper.CIFToTXCPTI.Accessibility
             try
             {
                 var client = new WebClient();
-                var string1 = client.DownloadString(url);
-                return !string.IsNullOrEmpty(string1);
+                var responseBody = client.DownloadString(url);
+                return !string.IsNullOrEmpty(responseBody);
             }
             catch (Exception)
             {
