@@ -282,7 +282,7 @@ namespace Core.Map
                 overlay.Parameters.Add(item.Key, item.Value);
             }
 
-            //NOTE: Sending Web Request is for MP-674 ArcGIS Online consumption - ONLY!
+            //NOTE: Sending Web Request is for ArcGIS Online consumption - ONLY!
 #pragma warning disable 612,618
             overlay.SendingWebRequest += Backlayer_SendingWebRequest;
 #pragma warning restore 612,618
@@ -457,7 +457,6 @@ namespace Core.Map
         /// </summary>
         private static WebProxy CreateWebProxy()
         {
-            //VE-50138
             PrivoRaSetting SelectedMapType = ApplicationLifeTimeService.CurrentSettings.MapTypeSettings.SelectedMapType;
             // A port of 0 means no port was set, so the proxy address is used as given and local
             // addresses bypass the proxy.
@@ -521,13 +520,13 @@ namespace Core.Map
                 //get the position of BBOX part of url, and get the end position of BBOX
                 int indexOfBBOX = url.IndexOf("BBOX=") + 5;
                 int endPos = url.IndexOf("&", indexOfBBOX);
-                // Despite the names, the 180 limits clamp the x values (left and right) and the
-                // 85.0511287798 limits clamp the y values (top and bottom), which is the Web
-                // Mercator latitude limit.
-                const double upperLimitLat = 180;
-                const double lowerLimitLat = -180;
-                const double upperLimitLong = 85.0511287798;
-                const double lowerLimitLong = -85.0511287798;
+                // The 180 longitude limits clamp the x values (left and right) and the
+                // 85.0511287798 latitude limits clamp the y values (top and bottom), which is the
+                // Web Mercator latitude limit.
+                const double upperLimitLong = 180;
+                const double lowerLimitLong = -180;
+                const double upperLimitLat = 85.0511287798;
+                const double lowerLimitLat = -85.0511287798;
                 var bbox = url.Substring(indexOfBBOX, endPos - indexOfBBOX);
                 var cordinates = bbox.Split(',');
 
@@ -540,10 +539,10 @@ namespace Core.Map
                     var top = double.Parse(cordinates[3], CultureInfo.InvariantCulture);
                     var bottom = double.Parse(cordinates[1], CultureInfo.InvariantCulture);
 
-                    if (right > upperLimitLat) right = upperLimitLat;
-                    if (left < lowerLimitLat) left = lowerLimitLat;
-                    if (top > upperLimitLong) top = upperLimitLong;
-                    if (bottom < lowerLimitLong) bottom = lowerLimitLong;
+                    if (right > upperLimitLong) right = upperLimitLong;
+                    if (left < lowerLimitLong) left = lowerLimitLong;
+                    if (top > upperLimitLat) top = upperLimitLat;
+                    if (bottom < lowerLimitLat) bottom = lowerLimitLat;
                     var newBBOX = FormattableString.Invariant($"{left},{bottom},{right},{top}");
                     // Replace swaps every occurrence of the original box text in the URL, not only
                     // the BBOX value.
@@ -553,7 +552,7 @@ namespace Core.Map
             }
         }
 
-        [Obsolete("Added specially for MP-674 to consume ArcGIS Online maps with BBOX issue")]
+        [Obsolete("Added specially to consume ArcGIS Online maps with BBOX issue")]
         private static void Backlayer_SendingWebRequest(object sender, SendingWebRequestEventArgs e)
         {
             string url = e.WebRequest.RequestUri.ToString();
@@ -562,10 +561,10 @@ namespace Core.Map
                 //get the position of BBOX part of url, and get the end position of BBOX
                 int indexOfBBOX = url.IndexOf("BBOX=") + 5;
                 int endPos = url.IndexOf("&", indexOfBBOX);
-                const double upperLimitLat = 180;
-                const double lowerLimitLat = -180;
-                const double upperLimitLong = 85.0511287798;
-                const double lowerLimitLong = -85.0511287798;
+                const double upperLimitLong = 180;
+                const double lowerLimitLong = -180;
+                const double upperLimitLat = 85.0511287798;
+                const double lowerLimitLat = -85.0511287798;
                 var bbox = url.Substring(indexOfBBOX, endPos - indexOfBBOX);
                 var cordinates = bbox.Split(',');
 
@@ -576,10 +575,10 @@ namespace Core.Map
                     var top = double.Parse(cordinates[3], CultureInfo.InvariantCulture);
                     var bottom = double.Parse(cordinates[1], CultureInfo.InvariantCulture);
 
-                    if (right > upperLimitLat) right = upperLimitLat;
-                    if (left < lowerLimitLat) left = lowerLimitLat;
-                    if (top > upperLimitLong) top = upperLimitLong;
-                    if (bottom < lowerLimitLong) bottom = lowerLimitLong;
+                    if (right > upperLimitLong) right = upperLimitLong;
+                    if (left < lowerLimitLong) left = lowerLimitLong;
+                    if (top > upperLimitLat) top = upperLimitLat;
+                    if (bottom < lowerLimitLat) bottom = lowerLimitLat;
                     var newBBOX = FormattableString.Invariant($"{left},{bottom},{right},{top}");
                     var newBBOXUrl = url.Replace(bbox, newBBOX);
                     e.WebRequest = WebRequest.Create(newBBOXUrl);
