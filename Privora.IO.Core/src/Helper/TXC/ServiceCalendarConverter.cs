@@ -41,7 +41,7 @@ namespace Privora.IO.Core.Helper.TXC
                 // non-operation for all journeys.
                 if (serviceDayAssignment.UnspecifiedService == null && !serviceDayAssignment.VehicleJourneyRefs.IsNotNullOrEmpty())
                 {
-                    HasBankHolidayOperationDaysOfNonOperation(specialDayOperationDaysOfNonOperationForAllVehicleJourneys, bankHolidayOperationsDaysOfNonOperationForVehicleJourneys, opDay, operatingProfileDateType);
+                    AddBankHolidayOperationDaysOfNonOperation(specialDayOperationDaysOfNonOperationForAllVehicleJourneys, bankHolidayOperationsDaysOfNonOperationForVehicleJourneys, opDay, operatingProfileDateType);
                 }
 
                 var vehicleJourneyRefsInServiceCalendars = serviceDayAssignment.VehicleJourneyRefs;
@@ -50,8 +50,8 @@ namespace Privora.IO.Core.Helper.TXC
                 // journeys.
                 if (vehicleJourneyRefsInServiceCalendars.IsNotNullOrEmpty())
                 {
-                    HasSpecialDayOperationDaysOfOperation(specialDayOperationDaysOfOperationForVehicleJourneys, opDay, operatingProfileDateType.IsSpecialOperationDay, vehicleJourneyRefsInServiceCalendars);
-                    HasBankHolidayOperationDaysOfOperation(bankHolidayOperationsDaysOfOperationForVehicleJourneys, operatingProfileDateType, vehicleJourneyRefsInServiceCalendars);
+                    AddSpecialDayOperationDaysOfOperation(specialDayOperationDaysOfOperationForVehicleJourneys, opDay, operatingProfileDateType.IsSpecialOperationDay, vehicleJourneyRefsInServiceCalendars);
+                    AddBankHolidayOperationDaysOfOperation(bankHolidayOperationsDaysOfOperationForVehicleJourneys, operatingProfileDateType, vehicleJourneyRefsInServiceCalendars);
                 }
             }
 
@@ -218,7 +218,7 @@ namespace Privora.IO.Core.Helper.TXC
             }
         }
 
-        private static void HasBankHolidayOperationDaysOfOperation(Dictionary<string, OperatingDays> bankHolidayOperationsDaysOfOperationForVehicleJourneys, OperatingProfileDateType operatingProfileDateType,
+        private static void AddBankHolidayOperationDaysOfOperation(Dictionary<string, OperatingDays> bankHolidayOperationsDaysOfOperationForVehicleJourneys, OperatingProfileDateType operatingProfileDateType,
             List<string> vehicleJourneyRefsInServiceCalendars)
         {
             // Each holiday sets an empty marker string; only the presence of the property carries
@@ -254,7 +254,7 @@ namespace Privora.IO.Core.Helper.TXC
             }
         }
 
-        private static void HasSpecialDayOperationDaysOfOperation(Dictionary<string, OperatingDays> specialDayOperationDaysOfOperationForVehicleJourneys, ServiceCalendarOperatingDay opDay,
+        private static void AddSpecialDayOperationDaysOfOperation(Dictionary<string, OperatingDays> specialDayOperationDaysOfOperationForVehicleJourneys, ServiceCalendarOperatingDay opDay,
             bool isSpecialOperationDay,
             List<string> vehicleJourneyRefsInServiceCalendars)
         {
@@ -285,7 +285,7 @@ namespace Privora.IO.Core.Helper.TXC
             }
         }
 
-        private static void HasBankHolidayOperationDaysOfNonOperation(OperatingDays specialDayOperationDaysOfNonOperationForAllVehicleJourneys, OperatingDays bankHolidayOperationsDaysOfNonOperationForVehicleJourneys,
+        private static void AddBankHolidayOperationDaysOfNonOperation(OperatingDays specialDayOperationDaysOfNonOperationForAllVehicleJourneys, OperatingDays bankHolidayOperationsDaysOfNonOperationForVehicleJourneys,
             ServiceCalendarOperatingDay opDay, OperatingProfileDateType operatingProfileDateType)
         {
             if (operatingProfileDateType.IsChristmasDay)
@@ -302,11 +302,11 @@ namespace Privora.IO.Core.Helper.TXC
             }
             else if (operatingProfileDateType.IsSpecialOperationDay)
             {
-                HasSpecialDayOperationDaysOfNonOperation(specialDayOperationDaysOfNonOperationForAllVehicleJourneys, opDay);
+                AddSpecialDayOperationDaysOfNonOperation(specialDayOperationDaysOfNonOperationForAllVehicleJourneys, opDay);
             }
         }
 
-        private static void HasSpecialDayOperationDaysOfNonOperation(OperatingDays specialDayOperationDaysOfNonOperationForAllVehicleJourneys, ServiceCalendarOperatingDay opDay)
+        private static void AddSpecialDayOperationDaysOfNonOperation(OperatingDays specialDayOperationDaysOfNonOperationForAllVehicleJourneys, ServiceCalendarOperatingDay opDay)
         {
             var dateRange = new DateRange
             {
