@@ -67,7 +67,7 @@ namespace Core.Contract.Setting.WMSMapSetting
     {
         public OsDataHubMapType MapType { get; set; }
 
-        public int Projection { get; set; } = 3857;
+        public int Projection { get; set; } = Params.ProjectionDefinitions.WmsProjectionId;
 
         public string MapKey { get; set; }
     }

@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using ThinkGeo.Core;
+using Core.Contract.Params;
 using Core.Contract.Setting.WMSMapSetting;
 
 namespace Core.Map.Layers
@@ -13,7 +14,7 @@ namespace Core.Map.Layers
 
         public OsDataHubMapType MapType { get; set; } = OsDataHubMapType.Road;
 
-        public int MapTypeProjection { get; set; } = 3857;
+        public int MapTypeProjection { get; set; } = ProjectionDefinitions.WmsProjectionId;
 
         public string MapKey { get; set; }
 

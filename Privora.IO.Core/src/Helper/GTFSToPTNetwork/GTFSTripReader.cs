@@ -287,8 +287,8 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                     DepartureTime = x.DepartureTime?.ToPTTime() ?? MissingStopTime,
                     StopId = GTFSReaderData.StopIds[x.StopId],
                     NextStopId = nextStopTime == null ? MissingStopId : GTFSReaderData.StopIds[nextStopTime.StopId],
-                    NextStopArrivalTime = nextStopTime?.ArrivalTime?.ToPTTime() ?? MissingStopId,
-                    NextStopDepartureTime = nextStopTime?.DepartureTime?.ToPTTime() ?? MissingStopId
+                    NextStopArrivalTime = nextStopTime?.ArrivalTime?.ToPTTime() ?? MissingStopTime,
+                    NextStopDepartureTime = nextStopTime?.DepartureTime?.ToPTTime() ?? MissingStopTime
                 };
                 return currentTripTime;
             }).ToList();

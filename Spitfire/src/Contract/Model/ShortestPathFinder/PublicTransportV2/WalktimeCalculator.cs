@@ -397,7 +397,7 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
                     if (results[fromStopId][toStopId] != ignoreValue)
                     {
                         // For example, 540 seconds becomes 9 minutes.
-                        results[fromStopId][toStopId] /= 60.0;
+                        results[fromStopId][toStopId] /= MinutesToSecond;
                     }
                 }
             }
