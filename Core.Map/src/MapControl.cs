@@ -2846,9 +2846,9 @@ namespace Core.Map
                         // refreshed.
                         if (source is Sector sector)
                         {
-                            string key = ((Sector)sector).Parent.Id;
+                            string key = sector.Parent.Id;
                             var overlay = GetOverlay(key);
-                            refreshIds.Add(((Sector)sector).Parent.Id);
+                            refreshIds.Add(sector.Parent.Id);
                             ((LayerOverlay)overlay).Layers[sector.Id].IsVisible = source.IsVisible;
                             MapCache.RemoveCache(key);
                         }

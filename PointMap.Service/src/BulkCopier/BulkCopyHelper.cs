@@ -132,7 +132,7 @@ namespace PointMap.Service.BulkCopier
                         // gives chunkSize 10 and eleven passes with upper bounds 0 through 100.
                         DataTable dt2 = dt.Clone();
 
-                        int totalRows = (int)(dt.Rows.Count);
+                        int totalRows = dt.Rows.Count;
                         int intUpperbound = 0;
                         // Fewer than 10 rows gives chunkSize 0, so intUpperbound never grows and
                         // the loop does not end.

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Windows.Media;
 
 using PointMap.WPF.Extensions;
-using Drawing = System.Drawing;
 
 namespace PointMap.Wpf.Palette
 {
@@ -111,7 +110,7 @@ namespace PointMap.Wpf.Palette
             return new PaletteColor
             {
                 Name = String.Format("{0}, Lighter {1}%", pColor.Name, percent),
-                Color = ((Drawing.Color)pColor.Color.ToDrawingColor()).Lerp(((Drawing.Color)Colors.White.ToDrawingColor()), (float)((1.0/100)*percent)).ToMediaColor()
+                Color = pColor.Color.ToDrawingColor().Lerp(Colors.White.ToDrawingColor(), (float)((1.0/100)*percent)).ToMediaColor()
             };
         }
 
@@ -123,7 +122,7 @@ namespace PointMap.Wpf.Palette
             return new PaletteColor
             {
                 Name = String.Format("{0}, Darker {1}%", pColor.Name, percent),
-                Color = ((Drawing.Color)pColor.Color.ToDrawingColor()).Lerp(((Drawing.Color)Colors.Black.ToDrawingColor()), (float)((1.0 / 100) * percent)).ToMediaColor()
+                Color = pColor.Color.ToDrawingColor().Lerp(Colors.Black.ToDrawingColor(), (float)((1.0 / 100) * percent)).ToMediaColor()
             };
         }
 

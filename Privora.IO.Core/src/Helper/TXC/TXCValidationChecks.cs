@@ -34,7 +34,7 @@ namespace Privora.IO.Core.Helper.TXC
 
             // Network stops take precedence; existing stops only fill ids the network lacks.
             // Duplicate StopIds in the network make ToDictionary throw.
-            var stops = _network.Stops.ToDictionary(s => s.StopId, s => (Privora.IO.Contract.CIF.Lite.Stop)s);
+            var stops = _network.Stops.ToDictionary(s => s.StopId, s => s);
             _existingStops?.ForEach(s =>
             {
                 if (!stops.ContainsKey(s.StopId))
