@@ -42,8 +42,7 @@ namespace Core.Map.Layers
 
             // The layer name is built from MapType and projection, for example "Road_3857". MapKey
             // goes into the query unencoded.
-            var uri = new Uri($"https://api.os.uk/maps/raster/v1/zxy/{LayerType}/{zoomLevel}/{x}/{y}.jpg?key={MapKey}");
-            return uri;
+            return new Uri($"https://api.os.uk/maps/raster/v1/zxy/{LayerType}/{zoomLevel}/{x}/{y}.jpg?key={MapKey}");
         }
 
         /// <summary>

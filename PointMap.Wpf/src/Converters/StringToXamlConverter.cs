@@ -47,8 +47,7 @@ namespace PointMap.Wpf.Converters
                     xamlStream.Seek(0, SeekOrigin.Begin);
                     using (StreamReader reader = new StreamReader(xamlStream))
                     {
-                        string xaml = reader.ReadToEnd();
-                        return xaml;
+                        return reader.ReadToEnd();
                     }
                 }
             }

@@ -258,8 +258,7 @@ namespace Privora.IO.Core.Importers
             {
                 return new TransXChange();
             }
-            var trans = converter.Convert();
-            return trans;
+            return converter.Convert();
         }
         public virtual PTNetwork CreatePTNetwork()
         {

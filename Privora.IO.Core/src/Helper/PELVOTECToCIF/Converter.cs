@@ -101,8 +101,7 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
             var stanox = "9100" + line.Substring(2, 7);
             var arrTime = CIFLine.StringToDateTime(line.Substring(15, 4));
             var pt = line.Substring(19, 3);
-            var qtd = new QTLine(stanox, arrTime, pt, CIFTimingPointIndicator.T0, CIFFareStageIndicator.F0);
-            return qtd;
+            return new QTLine(stanox, arrTime, pt, CIFTimingPointIndicator.T0, CIFFareStageIndicator.F0);
         }
 
         private static QILine ParseInitialiseFixLi(string line)
@@ -128,9 +127,7 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
                 }
 
                 var pt = line.Substring(33, 3);
-                var qld = new QILine(stanox, arrTime, depTime, str == "d" ? CIFActivity.S : (str == "u" ? CIFActivity.P : CIFActivity.B), pt, CIFTimingPointIndicator.T0, CIFFareStageIndicator.F0);
-
-                return qld;
+                return new QILine(stanox, arrTime, depTime, str == "d" ? CIFActivity.S : (str == "u" ? CIFActivity.P : CIFActivity.B), pt, CIFTimingPointIndicator.T0, CIFFareStageIndicator.F0);
             }
             return null;
         }
@@ -140,9 +137,7 @@ namespace Privora.IO.Core.Helper.PELVOTECToCIF
             var stanox = "9100" + line.Substring(2, 7);
             var depTime = CIFLine.StringToDateTime(line.Substring(15, 4));
             var pt = line.Substring(19, 3);
-            var qod = new QOLine(stanox, depTime, pt, CIFTimingPointIndicator.T0, CIFFareStageIndicator.F0);
-
-            return qod;
+            return new QOLine(stanox, depTime, pt, CIFTimingPointIndicator.T0, CIFFareStageIndicator.F0);
         }
 
         private static string ParseBxOperator(string line)

@@ -88,8 +88,7 @@ namespace Privora.IO.Core.Importers.Tabular
             // Example: Jet with "dBASE IV" and folder C:\d gives
             // "Provider=Microsoft.Jet.OLEDB.4.0;Extended Properties='dBASE IV';Data
             // Source='C:\d'".
-            var connStr = string.Join(";", builder);
-            return connStr;
+            return string.Join(";", builder);
         }
 
         public AccessReaderEngine Type => _accessReaderEngine;

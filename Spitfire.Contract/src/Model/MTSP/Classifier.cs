@@ -157,8 +157,7 @@ namespace Spitfire.Contract.Model.MTSP
                 MoveNode(bestIndex,bestCluster);
             }
 
-            var result = new List<int>(_cluster);
-            return result;
+            return new List<int>(_cluster);
         }
 
         private void MoveNode(int nodeCandidate,int clusterCandidate)

@@ -20,8 +20,7 @@ namespace Spitfire.Engine.Services
         public OrderedRouteTripsOutput GetOrderedRouteTrips(IEnumerable<TripHeader> tripHeaders)
         {
             var sameSequenceRoutes = GroupTripHeaderBySameSequence(tripHeaders);
-            var result = GetOrderedTrips(sameSequenceRoutes);
-            return result;
+            return GetOrderedTrips(sameSequenceRoutes);
         }
 
         private OrderedRouteTripsOutput GetOrderedTrips(Dictionary<int, Dictionary<int, List<TripHeader>>> sameSequenceRoute)

@@ -40,10 +40,8 @@ namespace Spitfire.Engine.PublicTransportV2.Raptor
             // The pruner stops the search from going past maxArrivalTime once the destination
             // stops are reached.
             var pruner = new TargetPrunerForward(destinations.Select(x => x.StopId), maxArrivalTime);
-            var result = RunRaptorKernel(TimeDirection.Forward, origin.StopId, pruner, departureTime,
+            return RunRaptorKernel(TimeDirection.Forward, origin.StopId, pruner, departureTime,
                 maxInterchange, maxWaitingTime, interchangePenalty, savePath, cancellationToken);
-
-            return result;
         }
 
         protected override float AddSubMinutes(float currentArrivalTime, float minutes)
@@ -94,10 +92,8 @@ namespace Spitfire.Engine.PublicTransportV2.Raptor
             if (maxJourneyTime.HasValue)
                 minDepartureTime = TimeUtils.SubtractMinutes(arrivalTime, maxJourneyTime.Value);
             var pruner = new TargetPrunerBackward(origins.Select(x => x.StopId), minDepartureTime);
-            var results = RunRaptorKernel(TimeDirection.Backward, destination.StopId, pruner,
+            return RunRaptorKernel(TimeDirection.Backward, destination.StopId, pruner,
                 arrivalTime, maxInterchange, maxWaitingTime, interchangePenalty, savePath, cancellationToken);
-
-            return results;
         }
 
         protected override float AddSubMinutes(float currentArrivalTime, float minutes)

@@ -92,8 +92,7 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
         {
             var (hours1, minutes1) = GetHoursMinutes(time1);
             var (hours2, minutes2) = GetHoursMinutes(time2);
-            var timeDifference = (hours1 * 60 + minutes1 - (hours2 * 60 + minutes2));
-            return timeDifference;
+            return hours1 * 60 + minutes1 - (hours2 * 60 + minutes2);
         }
 
         public static short Round(float time)
