@@ -60,9 +60,9 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
         internal List<TripTime> this[int index] => TripHeadersDictionary[index].TripTimes;
 
         /// <summary>
-        /// Leg stop indexes refer to trips in original order. Backward legs have FromStopIndex
-        /// after ToStopIndex, so the slice is taken forward and reversed: from 5 to 2 takes indexes
-        /// 2 to 5, then reverses them.
+        /// Leg stop indexes refer to the trip times as held here, already reversed for a backward
+        /// search. Backward legs have FromStopIndex after ToStopIndex, so the slice is taken forward
+        /// and reversed: from 5 to 2 takes indexes 2 to 5, then reverses them.
         /// </summary>
         internal IEnumerable<TripTime> SubTrip(JourneyLeg leg)
         {
