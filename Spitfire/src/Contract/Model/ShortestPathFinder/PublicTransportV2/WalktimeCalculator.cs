@@ -25,7 +25,7 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
         private const float MinutesToSecond = 60f;
 
         /// <summary>
-        /// Meters per minute, per the constructor documentation; used as the divisor in GetTime, so
+        /// Meters per second, as BaseCalculationParams.WalkSpeed; used as the divisor in GetTime, so
         /// zero would give infinite times.
         /// </summary>
         private readonly double _walkSpeed;
@@ -48,7 +48,7 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
         ///     Contains parameters that are used when using raptor for system accessibility.
         /// </summary>
         /// <param name="walkSpeed">
-        ///     Walk speed in meters per minute.
+        ///     Walk speed in meters per second.
         /// </param>
         /// <param name="walkVarianceWhenNotOnNetwork">
         ///     Variance used when calculating euclidean distance and no road network to refer to.
@@ -370,7 +370,7 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
         }
 
         /// <summary>
-        ///     Calculate travel time in seconds using the crow's fly formula.
+        ///     Calculate travel time in minutes using the crow's fly formula.
         /// </summary>
         /// <param name="distance">
         ///     Distance in meters.
@@ -379,7 +379,7 @@ namespace Spitfire.Contract.Model.ShortestPathFinder.PublicTransportV2
         private float GetTime(double distance)
         {
             // The variance stretches straight-line distance to approximate a path. For example,
-            // 1200 m × 1.2 / 80 m/min gives 18, and 18 / 60 gives 0.3.
+            // 1200 m × 1.2 / 1.33 m/s gives 1083 s, and 1083 / 60 gives 18 minutes.
             return (float)(distance * _walkVarianceWhenNotOnNetwork / _walkSpeed) / MinutesToSecond;
         }
 
