@@ -20,29 +20,8 @@ namespace Privora.IO.Core.Helper.TXCToPT
         
         private static void InitializeBankHolidays(DateTime startDate)
         {
-            BankHolidays = new Dictionary<string, DateTime>
-            {
-                { "NewYearsDay", new DateTime(startDate.Year, 1, 1) },
-                { "Jan2ndScotland", new DateTime(startDate.Year, 1, 2) },
-                { "GoodFriday", DateTimeHelper.EasterSunday(startDate.Year).AddDays(-2) },
-                { "StAndrewsDay", new DateTime(startDate.Year, 11, 30) },
-                { "EasterMonday", DateTimeHelper.EasterSunday(startDate.Year).AddDays(1) },
-                { "MayDay", DateTimeHelper.GetFirstMondayInMonth(startDate.Year, 5) },
-                
-                {
-                    "SpringBank",
-                    startDate.Year == 2022
-                        ? new DateTime(2022, 6, 2)
-                        : DateTimeHelper.GetLastMondayInMonth(startDate.Year, 5)
-                },
-                
-                { "LateSummerBankHolidayNotScotland", DateTimeHelper.GetLastMondayInMonth(startDate.Year, 8) },
-                { "AugustBankHolidayScotland", DateTimeHelper.GetFirstMondayInMonth(startDate.Year, 8) },
-                { "ChristmasDay", new DateTime(startDate.Year, 12, 25) },
-                { "BoxingDay", new DateTime(startDate.Year, 12, 26) },
-                { "ChristmasEve", new DateTime(startDate.Year, 12, 24) },
-                { "NewYearsEve", new DateTime(startDate.Year, 12, 31) }
-            };
+            BankHolidays = HolidaysOfYear(startDate.Year);
+            var nextYearHolidays = HolidaysOfYear(startDate.Year + 1);
             
             // Roll each holiday that falls earlier in the year than startDate forward one year, so
             // every entry is the next occurrence on or after startDate. For example, with
@@ -52,7 +31,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
             var copyHolidays = new Dictionary<string, DateTime>();
             foreach (var holiday in BankHolidays)
                 if (holiday.Value.DayOfYear < startDate.DayOfYear)
-                    copyHolidays.Add(holiday.Key, GetNextYearHoliday(holiday.Key, holiday.Value));
+                    copyHolidays.Add(holiday.Key, nextYearHolidays[holiday.Key]);
                 else
                     copyHolidays.Add(holiday.Key, holiday.Value);
 
@@ -92,20 +71,31 @@ namespace Privora.IO.Core.Helper.TXCToPT
         }
 
 
-        private static DateTime GetNextYearHoliday(string key, DateTime date)
+        private static Dictionary<string, DateTime> HolidaysOfYear(int year)
         {
-            var year = date.Year + 1;
-            switch (key)
+            return new Dictionary<string, DateTime>
             {
-                case "GoodFriday": return DateTimeHelper.EasterSunday(year).AddDays(-2);
-                case "EasterMonday": return DateTimeHelper.EasterSunday(year).AddDays(1);
-                case "MayDay": return DateTimeHelper.GetFirstMondayInMonth(year, 5);
-                case "SpringBank":
-                    return year == 2022 ? new DateTime(2022, 6, 2) : DateTimeHelper.GetLastMondayInMonth(year, 5);
-                case "LateSummerBankHolidayNotScotland": return DateTimeHelper.GetLastMondayInMonth(year, 8);
-                case "AugustBankHolidayScotland": return DateTimeHelper.GetFirstMondayInMonth(year, 8);
-                default: return date.AddYears(1);
-            }
+                { "NewYearsDay", new DateTime(year, 1, 1) },
+                { "Jan2ndScotland", new DateTime(year, 1, 2) },
+                { "GoodFriday", DateTimeHelper.EasterSunday(year).AddDays(-2) },
+                { "StAndrewsDay", new DateTime(year, 11, 30) },
+                { "EasterMonday", DateTimeHelper.EasterSunday(year).AddDays(1) },
+                { "MayDay", DateTimeHelper.GetFirstMondayInMonth(year, 5) },
+                
+                {
+                    "SpringBank",
+                    year == 2022
+                        ? new DateTime(2022, 6, 2)
+                        : DateTimeHelper.GetLastMondayInMonth(year, 5)
+                },
+                
+                { "LateSummerBankHolidayNotScotland", DateTimeHelper.GetLastMondayInMonth(year, 8) },
+                { "AugustBankHolidayScotland", DateTimeHelper.GetFirstMondayInMonth(year, 8) },
+                { "ChristmasDay", new DateTime(year, 12, 25) },
+                { "BoxingDay", new DateTime(year, 12, 26) },
+                { "ChristmasEve", new DateTime(year, 12, 24) },
+                { "NewYearsEve", new DateTime(year, 12, 31) }
+            };
         }
 
         public static bool CheckForCircularDirection(List<string> stopsAndTimingLinks)
