@@ -1211,15 +1211,7 @@ namespace Core.Map
                 // query runs again once. Any other error is wrapped.
                 if (IsSqlTypeGeometryException(ex) && !_isRetryingSelect)
                 {
-                    _isRetryingSelect = true;
-                    try
-                    {
-                        return Select(position);
-                    }
-                    finally
-                    {
-                        _isRetryingSelect = false;
-                    }
+                    return RetrySelectOnce(() => Select(position));
                 }
 
                 throw new CoreGenericException(ex.Message, Edition.Standard, ex, false);
@@ -1247,6 +1239,23 @@ namespace Core.Map
 
             // Returns at most one feature. Distances assume metre map units, which Initiates sets.
             return featureLayer.QueryTools.GetFeaturesNearestTo(position, GeographyUnit.Meter, 1, columnsNames, searchRadius, DistanceUnit.Meter);
+        }
+
+        /// <summary>
+        /// Runs a selection again after the overlapping-edges geometry error; a second error in
+        /// that run is not retried.
+        /// </summary>
+        private static FeatureCollection RetrySelectOnce(Func<FeatureCollection> select)
+        {
+            _isRetryingSelect = true;
+            try
+            {
+                return select();
+            }
+            finally
+            {
+                _isRetryingSelect = false;
+            }
         }
 
         public FeatureCollection Select(Feature[] shapeFeatures)
@@ -1312,15 +1321,7 @@ namespace Core.Map
                 {
                     if (IsSqlTypeGeometryException(ex) && !_isRetryingSelect)
                     {
-                        _isRetryingSelect = true;
-                        try
-                        {
-                            return Select(shapeFeatures);
-                        }
-                        finally
-                        {
-                            _isRetryingSelect = false;
-                        }
+                        return RetrySelectOnce(() => Select(shapeFeatures));
                     }
 
                     throw new CoreGenericException(ex.Message, Edition.Standard, ex, false);
@@ -1372,15 +1373,7 @@ namespace Core.Map
             {
                 if (IsSqlTypeGeometryException(ex) && !_isRetryingSelect)
                 {
-                    _isRetryingSelect = true;
-                    try
-                    {
-                        return Select(position, boundaryLayer);
-                    }
-                    finally
-                    {
-                        _isRetryingSelect = false;
-                    }
+                    return RetrySelectOnce(() => Select(position, boundaryLayer));
                 }
 
                 throw new CoreGenericException(ex.Message, Edition.Standard, ex, false);
