@@ -219,8 +219,7 @@ namespace Privora.IO.Contract
             try
             {
                 // Numeric codes go to the table below rather than being parsed as raw enum values.
-                string trimmed = direction == null ? String.Empty : direction.Trim();
-                if (trimmed.Length > 0 && (Char.IsDigit(trimmed[0]) || trimmed[0] == '-' || trimmed[0] == '+'))
+                if (int.TryParse(direction, out _))
                     throw new FormatException();
                 return (CIFDirection)Enum.Parse(typeof(CIFDirection), direction, true);
             }
