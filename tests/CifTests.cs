@@ -89,6 +89,7 @@ namespace GARLELIO.Tests
         [InlineData("QI490000002B  08100811B", "QI490000009Z  08100811B", "Missed NaPTAN codes: 1\n  490000009Z")]
         [InlineData("2Bus             I", "", "Import problems: 1\n  short QS line (47 of 65): QSNBRB 00010220240108202406300000011 A1        ")]
         [InlineData("QT490000003C  0825   T1F0\n", "", "Import problems: 1\n  QS without QT before: QSNBRB 000102")]
+        [InlineData("QI490000002B  08100811B   T1F0", "QI490000002B  08100811B   T1F0\nQI490000002B  08120812B   T1F0\nQI490000002B  08140814B   T1F0", "Master routes: 2\n  1: 490000001A 490000002B 490000003C\n")]
         public void CheckReportsEachPlantedFault(string present, string replacement, string report)
         {
             var (code, output) = Run("cif-check", Planted(present, replacement), TempPath(".cif"));

@@ -514,7 +514,9 @@ namespace Privora.IO.Contract
 						{
 							journey.Stops.RemoveAt(i + 1);
 						}
-						
+						// The stop shifted into place is compared again, so a run of three or
+						// more comes down to one.
+						i--;
 					}
 					
 				}
