@@ -109,6 +109,15 @@ namespace GARLELIO.Tests
             var target = TempPath(".cif");
             Assert.Contains("Week days outside the operating period: 0", Run("cif-check", path, target).Output);
             Assert.Equal("1100000", File.ReadAllLines(target).Single(l => l.StartsWith("QSNBRB 000102")).Substring(29, 7));
+
+            // Cut to a week from a Wednesday: the Monday it holds has no service.
+            var week = new CIFImporter(Planted("QE20240401202404050", "QE20240115202401150"), new List<Command>()).Import();
+            week.CleanUp(new DateTime(2024, 1, 10), new DateTime(2024, 1, 16));
+            Assert.False(week.Journeys[0].Header.IsOperatesOnMonday);
+
+            // An exception on the first day of a journey's period stays.
+            Run("cif-check", Planted("QE20240401202404050", "QE20240108202401080"), target);
+            Assert.Contains("QE20240108202401080", File.ReadAllLines(target));
         }
 
         [Fact]

@@ -579,12 +579,12 @@ namespace Privora.IO.Contract
 				// no exception must be out of bound of QS
 				journey.ExceptionLines = journey.ExceptionLines
 											.Where(je => 
-													(je.StartOfExceptionalPeriod.Ticks > journey.Header.StartDateOfOperation.Ticks &&
-													 je.StartOfExceptionalPeriod.Ticks < journey.Header.EndDateOfOperation.Ticks) ||
-													(je.EndOfExceptionalPeriod.Ticks > journey.Header.StartDateOfOperation.Ticks &&
-													 je.EndOfExceptionalPeriod.Ticks < journey.Header.EndDateOfOperation.Ticks) ||
-													(je.EndOfExceptionalPeriod.Ticks > journey.Header.EndDateOfOperation.Ticks &&
-													 je.StartOfExceptionalPeriod.Ticks < journey.Header.StartDateOfOperation.Ticks)
+													(je.StartOfExceptionalPeriod.Ticks >= journey.Header.StartDateOfOperation.Ticks &&
+													 je.StartOfExceptionalPeriod.Ticks <= journey.Header.EndDateOfOperation.Ticks) ||
+													(je.EndOfExceptionalPeriod.Ticks >= journey.Header.StartDateOfOperation.Ticks &&
+													 je.EndOfExceptionalPeriod.Ticks <= journey.Header.EndDateOfOperation.Ticks) ||
+													(je.EndOfExceptionalPeriod.Ticks >= journey.Header.EndDateOfOperation.Ticks &&
+													 je.StartOfExceptionalPeriod.Ticks <= journey.Header.StartDateOfOperation.Ticks)
 											).ToList();
 
 				// no exception exception must start before QS start date
@@ -643,15 +643,16 @@ namespace Privora.IO.Contract
 
 		private void UpdateWorkingDaysForLessThasAWeekRunners(DateTime startOfPeriod)
 		{
-			// The weekday dates come from the Monday-based week containing the start date.
-			// Exceptions are tested against those seven dates only.
-			var monday = startOfPeriod.StartOfWeek(DayOfWeek.Monday);
-			var tuesday = monday.AddDays(1);
-			var wednesday = monday.AddDays(2);
-			var thursday = monday.AddDays(3);
-			var friday = monday.AddDays(4);
-			var saturday = monday.AddDays(5);
-			var sunday = monday.AddDays(6);
+			// Each weekday's date is its first one from the start date on, so the seven dates are
+			// the days of the period. Exceptions are tested against those seven dates only.
+			DateTime FirstOnOrAfterStart(DayOfWeek day) => startOfPeriod.AddDays(((int)day - (int)startOfPeriod.DayOfWeek + 7) % 7);
+			var monday = FirstOnOrAfterStart(DayOfWeek.Monday);
+			var tuesday = FirstOnOrAfterStart(DayOfWeek.Tuesday);
+			var wednesday = FirstOnOrAfterStart(DayOfWeek.Wednesday);
+			var thursday = FirstOnOrAfterStart(DayOfWeek.Thursday);
+			var friday = FirstOnOrAfterStart(DayOfWeek.Friday);
+			var saturday = FirstOnOrAfterStart(DayOfWeek.Saturday);
+			var sunday = FirstOnOrAfterStart(DayOfWeek.Sunday);
 
 			var redundantJourneyIndexes = new HashSet<int>();
 			for (var i = 0; i < Journeys.Count; i++)
