@@ -985,6 +985,7 @@ namespace Privora.IO.Contract
 		    QWLines.AddRange(newPt.QWLines);
 		    QCLines.AddRange(newPt.QCLines);
 		    ZSLines.AddRange(newPt.ZSLines);
+		    ZTLines.AddRange(newPt.ZTLines);
 		    UnknownLines.AddRange(newPt.UnknownLines);
 		    PreprocessCommands.AddRange(newPt.PreprocessCommands);
 		    Exceptions.AddRange(newPt.Exceptions);
