@@ -169,6 +169,8 @@ namespace GARLELIO.Tests
         [InlineData("QO490000003C  0900", "QO490000003C  09x0", "QSGroupStructureException: QO Length is not right")]
         [InlineData("QBN490000003C  532000  181000", "QBN490000003C  532000  18x000", "QLGroupStructureException: The structure of line is not right")]
         [InlineData("QSNBRB 00010220240108202406300000011 A1        2Bus             I", "QSNBRB 00010220240108202406300000011 A1        2Bus             9", "RouteDirectionException: Could not find direction name:9")]
+        [InlineData("QT490000001A  0930   T1F0\n", "", "QSGroupStructureException: Unclosed QS Group, QS Header: QSNBRB 000102")]
+        [InlineData("QT490000003C  0825   T1F0\n", "QT490000003C  0825   T1F0\nQO490000003C  0830   T1F0\n", "routes: 2, trips: 2, times: 6")]
         public void LiteImporterLogsPlantedFaults(string present, string replacement, string log)
         {
             var (_, output) = Run("cif-lite", Planted(present, replacement));

@@ -246,12 +246,14 @@ namespace Privora.IO.Core.Importers
                                 previousRecordIdentifier != RecordIdentifier.QS
                                     ? $"QO Line without QS header. QO Line: {_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}"
                                     : $"QO Length is not right. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QO line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
-                            for (int j = qSStartRow; j <= i; j++)
+                            // A stray record after a closed block goes alone; the block stays.
+                            for (int j = previousRecordIdentifier == RecordIdentifier.QT ? i : qSStartRow; j <= i; j++)
                             {
                                 _linesQs[j] = "Ignore";
                             }
                         }
-                        previousRecordIdentifier = RecordIdentifier.QO;
+                        // A stray record leaves the block before it closed.
+                        previousRecordIdentifier = previousRecordIdentifier == RecordIdentifier.QT ? RecordIdentifier.QT : RecordIdentifier.QO;
                         qoQiLocation = _linesQs[i] != "Ignore" ? _linesQs[i].QSStopLocation() : string.Empty;
                         break;
 
@@ -294,12 +296,12 @@ namespace Privora.IO.Core.Importers
                                     _network.AddLog(LogType.QSGroupStructureException, $"QI times aren't not right. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QI line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
                                     break;
                             }
-                            for (int j = qSStartRow; j <= i; j++)
+                            for (int j = previousRecordIdentifier == RecordIdentifier.QT ? i : qSStartRow; j <= i; j++)
                             {
                                 _linesQs[j] = "Ignore";
                             }
                         }
-                        previousRecordIdentifier = RecordIdentifier.QI;
+                        previousRecordIdentifier = previousRecordIdentifier == RecordIdentifier.QT ? RecordIdentifier.QT : RecordIdentifier.QI;
                         continue;
                     case RecordIdentifier.QT:
                         var qtResult = _linesQs[i].Check();
@@ -309,7 +311,7 @@ namespace Privora.IO.Core.Importers
                             _network.AddLog(LogType.QSGroupStructureException, previousRecordIdentifier != RecordIdentifier.QI && previousRecordIdentifier != RecordIdentifier.QO
                                  ? $"QT Line should come after QO/QI Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QT line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}"
                                  : $"QT Length is not right. QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}, QT line:{_linesQs[i].Substring(0, Math.Min(65, _linesQs[i].Length))}");
-                            for (int j = qSStartRow; j <= i; j++)
+                            for (int j = previousRecordIdentifier == RecordIdentifier.QT ? i : qSStartRow; j <= i; j++)
                             {
                                 _linesQs[j] = "Ignore";
                             }
@@ -344,8 +346,18 @@ namespace Privora.IO.Core.Importers
                         // through QT inclusive). For a block at rows 10..14 this appends "005",
                         // making the header 68 characters, which later steps read back with
                         // Substring(65, 3).
-                        _linesQs[qSStartRow] = (_linesQs[qSStartRow] == "Ignore" ? _linesQs[qSStartRow] : _linesQs[qSStartRow].TrimEnd().TrimEnd('\r', '\n') + $"{i - qSStartRow + 1:000}");
+                        _linesQs[qSStartRow] = (_linesQs[qSStartRow] == "Ignore" || _linesQs[i] == "Ignore" ? _linesQs[qSStartRow] : _linesQs[qSStartRow].TrimEnd().TrimEnd('\r', '\n') + $"{i - qSStartRow + 1:000}");
                         break;
+                }
+            }
+            // A last block that never reached its QT is unclosed too, and is dropped like one
+            // that a new QS cuts short.
+            if (!ignoreRest && previousRecordIdentifier != RecordIdentifier.QT && previousRecordIdentifier != RecordIdentifier.QP)
+            {
+                _network.AddLog(LogType.QSGroupStructureException, $"Unclosed QS Group, QS Header: {_linesQs[qSStartRow].Substring(0, Math.Min(65, _linesQs[qSStartRow].Length))}");
+                for (int j = qSStartRow; j < _linesQs.Count; j++)
+                {
+                    _linesQs[j] = "Ignore";
                 }
             }
             // Drops the "Ignore" markers by their first two letters compared case-insensitively,
