@@ -81,6 +81,23 @@ namespace GARLELIO.Tests
             Assert.Contains("  Trip T3 days 0000011: S1@0900 S4@0915\n  Trip T3 days 0000011: S1@0930 S4@0945\n", output);
         }
 
+        [Fact]
+        public void ARouteOfAnUnmappedTypeIsSuspendedInEachOfItsPatterns()
+        {
+            var feed = CopyFeed();
+            // T4 runs R1 outbound against its stop order, so the route splits into two patterns.
+            File.AppendAllText(Path.Combine(feed, "trips.txt"), "R1,WK,T4,\"Town, Centre\",0\n");
+            File.AppendAllText(Path.Combine(feed, "stop_times.txt"), "T4,12:00:00,12:00:00,S3,1\nT4,12:10:00,12:10:00,S1,2\n");
+            var gtfs = new GTFSReader().Read(feed);
+            var types = gtfs.Routes.Where(r => r.Id == "R2").ToDictionary(r => r.Type, r => Privora.IO.Contract.CIF.Lite.VehicleType.Bus);
+
+            var network = new Privora.IO.Core.Helper.GTFSToPTNetwork.Converter(gtfs, types).Convert(new DateTime(2024, 1, 1), new DateTime(2024, 1, 7));
+
+            var routes = network.RouteHeaders.Where(r => r.Code == "R1").ToList();
+            Assert.Equal(3, routes.Count);
+            Assert.All(routes, r => Assert.True(r.Suspend));
+        }
+
         [Theory]
         [InlineData("v1")]
         [InlineData("v2")]

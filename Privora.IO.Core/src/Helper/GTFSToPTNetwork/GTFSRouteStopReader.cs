@@ -95,6 +95,7 @@ namespace Privora.IO.Core.Helper.GTFSToPTNetwork
                             ServiceId = routeHeader.ServiceId,
                             Service = routeHeader.Service,
                             RouteDirectionId = routeHeader.RouteDirectionId,
+                            Suspend = routeHeader.Suspend,
                         };
                         maxRouteHeaderId++;
                     }
