@@ -61,6 +61,12 @@ namespace GARLELIO.Tests
             Assert.Equal(new[] { "Bus", "Bus" }, journeys.Select(j => j.Header.VehicleType));
             Assert.Equal(new[] { "1 0730 0100BRA001+0 0100BRA002+4 0100BRA003+6", "2 0800 0100BRA001+0 0100BRA002+4 0100BRA003+6" },
                 journeys.Select(j => $"{j.Header.RouteNumberId} {j.DepartureTime:HHmm} " + string.Join(" ", j.Stops.Select(s => $"{s.Location}+{s.RunTime}"))));
+
+            // Deleting the bank-holiday-only journeys keeps the others.
+            var kept = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(kept);
+            Privora.IO.Core.Helper.TXCtoCIFHelper.TXCtoCifByVehicleType(new[] { TxcSample }, kept, new Dictionary<string, string> { ["bus"] = "Bus" }, new List<string>(), deleteBankHolidayOnly: true);
+            Assert.Equal(2, Journeys(Path.Combine(kept, "Bus_1.cif")).Count);
         }
 
         [Fact]

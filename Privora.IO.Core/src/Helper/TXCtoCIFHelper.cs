@@ -97,8 +97,8 @@ namespace Privora.IO.Core.Helper
 
                 if (deleteBankHolidayOnly)
                 {
-                    // When deleteBankHolidayOnly is set, only bank-holiday journeys are kept.
-                    journeys = journeys.Where(j => j.Header.BankHoliday == CIFBankHolidayType.B).ToList();
+                    // When deleteBankHolidayOnly is set, bank-holiday-only journeys are dropped.
+                    journeys = journeys.Where(j => j.Header.BankHoliday != CIFBankHolidayType.B).ToList();
                 }
 
                 var journeysGroupByVehicleType = journeys.GroupBy(j => j.Header.VehicleType).Select(grp => grp.ToList()).ToList().Where(j => j.Any());
