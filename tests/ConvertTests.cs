@@ -92,6 +92,12 @@ namespace GARLELIO.Tests
             output = Run("txc-to-lite", easter, "2024-04-01", "2024-04-07").Output;
             Assert.Contains("Trip VJ2 Bus days 1000010 2024-04-01 to 2024-04-07:", output);
 
+            // Each of an operator's accessibility bookings gets an id of its own.
+            var bookings = TempPath(".xml", File.ReadAllText(TxcSample).Replace("</OperatorShortName>",
+                "</OperatorShortName><AccessibilityBooking><BookingMethod>phone</BookingMethod></AccessibilityBooking><AccessibilityBooking><BookingMethod>web</BookingMethod></AccessibilityBooking>"));
+            var network = new Privora.IO.Core.Helper.TXCToPT.Converter(new Privora.IO.Core.Helper.TXC.TxcReferencesChecker(), bookings, new DateTime(2024, 1, 8), new DateTime(2024, 1, 15), "").ConvertSync();
+            Assert.Equal(new[] { 1, 2, 3, 4 }, network.Services.SelectMany(s => s.OperatorAccessibilityBookings).Select(b => b.Id));
+
             // Before the operating period every service is left out.
             (code, output) = Run("txc-to-lite", TxcSample, "2023-01-02", "2023-01-08");
             Assert.Contains("Stops: 0, services: 0, routes: 0, trips: 0", output);

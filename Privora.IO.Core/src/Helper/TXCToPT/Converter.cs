@@ -1023,7 +1023,7 @@ namespace Privora.IO.Core.Helper.TXCToPT
                         {
                             accessibilityBookings.Add(new OperatorAccessibilityBooking
                             {
-                                Id = AccessibilityBookingId,
+                                Id = AccessibilityBookingId++,
                                 WheelchairBookingRequired = @operator.AccessibilityBookings[i].WheelchairBookingRequired,
                                 BookingMethod = @operator.AccessibilityBookings[i].BookingMethod,
                                 BookingUrl = @operator.AccessibilityBookings[i].BookingUrl,
