@@ -70,6 +70,17 @@ namespace GARLELIO.Tests
 
             Assert.Equal(1, refused.Code);
             Assert.Contains("password", refused.Output.Split('\n', StringSplitOptions.RemoveEmptyEntries).Last(), StringComparison.OrdinalIgnoreCase);
+
+            // A folder entry of its own makes the folder and no file.
+            var withFolder = Path.Combine(_folder, "folder.zip");
+            using (var archive = System.IO.Compression.ZipFile.Open(withFolder, System.IO.Compression.ZipArchiveMode.Create))
+            {
+                archive.CreateEntry("docs/");
+                using var entry = new StreamWriter(archive.CreateEntry("docs/a.txt").Open());
+                entry.Write("third");
+            }
+            Assert.Equal(0, Run("unzip-protected", withFolder, Path.Combine(_folder, "docs"), "secret").Code);
+            Assert.Equal("third", File.ReadAllText(Path.Combine(_folder, "docs", "docs", "a.txt")));
         }
 
         [Fact]

@@ -107,6 +107,12 @@ namespace Core.Service.RequirementsChecker.Operations
                             DirectoryService.CreateDirectory(Path.Combine(input.DestinationDirectory, fullPath));
                         }
 
+                        // A folder entry has nothing to write once its folder is made.
+                        if (theEntry.IsDirectory)
+                        {
+                            continue;
+                        }
+
                         result.Progress = ReportProgress("Fetching \'" + fileName + "\'");
                   
                         result.Progress = ReportProgress("Unzipping \'" + fileName + "\'");
