@@ -1624,7 +1624,7 @@ namespace Spitfire.Contract
                         case Instruction.DoNotTurnAround:
                             if (features.ContainsKey(restriction.SecondLinkId))
                             {
-                                AddMandatoryTurnRestrictionToGraph(graph, feature.Value, features[restriction.SecondLinkId]);
+                                AddNoTurnRestrictionToGraph(graph, feature.Value, features[restriction.SecondLinkId]);
                             }
                             break;
 
@@ -1632,7 +1632,7 @@ namespace Spitfire.Contract
                         case Instruction.GoForwardOrOnlyTurn:
                             if (features.ContainsKey(restriction.SecondLinkId))
                             {
-                                AddNoTurnRestrictionToGraph(graph, feature.Value, features[restriction.SecondLinkId]);
+                                AddMandatoryTurnRestrictionToGraph(graph, feature.Value, features[restriction.SecondLinkId]);
                             }
                             break;
                     }

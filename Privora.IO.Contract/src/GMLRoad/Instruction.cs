@@ -26,12 +26,12 @@ namespace Privora.IO.Contract.GMLRoad
         turnRight = OneWay,
         onlyleft = MandatoryTurn,
         arriveLeft = MandatoryTurn,
-        DoNotTurnLeft = MandatoryTurn,
         onlyright = NoTurn,
         arriveRight = NoTurn,
-        GoForward = NoTurn,
-        DoNotTurnRight = ComplexMandatoryTurn,
-        GoForwardOrOnlyTurn = ComplexNoTurn,
+        DoNotTurnLeft = NoTurn,
+        DoNotTurnRight = ComplexNoTurn,
+        GoForward = MandatoryTurn,
+        GoForwardOrOnlyTurn = ComplexMandatoryTurn,
         DoNotTurnBack = RightTurn + 1,
         DoNotTurnAround
     }
