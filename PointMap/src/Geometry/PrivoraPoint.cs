@@ -223,7 +223,10 @@ namespace PointMap.Geometry
 		{
 			Id = Id,
 			XCoord = XCoord,
-			YCoord = YCoord
+			YCoord = YCoord,
+			Z = Z,
+			Is3D = Is3D,
+			MatchId = MatchId
 		};
 	}
 }
