@@ -32,7 +32,7 @@ namespace Spitfire.Contract
                 AddCsvHeader(filename, headerString, ignoreColumns);
             }
             // The header and the records go through separate appends, so a failed record write can
-            // land in a different file from its header.
+            // land in a different file from its header; the failure is raised with that file's name.
             var records = results.ToCSV(ignoreColumns:ignoreColumns).ToString();
             AppendTextFile(filename, records);
         }
@@ -45,8 +45,8 @@ namespace Spitfire.Contract
             }
             catch (Exception ex)
             {
-                // Tries a fresh random name and stops when that write succeeds; if it also
-                // throws, both exceptions are raised together.
+                // Tries a fresh random name and stops when that write succeeds, then raises the
+                // failure naming that file; if it also throws, both exceptions are raised together.
                 while (ex != null)
                 {
                     try
@@ -63,6 +63,8 @@ namespace Spitfire.Contract
                         throw new AggregateException(ex, ex2);
                     }
                 }
+
+                throw new IOException($"'{fileName}' could not be written, so the text went to '{_tempFilename}'.", ex);
             }
         }
         protected static void AddCsvHeader(string filename, string headerString, List<string> ignoreColumns = null)
