@@ -95,9 +95,8 @@ namespace Privora.IO.Contract.CIF.Lite
         }
         public void AddIntoMasterAtTheEnd(int stopid)
         {
-            // Skips a stop equal to the node added most recently. Note that this checks the last
-            // node by index, not the tail by link.
-            if (MasterStops[0].StopId > 0 && stopid == MasterStops[MasterStops[0].StopId].StopId)
+            // Skips a stop equal to the tail, the last node by link.
+            if (MasterStops[0].StopId > 0 && stopid == MasterStops[MasterStops[0].Next].StopId)
             {
                 return;
             }
