@@ -39,6 +39,13 @@ namespace GARLELIO.Tests
             Assert.Null(days.StAndrewsDayHoliday);
             Assert.Null(days.Jan2ndScotlandHoliday);
             Assert.Equal("StAndrewsDayHoliday 2024-12-02", string.Join(",", days.OtherPublicHolidays.Select(h => h.Description + " " + h.Date)));
+
+            // A service calendar's day without service holds for every journey, VJ2 too, which no dated day names.
+            var calendar = TempPath(".xml", File.ReadAllText(Sample).Replace("<StopPoints>", "<ServiceCalendars><ServiceCalendar><CalendarPeriod><StartDate>2024-01-08</StartDate>" +
+                "<EndDate>2024-06-30</EndDate></CalendarPeriod><OperatingDays><OperatingDay><Date>2024-03-01</Date><ServiceDayAssignment /></OperatingDay><OperatingDay>" +
+                "<Date>2024-03-02</Date><ServiceDayAssignment><VehicleJourneyRef>VJ1</VehicleJourneyRef></ServiceDayAssignment></OperatingDay></OperatingDays></ServiceCalendar></ServiceCalendars><StopPoints>"));
+            Assert.Equal(0, Run("txc-downgrade", calendar, target).Code);
+            Assert.All(Read(target).VehicleJourneys, j => Assert.Equal("2024-03-01", j.OperatingProfiles[0].SpecialDaysOperations[0].DaysOfNonOperations[0].DateRanges[0].StartDate));
         }
 
         [Fact]

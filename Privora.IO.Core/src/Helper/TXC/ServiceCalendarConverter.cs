@@ -216,6 +216,25 @@ namespace Privora.IO.Core.Helper.TXC
 
                 specialOperations.First().DaysOfNonOperations = daysOfNonOperations;
             }
+            else if (specialDayOperationDaysOfNonOperationForAllVehicleJourneys.DateRanges.IsNotNullOrEmpty())
+            {
+                // A journey with no dated days of operation still takes the shared days of
+                // non-operation.
+                if (!specialOperations.IsNotNullOrEmpty())
+                {
+                    operatingProfile.SpecialDaysOperations = new List<SpecialDayOperation> { new SpecialDayOperation() };
+                }
+
+                var specialOperation = operatingProfile.SpecialDaysOperations.First();
+                if (specialOperation.DaysOfNonOperations.IsNotNullOrEmpty())
+                {
+                    specialOperation.DaysOfNonOperations.First().Merge(specialDayOperationDaysOfNonOperationForAllVehicleJourneys);
+                }
+                else
+                {
+                    specialOperation.DaysOfNonOperations = new List<OperatingDays> { specialDayOperationDaysOfNonOperationForAllVehicleJourneys };
+                }
+            }
         }
 
         private static void AddBankHolidayOperationDaysOfOperation(Dictionary<string, OperatingDays> bankHolidayOperationsDaysOfOperationForVehicleJourneys, OperatingProfileDateType operatingProfileDateType,
